@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Windows;
+using System.Windows.Threading;
+using Utils.Common.Logging;
+
+namespace Utils.Xaml.Collections
+{
+    public class ThreadSafeObservableCollection<T> : ObservableCollection<T>
+    {
+        private bool _suspendChanges;
+        private readonly object _sync = new object();
+
+        public ThreadSafeObservableCollection()
+        {
+        }
+
+        public ThreadSafeObservableCollection(List<T> list) : base(list)
+        {
+        }
+
+        public ThreadSafeObservableCollection(IEnumerable<T> collection) : base(collection)
+        {
+        }
+
+        public override event NotifyCollectionChangedEventHandler CollectionChanged;
+
+        public void Add(IEnumerable<T> items)
+        {
+            lock (_sync)
+            {
+                // Per-item change events are dropped while this is set; listeners get one Reset at
+                // the end instead. Count and indexer property notices still fire per item.
+                _suspendChanges = true;
+                foreach (var item in items)
+                {
+                    InsertItem(Count, item);
+                }
+                // This must be cleared before raising Reset, or OnCollectionChanged would drop the
+                // Reset too.
+                _suspendChanges = false;
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
+        }
+
+        public void Remove(IEnumerable<T> items)
+        {
+            lock (_sync)
+            {
+                _suspendChanges = true;
+                foreach (var item in items)
+                {
+                    // Items that are not present are skipped, and only the first equal occurrence
+                    // of each is removed.
+                    base.Remove(item);
+                }
+                _suspendChanges = false;
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
+        }
+
+        public void Suspend()
+        {
+            lock (_sync)
+            {
+                _suspendChanges = true;
+            }
+        }
+
+        public void Resume()
+        {
+            lock (_sync)
+            {
+                // Changes made while suspended are not replayed here; call Refresh to send a
+                // Reset.
+                _suspendChanges = false;
+            }
+        }
+
+        public void Refresh()
+        {
+            lock (_sync)
+            {
+                if (_suspendChanges) return;
+                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
+        }
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            using (BlockReentrancy())
+            {
+                // While suspended, events are discarded, not queued.
+                if (_suspendChanges) return;
+                var eventHandler = CollectionChanged;
+                if (eventHandler == null) return;
+                // Each handler gets its own try block, so one failing listener does not stop the
+                // rest.
+                foreach (var handler in eventHandler.GetInvocationList().OfType<NotifyCollectionChangedEventHandler>())
+                {
+                    try
+                    {
+                        // Listeners owned by a DispatcherObject, directly or through a
+                        // WeakReference, are called on that object's own dispatcher.
+                        DispatcherObject dispatcherObj = handler.Target as DispatcherObject;
+                        if (dispatcherObj == null)
+                        {
+                            var reference = handler.Target as WeakReference;
+                            if (reference != null)
+                                dispatcherObj = reference.Target as DispatcherObject;
+                        }
+
+                        if (dispatcherObj != null)
+                            dispatcherObj.Dispatcher.GuiAsync(() =>
+                            {
+                                // Errors here happen after the outer catch has returned, so they
+                                // are swallowed rather than logged.
+                                try
+                                {
+                                    handler(this, e);
+                                }
+                                catch 
+                                {
+                                }
+                                
+                            }, true);
+                        else
+                        // Default
+                        {
+                            // Targets whose type name contains "Weak" are sent to the application
+                            // dispatcher. All others run on the calling thread.
+                            if (handler.Target != null && handler.Target.GetType().Name.Contains("Weak"))
+                                Application.Current.Dispatcher.GuiAsync(() =>
+                                {
+                                    handler(this, e);
+                                }, true);
+
+                            else
+                                handler(this, e);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        LoggerHelper.LogDebug(this, "ThreadSafeObservableCollection.OnCollectionChanged error: {0}", ex);
+                    }
+                }
+            }
+        }
+    }
+}

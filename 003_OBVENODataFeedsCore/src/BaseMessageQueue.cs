@@ -1,0 +1,198 @@
+namespace OBVENO.DataFeedsCore
+{
+	using System;
+	using System.Collections.Concurrent;
+	using System.Threading;
+
+	using Utils.Common;
+	using Utils.Common.Logging;
+
+	/// <summary>
+	/// Base for a queue that feeds items to a single background worker thread; subclasses decide
+	/// how a message becomes an item and how it is processed.
+	/// </summary>
+	public abstract class BaseMessageQueue<TMessage, TItem> : BaseLoggerSource, IMessageQueue<TMessage>
+	{
+		private readonly BlockingCollection<TItem> _messages = new BlockingCollection<TItem>();
+		private CancellationTokenSource _cancellationTokenSource;
+		private Thread _worker;
+		private DateTime _lastHeartbeat;
+		private TimeSpan _heartbeatTimeout;
+		private Action _heartbeat;
+
+		protected BaseMessageQueue()
+		{
+			LoggingLevel = LoggingLevel.Off;
+			LoggerName = GetType().GetDisplayName();
+		}
+
+		public TimeSpan HeartbeatTimeout
+		{
+			get { return _heartbeatTimeout; }
+			set { _heartbeatTimeout = value; }
+		}
+
+		public event Action Heartbeat
+		{
+			// Lock-free subscribe: retries the combine until no other thread has swapped the
+			// delegate in between.
+			add
+			{
+				Action original;
+
+				do
+				{
+					original = _heartbeat;
+					var newValue = (Action)Delegate.Combine(original, value);
+
+					if (Interlocked.CompareExchange(ref _heartbeat, newValue, original) == original)
+						break;
+				} while (true);
+			}
+			// Lock-free unsubscribe, retried the same way as add.
+			remove
+			{
+				Action original;
+
+				do
+				{
+					original = _heartbeat;
+
+					var newValue = (Action)Delegate.Remove(original, value);
+
+					if (Interlocked.CompareExchange(ref _heartbeat, newValue, original) == original)
+						break;
+				} while (true);
+			}
+		}
+
+		public void Enqueue(IDataFeedConnector connector, TMessage message)
+		{
+			if (connector == null)
+				throw new ArgumentNullException(nameof(connector));
+
+			if (message == null)
+				throw new ArgumentNullException(nameof(message));
+
+			_messages.Add(CreateItem(connector, message));
+		}
+
+		public void Start(IDataFeedConnector connector, Action<TMessage> handler)
+		{
+			if (connector == null)
+				throw new ArgumentNullException(nameof(connector));
+			if (handler == null)
+				throw new ArgumentNullException(nameof(handler));
+
+			// OnStart runs on every call, even when the worker is already running, so later
+			// callers still get registered.
+			OnStart(connector, handler);
+
+			if (_worker != null)
+				return;
+
+			// Only one worker thread exists; it clears itself on exit, so Start can create a new
+			// one after Stop.
+			_worker = new Thread(() =>
+			{
+				TItem item = default(TItem);
+				var token = _cancellationTokenSource.Token;
+
+				while (!token.IsCancellationRequested)
+				{
+					try
+					{
+						// A zero timeout blocks until an item arrives or cancellation; any other
+						// value polls so the heartbeat can fire while idle.
+						if (HeartbeatTimeout == TimeSpan.Zero)
+						{
+							item = _messages.Take(token);
+
+							if (item == null)
+								break;
+
+							this.LogDebug("Redeemed {0}", item);
+
+							OnProcess(item);
+						}
+						else
+						{
+							// The timeout is cut to whole milliseconds, e.g. 1.5 s waits 1500 ms.
+							if (_messages.TryTake(out item, (int)HeartbeatTimeout.TotalMilliseconds, token))
+							{
+								this.LogDebug("Redeemed {0}", item);
+
+								OnProcess(item);
+							}
+
+							if ((DateTime.Now - _lastHeartbeat) >= HeartbeatTimeout)
+							{
+								// The first pass only sets the baseline time; the heartbeat fires
+								// from the second interval onward.
+								if (_lastHeartbeat != DateTime.MinValue)
+									_heartbeat.SafeInvoke();
+
+								_lastHeartbeat = DateTime.Now;
+							}
+						}
+					}
+					catch (OperationCanceledException)
+					{
+						break;
+					}
+					catch (Exception ex)
+					{
+						// Any other error is logged and the loop keeps running, so one bad item
+						// does not stop the worker.
+						this.LogError("Message sender error: {3}/{4}", ex);
+					}
+				}
+
+				_worker = null;
+				_cancellationTokenSource = null;
+
+				// Items left after the stop are dropped, not processed.
+				while (_messages.TryTake(out item))
+				{
+				}
+
+				this.LogInfo("Transaction processor stopped.");
+			})
+			{
+				IsBackground = true,
+				Name = "Transaction processor"
+			};
+
+			// The token source must exist before Start, because the thread reads it at once.
+			_cancellationTokenSource = new CancellationTokenSource();
+			_worker.Start();
+
+			this.LogInfo("Transaction processor started.");
+		}
+
+		public void Stop(IDataFeedConnector connector)
+		{
+			if (connector == null)
+				throw new ArgumentNullException(nameof(connector));
+
+			// A false result from OnStop keeps the worker running, leaving the decision to stop
+			// with the subclass.
+			if (!OnStop(connector))
+				return;
+
+			if (_worker == null)
+				return;
+
+			// stop main loop
+			_cancellationTokenSource?.Cancel();
+		}
+
+		protected abstract TItem CreateItem(IDataFeedConnector connector, TMessage message);
+
+		protected abstract void OnStart(IDataFeedConnector connector, Action<TMessage> handler);
+
+		protected abstract bool OnStop(IDataFeedConnector connector);
+
+		protected abstract void OnProcess(TItem item);
+	}
+}

@@ -1,0 +1,12 @@
+namespace OBVENO.DataFeedsCore.SessionServer
+{
+	/// <summary>
+	/// A server that is started and stopped.
+	/// </summary>
+	public interface ISessionServer
+	{
+		void Start();
+
+		void Stop();
+	}
+}

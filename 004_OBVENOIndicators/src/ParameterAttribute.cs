@@ -1,0 +1,12 @@
+using System;
+
+namespace OBVENO.Indicators
+{
+	/// <summary>
+	/// Свойство может использоваться как параметр индикатора.
+	/// </summary>
+	public class ParameterAttribute : Attribute
+	{
+
+	}
+}

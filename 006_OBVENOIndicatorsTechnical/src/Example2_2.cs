@@ -1,0 +1,169 @@
+namespace OBVENO.Indicators.Technical
+{
+    using System;
+
+    using Utils.Common.Logging;
+
+    public class Example2_2 : Indicator
+    {
+        /// <summary>
+        /// Changing the percent recalculates every bar, which reruns the backtest.
+        /// </summary>
+        public int _percent
+        {
+            get
+            {
+                return this.percent;
+            }
+            set
+            {
+                this.percent = value;
+                this.RecalculateValues();
+            }
+        }
+
+        public int Period
+        {
+            get => this._period;
+            set
+            {
+                // Non-positive periods are ignored silently and the previous period stays in
+                // place.
+                if (value <= 0)
+                {
+                    return;
+                }
+
+                this._period = value;
+                this.RecalculateValues();
+            }
+        }
+
+        private int percent = 20;
+
+        private int _period;
+
+        public Example2_2()
+                                : base(false)
+        {
+            this.Period = 3;
+        }
+
+        protected override void OnCalculate(int bar, decimal value)
+        {
+            // Calculate the average of prices
+            this.DataSeries[0][bar] = this.SourceDataSeries.CalcAverage(this.Period, bar);
+
+            // The backtest runs once, on the last bar. Earlier calls only fill the moving-average
+            // series.
+            if (bar == this.CurrentBar - 1)
+            {
+                decimal shiftAddAsk;
+
+                // Get alarm level
+                decimal shiftAddBid;
+
+                {
+                    shiftAddAsk = 0;
+                    shiftAddBid = 0;
+                    for (var j = 0; j < this.CurrentBar; j++)
+                    {
+                        var shiftcandle = this.GetCandle(j);
+                        shiftAddAsk += shiftcandle.Ask;
+                        shiftAddBid += shiftcandle.Bid;
+                    }
+
+                    // Divides by CurrentBar, so this throws on an empty chart. It is only reached
+                    // when bar == CurrentBar - 1, which needs at least one bar.
+                    shiftAddAsk = shiftAddAsk / this.CurrentBar;
+                    shiftAddBid = shiftAddBid / this.CurrentBar;
+                }
+
+                // Search for signal
+                var shown = 0;
+                decimal shownProfitH1 =
+                        0, shownProfitH2 = 0, shownProfitH3 = 0,
+                        shownProfitHmin1 = 0, shownProfitHmin2 = 0, shownProfitHmin3 = 0
+                                 ,
+                        shownProfitHmax1 = 0, shownProfitHmax2 = 0, shownProfitHmax3 = 0;
+                // Stops 23 bars before the last so that GetCandle(i + 20) stays inside loaded
+                // history; i starts at 2 so the i - 1 lookups stay valid.
+                for (var i = 2; i < this.CurrentBar - 23; i++)
+                {
+                    var candle = this.GetCandle(i);
+                    var candlePrev = this.GetCandle(i - 1);
+
+                    // Threshold is the average Ask raised by percent, e.g. average 50 with percent
+                    // 20 gives 50 * 120 / 100 = 60. It does not change per bar.
+                    var ask = shiftAddAsk * (100 + this.percent) / 100;
+                    decimal bid = 0;
+                    bid = shiftAddBid * (100 + this.percent) / 100;
+
+                    var candleSMA = Convert.ToDecimal(this.DataSeries[0][i]);
+                    var candleSMAPrev = Convert.ToDecimal(this.DataSeries[0][i - 1]);
+
+                    // Non-short-circuit & means every condition is evaluated on each bar. A signal
+                    // needs Ask above the raised average, a lower close than the previous bar and
+                    // a falling moving average.
+                    if ((candle.Ask > ask) & (candle.Close < candlePrev.Close) & (candleSMA < candleSMAPrev))
+                    {
+                        shown++;
+                        LoggerHelper.LogInfo(this, $"{candle.Time}");
+                        // A failed lookup is logged, but shown has already been incremented, so
+                        // the averages still count that signal.
+                        try
+                        {
+                            var candle1 = this.GetCandle(i + 1); //high low close +1
+                            var candle10 = this.GetCandle(i + 10); //high low close +10
+                            var candle20 = this.GetCandle(i + 20); //high low close +20
+
+                            shownProfitH1 = shownProfitH1 + (candle1.High - candle.Close);
+                            shownProfitH3 = shownProfitH3 + (candle1.Close - candle.Close);
+                            shownProfitH2 = shownProfitH2 + (candle.Close - candle1.Low);
+
+                            // The 10-bar window only looks at bars +1 and +10, not the bars
+                            // between them. The same holds for the 20-bar window with +1, +10 and
+                            // +20.
+                            shownProfitHmax1 = shownProfitHmax1 + (Math.Max(candle1.High, candle10.High) -
+                                candle.Close);
+                            shownProfitHmax3 = shownProfitHmax3 + (candle10.Close - candle.Close);
+                            shownProfitHmax2 = shownProfitHmax2 + (candle.Close - Math.Min(candle10.Low, candle1.Low));
+
+                            shownProfitHmin1 = shownProfitHmin1 + (Math.Max(Math.Max(candle1.High, candle10.High),
+                                candle20.High) - candle.Close);
+                            shownProfitHmin3 = shownProfitHmin3 + (candle20.Close - candle.Close);
+                            shownProfitHmin2 = shownProfitHmin2 + (candle.Close - Math.Min(
+                                Math.Min(candle10.Low, candle1.Low), candle20.Low));
+                        }
+                        catch
+                        {
+                            LoggerHelper.LogWarn(this, "Error");
+                        }
+                    }
+                }
+
+                // The adverse sum is the divisor of the profit factor, so a zero sum skips that
+                // line rather than dividing by zero.
+                if ((shown != 0) & (shownProfitHmin2 != 0))
+                    LoggerHelper.LogWarn(this,
+                        "Longs Hold=20: PF=" + Math.Round(shownProfitHmin1 / shownProfitHmin2, 2) + " avg FH = " +
+                        Math.Round(shownProfitHmin1 / shown, 4) + ". avg FC = " + Math.Round(shownProfitHmin3 / shown, 4) + ", avg FL = -" +
+                        Math.Round(shownProfitHmin2 / shown, 4));
+
+                if ((shown != 0) & (shownProfitHmax2 != 0))
+                    LoggerHelper.LogWarn(this, "Longs Hold=10: PF=" + Math.Round(shownProfitHmax1 / shownProfitHmax2, 2) +
+                        " avg FH = " + Math.Round(shownProfitHmax1 / shown, 4) + ". avg FC = " + Math.Round(shownProfitHmax3 / shown, 4) + ", avg FL = -" +
+                        Math.Round(shownProfitHmax2 / shown, 4));
+
+                if ((shown != 0) & (shownProfitH2 != 0))
+                    LoggerHelper.LogWarn(this, "Longs Hold=1: PF=" + Math.Round(shownProfitH1 / shownProfitH2, 2) +
+                        " avg FH = " + Math.Round(shownProfitH1 / shown, 4) + ". avg FC = " + Math.Round(shownProfitH3 / shown, 4) + ", avg FL = -" +
+                        Math.Round(shownProfitH2 / shown, 4));
+
+                LoggerHelper.LogWarn(this, $"Buy Signals = {shown}, avgAsk = {Math.Round(shiftAddAsk, 1)}");
+                LoggerHelper.LogWarn(this, $"2_2: candle.Close < candlePrev.Close Filter DOWN = {this.Period}, Percent = {this.percent}%.");
+                LoggerHelper.LogWarn(this, this.Instrument + ", " + this.ChartType + ", " + this.TimeFrame);
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace BRARIVIA.Attributes
+{
+	using System;
+
+	/// <summary>
+	/// Presence alone marks the property; it carries no values.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Property)]
+	public class MappingAttribute : Attribute
+	{
+	}
+}

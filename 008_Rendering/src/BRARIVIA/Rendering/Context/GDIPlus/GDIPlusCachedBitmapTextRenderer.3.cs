@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace BRARIVIA.Rendering.Context.GDIPlus
+{
+	public partial class GDIPlusCachedBitmapTextRenderer : IDisposable, ITextRenderer
+	{
+		/// <summary>
+		/// Frees every cached image whose Touched flag is unset and clears the flag on the rest.
+		/// removedKeys is caller-supplied scratch space that is empty again on return.
+		/// </summary>
+		private void Prune(List<string> removedKeys)
+		{
+			foreach (var pair in bitmapCache.SelectMany(hintEntry =>
+				hintEntry.Value.SelectMany(alignmentEntry =>
+				alignmentEntry.Value.SelectMany(lineAlignmentEntry =>
+				lineAlignmentEntry.Value.SelectMany(flagsEntry =>
+				flagsEntry.Value.SelectMany(trimmingEntry =>
+				trimmingEntry.Value.SelectMany(fontNameEntry =>
+				fontNameEntry.Value.SelectMany(fontStyleEntry =>
+				fontStyleEntry.Value.SelectMany(sizeEntry =>
+				sizeEntry.Value)))))))))
+			{
+				// Keys are collected rather than removed here because changing a dictionary while
+				// enumerating it throws.
+				foreach (var entry in pair.Value)
+				{
+					if (!entry.Value.Touched)
+					{
+						entry.Value.GetBitmap()?.Dispose();
+						removedKeys.Add(entry.Key);
+					}
+					else
+					{
+						entry.Value.UnTouch();
+					}
+				}
+				
+				foreach (var key in removedKeys)
+				{
+					pair.Value.Remove(key);
+				}
+				// Cleared per innermost map so keys from one map are never removed from the next.
+				removedKeys.Clear();
+			}
+		}
+	}
+}

@@ -1,0 +1,35 @@
+using System.Drawing;
+using System.IO;
+using BRARIVIA.Rendering.Context;
+using BRARIVIA.Rendering.Context.CommandBuffer;
+
+/// <summary>
+/// Filled ellipse command: the base colour is followed by the four bounds integers.
+/// </summary>
+internal sealed class BrushEllipse : ColoredCommand
+{
+    private Rectangle bounds;
+
+    public BrushEllipse(Color color, Rectangle bounds) : base(color)
+    {
+        this.bounds = bounds;
+    }
+
+    public override void Render(CommandBufferRenderContext bufferContext, RenderContext context)
+    {
+        context.FillEllipse(color, bounds);
+    }
+
+    public override void Write(BinaryWriter writer)
+    {
+        // Keep this order in step with Read: base colour, then bounds.
+        base.Write(writer);
+        WriteRectangle(writer, bounds);
+    }
+
+    public override void Read(BinaryReader reader)
+    {
+        base.Read(reader);
+        bounds = ReadRectangle(reader);
+    }
+}

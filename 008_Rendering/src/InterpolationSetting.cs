@@ -1,0 +1,32 @@
+using System.IO;
+using BRARIVIA.Rendering.Context;
+using BRARIVIA.Rendering.Context.CommandBuffer;
+
+/// <summary>
+/// Recorded change of the interpolation mode, which affects the drawing replayed after it.
+/// </summary>
+internal sealed class InterpolationSetting : RenderItem
+{
+    private RenderInterpolationModes mode;
+
+    public InterpolationSetting(RenderInterpolationModes mode)
+    {
+        this.mode = mode;
+    }
+
+    public override void Render(CommandBufferRenderContext bufferContext, RenderContext context)
+    {
+        context.SetInterpolationMode(mode);
+    }
+
+    public override void Write(BinaryWriter writer)
+    {
+        // Stored as one byte, so only mode values from 0 to 255 survive a round trip.
+        writer.Write((byte)mode);
+    }
+
+    public override void Read(BinaryReader reader)
+    {
+        mode = (RenderInterpolationModes)reader.ReadByte();
+    }
+}

@@ -1,0 +1,39 @@
+using System.IO;
+using System.Drawing;
+
+using BRARIVIA.Rendering;
+using BRARIVIA.Rendering.Context;
+using BRARIVIA.Rendering.Context.CommandBuffer;
+
+internal sealed class LayoutCommand : RenderItem
+{
+	private DrawingLayout _drawingLayout;
+	private Point _location;
+
+	public LayoutCommand(DrawingLayout drawingLayout, Point location)
+	{
+		_drawingLayout = drawingLayout;
+		_location = location;
+	}
+
+	public override void Render(CommandBufferRenderContext owner, RenderContext context)
+	{
+		context.DrawLayout(_drawingLayout, _location);
+	}
+
+	public override void Serialize(BinaryWriter writer)
+	{
+		// Only the layout ID is stored, not its drawing content.
+		writer.Write(_drawingLayout.ID);
+		WritePoint(writer, _location);
+	}
+
+	public override void Deserialize(BinaryReader reader)
+	{
+		// The stored ID is read and discarded so the location that follows is read from the right
+		// position.
+		reader.ReadInt32();
+
+		_location = ReadPoint(reader);
+	}
+}

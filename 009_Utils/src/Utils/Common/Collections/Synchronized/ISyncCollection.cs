@@ -1,0 +1,14 @@
+namespace Utils.Common.Collections.Synchronized
+{
+	public interface ISyncCollection<T>
+	{
+		object SyncRoot { get; }
+	}
+	public interface ICachedCollection<T>
+	{
+		/// <summary>
+		/// Get Cache
+		/// </summary>
+		T[] Cache { get; }
+	}
+}

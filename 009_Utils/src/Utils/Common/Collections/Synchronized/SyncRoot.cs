@@ -1,0 +1,6 @@
+namespace Utils.Common.Collections.Synchronized
+{
+	public class SyncRoot
+	{
+	}
+}

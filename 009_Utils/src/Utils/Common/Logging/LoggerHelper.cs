@@ -1,0 +1,374 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Management;
+using System.Windows.Forms;
+using Utils.Common.Resources;
+using log4net;
+using log4net.Core;
+
+namespace Utils.Common.Logging
+{
+	/// <summary>
+	/// Представляет методы-расширения для функционирования компонетов системы в части логирования.
+	/// </summary>
+	public static class LoggerHelper
+	{
+		/// <summary>
+		/// Keys are the sources themselves, so each object gets one cached log4net logger until it
+		/// is disposed; the lookup uses the key's Equals and GetHashCode.
+		/// </summary>
+		private static readonly ConcurrentDictionary<object, ILog> _loggers = new ConcurrentDictionary<object, ILog>();
+
+		public static void LogSystemInfo(this Common.Logging.Logger logger)
+		{
+			try
+			{
+				// The same marker line is written again in the finally block, so the report is
+				// always bracketed, even when a probe throws.
+				logger.LogInfo(Strings.ThisIsMeNotXXX);
+
+				// GetEntryAssembly can return null when the process was not started from a managed
+				// executable; the NullReferenceException this causes is caught below.
+				var assemblyName = System.Reflection.Assembly.GetEntryAssembly().GetName();
+				logger.LogInfo(Strings.applicationversion_ + assemblyName.Version);
+
+				// A failure in any probe skips all the probes after it and is logged once as a
+				// single error.
+				logger.LogCPUPerfomance();
+				logger.LogMemoryPerfomance();
+				logger.LogDiskInformation();
+				logger.LogNetworkInformation();
+				logger.LogGraphicInformation();
+				logger.LogDisplayInfo();
+			}
+			catch (Exception error)
+			{
+				logger.LogError(Strings.SystemInformationLoggingErrorOccurred, error);
+			}
+			finally
+			{
+				logger.LogInfo(Strings.ThisIsMeNotXXX);
+			}
+		}
+
+		private static void LogCPUPerfomance(this Common.Logging.Logger logger)
+		{
+			var searcher = new ManagementObjectSearcher(Strings.Select_Win32_Processor, Strings.StringOfWin32_ProcessorInfo);
+			foreach (ManagementObject mo in searcher.Get())
+			{
+				logger.LogInfo(Strings.CPUInformationXXX);
+
+				logger.LogInfo(string.Format(Strings._1XX, mo[Strings.Win32_Processor_Caption]));
+				logger.LogInfo(string.Format(Strings._2XX, mo[Strings.Win32_Processor_Name]));
+				logger.LogInfo(string.Format(Strings._3XX, mo[Strings.Win32_Processor_Description]));
+				logger.LogInfo(string.Format(Strings._6XX, mo[Strings.Win32_Processor_ProcessorId]));
+				logger.LogInfo(string.Format(Strings._7XX, mo[Strings.Win32_Processor_ProcessorType]));
+				logger.LogInfo(string.Format(Strings._8XX, mo[Strings.Win32_Processor_Status]));
+				logger.LogInfo(string.Format(Strings._9XX, mo[Strings.Win32_Processor_UniqueId]));
+				logger.LogInfo(string.Format(Strings._10XX, mo[Strings.Win32_Processor_MachineType]));
+				logger.LogInfo(string.Format(Strings._12XX, mo[Strings.Win32_Processor_Manufacturer]));
+				logger.LogInfo(string.Format(Strings._13XX, mo[Strings.Win32_Processor_OtherFamily]));
+				logger.LogInfo(string.Format(Strings._4XX, mo[Strings.Win32_Processor_Family]));
+				logger.LogInfo(string.Format(Strings._64XX, mo[Strings.Win32_Processor_LoadPercentage]));
+				logger.LogInfo(string.Format(Strings._65XX, mo[Strings.Win32_Processor_CurrentClockSpeed]));
+				logger.LogInfo(string.Format(Strings._66XX, mo[Strings.Win32_Processor_MaxClockSpeed]));
+				logger.LogInfo(string.Format(Strings._67XX, mo[Strings.Win32_Processor_ExtClock]));
+				logger.LogInfo(string.Format(Strings._68XX, mo[Strings.Win32_Processor_L2CacheSize]));
+			}
+		}
+
+		private static void LogMemoryPerfomance(this Common.Logging.Logger logger)
+		{
+			var searcher = new ManagementObjectSearcher(Strings.Select_Win32_Processor, Strings.StringOfWin32_PhysicalMemoryInfo);
+			foreach (ManagementObject mo in searcher.Get())
+			{
+				logger.LogInfo(Strings.RAMInformationXXX);
+				logger.LogInfo(string.Format(Strings._7XX, mo[Strings.Win32_Processor_ProcessorType]));
+				logger.LogInfo(string.Format(Strings._74XX, mo[Strings.Win32_PhysicalMemory_DeviceLocator]));
+				logger.LogInfo(string.Format(Strings._75XX, mo[Strings.Win32_PhysicalMemory_MemoryType]));
+			}
+		}
+
+		private static void LogDiskInformation(this Common.Logging.Logger logger)
+		{
+			var searcher = new ManagementObjectSearcher(Strings.Select_Win32_Processor, Strings.StringOfWin32_DiskDrive);
+			logger.LogInfo(Strings.DiskInformationXXX);
+
+			// The heading is written once before the loop, so it still appears when no drives are
+			// returned.
+			foreach (ManagementObject mo in searcher.Get())
+				logger.LogInfo(Strings._80XX, mo[Strings.DriveLetter], Math.Round(Convert.ToDouble(mo[Strings.DiskSize]) / 1024 / 1024 / 1024, 2), mo[Strings.DiskModel]);
+		}
+
+		private static void LogNetworkInformation(this Common.Logging.Logger logger)
+		{
+			var searcher = new ManagementObjectSearcher(Strings.Select_Win32_Processor, Strings.WHERE_PhysicalAdapter_Equal_True);
+			foreach (ManagementObject mo in searcher.Get())
+			{
+				logger.LogInfo(Strings.HardwareInformationXXX);
+				logger.LogInfo(string.Format(Strings._77XX, mo[Strings.NetConnectionID]));
+				logger.LogInfo(string.Format(Strings._2XX, mo[Strings.Win32_Processor_Name]));
+				logger.LogInfo(string.Format(Strings._78XX, mo[Strings.NetworkAdapter_AdapterType]));
+				logger.LogInfo(string.Format(Strings._79XX, mo[Strings.NetworkAdapter_MACAddress]));
+			}
+		}
+
+		private static void LogGraphicInformation(this Common.Logging.Logger logger)
+		{
+			var searcher = new ManagementObjectSearcher(Strings.Select_Win32_Processor, Strings.StringOfWin32_DisplayConfigurationInfo);
+			logger.LogInfo(Strings.MonitorInformationXXX);
+			foreach (ManagementObject mo in searcher.Get())
+				logger.LogInfo(Strings.DriverVersion_Manufacturer_BitsPerPixel_DeviceName_Discriminating, mo[Strings.DriverVersion], mo[Strings.ManufacturerDiscriminating], mo[Strings.BitsPerPixel], mo[Strings.DeviceNameHorizontalResolutionVerticalResolution], mo[Strings.Win32_Processor_MachineType], Math.Round(Convert.ToDouble(mo[Strings.MemorySize]) / 1024 / 1024 / 1024, 2));
+		}
+
+		private static void LogDisplayInfo(this Common.Logging.Logger logger)
+		{
+			var padCount = 24;
+			logger.LogInfo(Strings.DisplayInformationXXX);
+
+			// IntPtr.Zero gives a Graphics object for the whole desktop, so DpiX and DpiY are the
+			// primary display's values.
+			using (var graphics = Graphics.FromHwnd(IntPtr.Zero))
+			{
+				logger.LogInfo(Strings.DpiX.LabelFormat(padCount), graphics.DpiX);
+				logger.LogInfo(Strings.DpiY.LabelFormat(padCount), graphics.DpiY);
+				logger.LogInfo(Strings.VisibleClipBounds.LabelFormat(padCount), graphics.VisibleClipBounds);
+			}
+
+			var index = 0;
+			foreach (var screen in Screen.AllScreens)
+			{
+				// Screens are numbered from 1 in the order Screen.AllScreens returns them.
+				logger.LogInfo(string.Format(Strings.ScreenXXX, ++index));
+				logger.LogInfo(Strings.Primary.LabelFormat(padCount), screen.Primary);
+				logger.LogInfo(Strings.DeviceName.LabelFormat(padCount), screen.DeviceName);
+				logger.LogInfo(Strings.WorkingArea.LabelFormat(padCount), screen.WorkingArea);
+				logger.LogInfo(Strings.Bounds.LabelFormat(padCount), screen.Bounds);
+			}
+		}
+
+		/// <summary>
+		/// Pads the label on the left to padCount characters so the values line up in one column; a
+		/// label that is already longer is kept as it is.
+		/// </summary>
+		public static string LabelFormat(this string label, int padCount = 24)
+		{
+			return label.PadLeft(padCount) + Strings.Space_0;
+		}
+
+		public static void LogDebug(this Common.Logging.ILoggerSource sender, string format, params object[] args)
+		{
+			if (format == null)
+				throw new ArgumentNullException(Strings.format);
+
+			sender.Log().DebugFormat(format, args);
+		}
+
+		public static void LogDebug(this object sender, string format, params object[] args)
+		{
+			if (format == null)
+				throw new ArgumentNullException(Strings.format);
+
+			sender.Log().DebugFormat(format, args);
+		}
+
+		public static void LogInfo(this Common.Logging.ILoggerSource sender, string format, params object[] args)
+		{
+			if (format == null)
+				throw new ArgumentNullException(Strings.format);
+
+			sender.Log().InfoFormat(format, args);
+		}
+
+		public static void LogInfo(this object sender, string format, params object[] args)
+		{
+			if (format == null)
+				throw new ArgumentNullException(Strings.format);
+
+			sender.Log().InfoFormat(format, args);
+		}
+
+		public static void LogWarn(this Common.Logging.ILoggerSource sender, string format, params object[] args)
+		{
+			if (format == null)
+				throw new ArgumentNullException(Strings.format);
+
+			sender.Log().WarnFormat(format, args);
+		}
+
+		public static void LogWarn(this object sender, string format, params object[] args)
+		{
+			if (format == null)
+				throw new ArgumentNullException(Strings.format);
+
+			sender.Log().WarnFormat(format, args);
+		}
+
+		public static void LogError(this Common.Logging.ILoggerSource sender, string format, params object[] args)
+		{
+			if (format == null)
+				throw new ArgumentNullException(Strings.format);
+
+			sender.Log().ErrorFormat(format, args);
+		}
+
+		public static void LogError(this object sender, string format, params object[] args)
+		{
+			if (format == null)
+				throw new ArgumentNullException(Strings.format);
+
+			sender.Log().ErrorFormat(format, args);
+		}
+
+		public static void LogError(this Common.Logging.ILoggerSource sender, string message, Exception excp)
+		{
+			if (message == null)
+				throw new ArgumentNullException(Strings.message);
+
+			sender.Log().Error(message, excp);
+		}
+
+		public static void LogError(this object sender, string message, Exception excp)
+		{
+			if (message == null)
+				throw new ArgumentNullException(Strings.message);
+
+			sender.Log().Error(message, excp);
+		}
+
+		/// <summary>
+		/// Clears the parent before the cache entry is removed, so later level lookups on this
+		/// source no longer inherit from the parent.
+		/// </summary>
+		public static void DisposeLogger(this Common.Logging.ILoggerSource sender)
+		{
+			if (sender == null)
+				throw new ArgumentNullException(Strings.sender);
+
+			sender.ParentLoggerSource = null;
+			sender.RemoveLogger();
+		}
+
+		public static void DisposeLogger(this object sender)
+		{
+			if (sender == null)
+				throw new ArgumentNullException(Strings.sender);
+
+			sender.RemoveLogger();
+		}
+
+		public static IEnumerable<object> GetSources()
+		{
+			// Takes a snapshot, so callers can enumerate it while loggers are being added or
+			// removed.
+			return _loggers.Keys.ToArray();
+		}
+
+		/// <summary>
+		/// A level of 0 means inherit: the chain of parents is walked until a level is set, with
+		/// Info as the default at the root. A cycle in the parents would recurse without end.
+		/// </summary>
+		public static LoggingLevel GetLoggingLevel(this Common.Logging.ILoggerSource sender)
+		{
+			if (sender == null)
+				throw new ArgumentNullException(Strings.sender);
+
+			if (sender.LoggingLevel != 0)
+				return sender.LoggingLevel;
+
+			if (sender.ParentLoggerSource != null)
+				return sender.ParentLoggerSource.GetLoggingLevel();
+
+			return LoggingLevel.Info;
+		}
+
+		private static ILog Log(this Common.Logging.ILoggerSource source)
+		{
+			if (source == null)
+				throw new ArgumentNullException(Strings.c);
+
+			// On a cache miss the factory creates the logger and also stores it itself; GetOrAdd
+			// may then store or return the value it gets from the factory.
+			return _loggers.GetOrAdd(source, _ => Log(source, false));
+		}
+
+		/// <summary>
+		/// Recreates the loggers of children that inherit their level, so they pick up a changed
+		/// parent level. Children with their own level are skipped together with their whole
+		/// subtree.
+		/// </summary>
+		private static void UpdateChildLoggers(Common.Logging.ILoggerSource source)
+		{
+			foreach (Common.Logging.ILoggerSource child in source.ChildLoggerSources.Cache)
+			{
+				if (child.LoggingLevel != 0)
+					continue;
+
+				Log(child, false);
+				UpdateChildLoggers(child);
+			}
+		}
+
+		private static LogImpl Log(Common.Logging.ILoggerSource source, bool noRemove)
+		{
+			// With noRemove set, a configured logger is returned without touching the cache.
+			if (!noRemove)
+				source.RemoveLogger();
+
+			// The hash code is put into the log4net name so that two sources with the same
+			// LoggerName still get separate log4net loggers with separate levels.
+			var log = (LogImpl)LogManager.GetLogger(string.Format(Strings._0_1, source.GetHashCode(), source.LoggerName));
+			log.Set(source.GetLoggingLevel());
+
+			if (!noRemove)
+				_loggers[source] = log;
+
+			return log;
+		}
+
+		private static ILog Log(this object source)
+		{
+			if (source == null)
+				throw new ArgumentNullException(Strings.c);
+
+			// Plain objects are named by hash code and type and keep log4net's default level,
+			// because no level is set on them.
+			return _loggers.GetOrAdd(source, _ => LogManager.GetLogger(Strings._0_1.Put(_.GetHashCode(), _.GetType())));
+		}
+
+		private static void Set(this ILoggerWrapper wrapper, LoggingLevel value)
+		{
+			// The cast succeeds only with log4net's default hierarchy repository.
+			var logger = (log4net.Repository.Hierarchy.Logger)wrapper.Logger;
+
+			switch (value)
+			{
+				case LoggingLevel.Debug:
+					logger.Level = Level.Debug;
+					break;
+				case LoggingLevel.Info:
+					logger.Level = Level.Info;
+					break;
+				case LoggingLevel.Warning:
+					logger.Level = Level.Warn;
+					break;
+				case LoggingLevel.Error:
+					logger.Level = Level.Error;
+					break;
+				// Unknown values and 0, which means inherit, fall back to Info.
+				default:
+					logger.Level = Level.Info;
+					break;
+			}
+		}
+
+		private static void RemoveLogger(this object source)
+		{
+			ILog log;
+			_loggers.TryRemove(source, out log);
+		}
+	}
+}
