@@ -816,7 +816,7 @@ namespace OBVENO.View
             // The storyboard is not kept. Each toggle starts a new one that takes over the same
             // properties.
             System.Windows.Media.Animation.Storyboard.SetTarget(animation, target);
-            System.Windows.Media.Animation.Storyboard.SetTargetProperty(animation, new System.Windows.PropertyPath("(0).(1)", new object[0]));
+            System.Windows.Media.Animation.Storyboard.SetTargetProperty(animation, new System.Windows.PropertyPath("(0).(1)", System.Windows.UIElement.RenderTransformProperty, System.Windows.Media.TranslateTransform.XProperty));
             return animation;
         }
 

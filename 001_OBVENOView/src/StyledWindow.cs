@@ -11,7 +11,6 @@ using System.Windows.Shapes;
 using Utils.Common;
 using Utils.Common.Collections.Synchronized;
 using Utils.Common.Logging;
-using Utils.Common.Logging.Core;
 using Utils.Common.Serialization;
 
 namespace OBVENO.View
@@ -383,14 +382,14 @@ namespace OBVENO.View
 				}
 			});
 			FindAndSetupButton("PART_TOPMOST", (e, args) => Topmost = !Topmost);
-			FindAndSetupResizePart("PART_BOTTOMRESIZE", ResizeEdge.Left);
-			FindAndSetupResizePart("PART_BOTTOMRIGHTRESIZE", ResizeEdge.Right);
-			FindAndSetupResizePart("PART_RIGHTRESIZE", ResizeEdge.Top);
-			FindAndSetupResizePart("PART_TOPRIGHTRESIZE", ResizeEdge.Bottom);
-			FindAndSetupResizePart("PART_TOPRESIZE", ResizeEdge.TopLeft);
-			FindAndSetupResizePart("PART_TOPLEFTRESIZE", ResizeEdge.TopRight);
-			FindAndSetupResizePart("PART_LEFTRESIZE", ResizeEdge.BottomLeft);
-			FindAndSetupResizePart("PART_BOTTOMLEFTRESIZE", ResizeEdge.BottomRight);
+			FindAndSetupResizePart("PART_BOTTOMRESIZE", ResizeEdge.Bottom);
+			FindAndSetupResizePart("PART_BOTTOMRIGHTRESIZE", ResizeEdge.BottomRight);
+			FindAndSetupResizePart("PART_RIGHTRESIZE", ResizeEdge.Right);
+			FindAndSetupResizePart("PART_TOPRIGHTRESIZE", ResizeEdge.TopRight);
+			FindAndSetupResizePart("PART_TOPRESIZE", ResizeEdge.Top);
+			FindAndSetupResizePart("PART_TOPLEFTRESIZE", ResizeEdge.TopLeft);
+			FindAndSetupResizePart("PART_LEFTRESIZE", ResizeEdge.Left);
+			FindAndSetupResizePart("PART_BOTTOMLEFTRESIZE", ResizeEdge.BottomLeft);
 			LocationChanged += OnWindowLocationChanged;
 			RefreshStyle();
 		}

@@ -61,7 +61,7 @@ namespace OBVENO.DataFeedsCore
 	/// </summary>
 	public abstract class AsyncConnector<TPortfolioKey, TSecurityKey> :
 		BaseConnector<AsyncConnectorMessage, TPortfolioKey,
-			TSecurityKey>
+			TSecurityKey, SecurityPositionManager>
 	{
 		#region Nested types
 
@@ -267,7 +267,7 @@ namespace OBVENO.DataFeedsCore
 
 		#region Constructors and destructors
 
-		protected AsyncConnector()
+		protected AsyncConnector(long initialId, bool allowDisconnectOnConnecting) : base(initialId, allowDisconnectOnConnecting)
 		{
 			sync    = new ConnectorSynchronizationContext(this);
 			facade  = new AsyncAwaiterFacade(sync);
@@ -336,7 +336,7 @@ namespace OBVENO.DataFeedsCore
 			}
 			catch (Exception e)
 			{
-				this.LogError($"Subscribe to {security} error", e, true);
+				this.LogError($"Subscribe to {security} error", e);
 				// Reports the failure as a subscription result for this one security.
 				RaiseSubscribeMarketDataResult(new[]
 				{
@@ -353,7 +353,7 @@ namespace OBVENO.DataFeedsCore
 			}
 			catch (Exception e)
 			{
-				this.LogError($"Unsubscribe from {security} error", e, true);
+				this.LogError($"Unsubscribe from {security} error", e);
 				RaiseUnsubscribeMarketDataResult(new[]
 				{
 					security
@@ -369,7 +369,7 @@ namespace OBVENO.DataFeedsCore
 			}
 			catch (Exception e)
 			{
-				this.LogError("Search securities error", e, true);
+				this.LogError("Search securities error", e);
 				// A failed search is reported with an empty result set.
 				RaiseSearchSecuritiesResult(filter, e, Enumerable.Empty<Security>());
 			}
@@ -383,7 +383,7 @@ namespace OBVENO.DataFeedsCore
 			}
 			catch (Exception e)
 			{
-				this.LogError("Register order error", e, true);
+				this.LogError("Register order error", e);
 				// The error is keyed by the order's ExtId, not by the extId argument passed to
 				// cancel.
 				ProcessOrderError(order.ExtId, e.Message);
@@ -398,7 +398,7 @@ namespace OBVENO.DataFeedsCore
 			}
 			catch (Exception e)
 			{
-				this.LogError("Cancel order error", e, true);
+				this.LogError("Cancel order error", e);
 				ProcessOrderError(order.ExtId, e.Message);
 			}
 		}

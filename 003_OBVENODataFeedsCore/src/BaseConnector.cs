@@ -99,7 +99,7 @@ namespace OBVENO.DataFeedsCore
         private readonly SubscriptionCounter<Security> _subscriptions = new SubscriptionCounter<Security>();
         private readonly SyncDictionary<Security, SecurityFilter> _resubscribeFilters = new SyncDictionary<Security, SecurityFilter>();
         private readonly Dictionary<Security, SecurityFilter> _securityFilters = new Dictionary<Security, SecurityFilter>();
-        private readonly OrderRegisterTimer _orderRegisterTimer = new OrderRegisterTimer();
+        private readonly TradeTimeStamper _orderRegisterTimer = new TradeTimeStamper();
         private readonly Dictionary<long, Order> _modifyOrders = new Dictionary<long, Order>();
 
         public IEntityFactory Factory
@@ -174,7 +174,8 @@ namespace OBVENO.DataFeedsCore
         public IEnumerable<Security> Securities => _securities.Cache;
         public IEnumerable<Portfolio> Portfolios => _portfolios.Cache;
         public IEnumerable<MyTrade> MyTrades => _myTrades.Cache;
-        public IEnumerable<Order> Orders => _orders.Cache;
+        // Cancels map their own ids to the same order, so each order is listed once.
+        public IEnumerable<Order> Orders => _orders.Cache.Distinct();
         public IEnumerable<Position> Positions => _positions.Cache;
 
         public bool IsConnected
@@ -843,7 +844,7 @@ namespace OBVENO.DataFeedsCore
                 }
 
                 if (extId != 0)
-                    _pendingByOrder.GetOrAdd(string.Format(w.hx(1895770042), extId)).Add(message);
+                    _pendingByOrder.GetOrAdd(w.hx(1895770042) + extId).Add(message);
                 else
                     _pendingByOrder.GetOrAdd(w.hx(1895770028) + orderId).Add(message);
             });
@@ -856,7 +857,7 @@ namespace OBVENO.DataFeedsCore
             if (order != null)
                 ProcessMyTradeForOrder(order, tradeId, message, update);
             else
-                _pendingByOrder.GetOrAdd(string.Format(w.hx(1895770042), extId)).Add(message);
+                _pendingByOrder.GetOrAdd(w.hx(1895770042) + extId).Add(message);
         }
 
         protected void ClearDataForPortfolio(Portfolio portfolio)
@@ -930,7 +931,7 @@ namespace OBVENO.DataFeedsCore
                     LoggerHelper.LogInfo(this, w.hx(1895769165), order);
                     _newOrders?.Invoke(new[] { order });
                     
-                    var list = _pendingByOrder.TryGetAndRemove(string.Format(w.hx(1895770042), order.ExtId)) ?? _pendingByOrder.TryGetAndRemove(w.hx(1895770028) + order.Id);
+                    var list = _pendingByOrder.TryGetAndRemove(w.hx(1895770042) + order.ExtId) ?? _pendingByOrder.TryGetAndRemove(w.hx(1895770028) + order.Id);
 
                     if (list == null)
                         return;
@@ -1062,16 +1063,17 @@ namespace OBVENO.DataFeedsCore
         private void RaiseTrade(Trade trade)
         {
             // A tick without a direction is classified against the quote: at or above the ask
-            // counts as a buy, at or below the bid as a sell. Anything in between stays None.
-            if (trade.OrderDirection == TradeDirection.None)
+            // counts as a buy, at or below the bid as a sell. Anything in between, or a side with
+            // no quote yet, stays Between.
+            if (trade.OrderDirection == TradeDirection.Between)
             {
-                if (trade.Price >= trade.Security.BestAskPrice)
+                if (trade.Security.BestAskPrice != 0 && trade.Price >= trade.Security.BestAskPrice)
                     trade.OrderDirection = TradeDirection.Buy;
-                else if (trade.Price <= trade.Security.BestBidPrice)
+                else if (trade.Security.BestBidPrice != 0 && trade.Price <= trade.Security.BestBidPrice)
                     trade.OrderDirection = TradeDirection.Sell;
             }
 
-            _orderRegisterTimer.UpdateLastPrice(trade);
+            _orderRegisterTimer.StampTrade(trade);
             
             _newTrades?.Invoke(new[] { trade });
         }
@@ -1562,8 +1564,9 @@ namespace OBVENO.DataFeedsCore
             try
             {
                 // The replacement takes the quantity left on the cancelled order. For example, 10
-                // ordered and 4 filled gives 6 to refill.
+                // ordered and 4 filled gives 6 to refill, all of it still unfilled.
                 modifyOrder.QuantityToFill = order.Unfilled;
+                modifyOrder.Unfilled = order.Unfilled;
                 LoggerHelper.LogInfo(this, w.hx(1895768549), modifyOrder, orderId);
                 OnRegisterOrder(modifyOrder);
             }

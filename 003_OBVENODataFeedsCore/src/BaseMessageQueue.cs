@@ -13,7 +13,7 @@ namespace OBVENO.DataFeedsCore
 	/// </summary>
 	public abstract class BaseMessageQueue<TMessage, TItem> : BaseLoggerSource, IMessageQueue<TMessage>
 	{
-		private readonly BlockingCollection<TItem> _messages = new BlockingCollection<TItem>();
+		private readonly BlockingCollection<object> _messages = new BlockingCollection<object>();
 		private CancellationTokenSource _cancellationTokenSource;
 		private Thread _worker;
 		private DateTime _lastHeartbeat;
@@ -77,6 +77,17 @@ namespace OBVENO.DataFeedsCore
 			_messages.Add(CreateItem(connector, message));
 		}
 
+		public void Enqueue(IDataFeedConnector connector, Action action)
+		{
+			if (connector == null)
+				throw new ArgumentNullException(nameof(connector));
+
+			if (action == null)
+				throw new ArgumentNullException(nameof(action));
+
+			_messages.Add(action);
+		}
+
 		public void Start(IDataFeedConnector connector, Action<TMessage> handler)
 		{
 			if (connector == null)
@@ -95,7 +106,7 @@ namespace OBVENO.DataFeedsCore
 			// one after Stop.
 			_worker = new Thread(() =>
 			{
-				TItem item = default(TItem);
+				object item = null;
 				var token = _cancellationTokenSource.Token;
 
 				while (!token.IsCancellationRequested)
@@ -113,7 +124,7 @@ namespace OBVENO.DataFeedsCore
 
 							this.LogDebug("Redeemed {0}", item);
 
-							OnProcess(item);
+							Process(item);
 						}
 						else
 						{
@@ -122,7 +133,7 @@ namespace OBVENO.DataFeedsCore
 							{
 								this.LogDebug("Redeemed {0}", item);
 
-								OnProcess(item);
+								Process(item);
 							}
 
 							if ((DateTime.Now - _lastHeartbeat) >= HeartbeatTimeout)
@@ -185,6 +196,14 @@ namespace OBVENO.DataFeedsCore
 
 			// stop main loop
 			_cancellationTokenSource?.Cancel();
+		}
+
+		private void Process(object item)
+		{
+			if (item is Action action)
+				action();
+			else
+				OnProcess((TItem)item);
 		}
 
 		protected abstract TItem CreateItem(IDataFeedConnector connector, TMessage message);

@@ -54,6 +54,14 @@ namespace OBVENO.DataFeedsCore
         PHL,
         ARCX,
         NTRF,
-        IEX
+        IEX,
+        BXBT,
+        CSTX,
+        DMAH,
+        LACT,
+        LATS,
+        LAVA,
+        PRMT,
+        PULS
     }
 }

@@ -140,7 +140,7 @@ namespace OBVENO.DataFeedsCore
 		}
 
 		[LocalizedDisplayName(typeof(Resources), nameof(WorkingTimes))]
-		[Association(ThisKey = "Id", OtherKey = nameof(WorkingTime.SessionId))]
+		[Association(ThisKey = nameof(Code), OtherKey = nameof(WorkingTime.Exchange))]
 		[PropertyOrder(60)]
 		[LocalizedCategory(typeof(Resources), nameof(Resources.Common))]
 		[DataMember]
@@ -219,8 +219,9 @@ namespace OBVENO.DataFeedsCore
 			}
 
 			// Compares by reference, so two equal but distinct WorkingTime objects count as
-			// different sessions.
-			return prevWorkingTime != newWorkingTime;
+			// different sessions; the same entry counts again once its session starts anew (a week
+			// later).
+			return prevWorkingTime != newWorkingTime || this.GetWorkingDateTime(prevTime, isUtc).Item1 != this.GetWorkingDateTime(newTime, isUtc).Item1;
 		}
 
 		public bool IsNewWeek(DateTime prevTime, DateTime newTime, bool isUtc = true)

@@ -20,5 +20,9 @@ namespace OBVENO.DataFeedsCore
 		Order GetOrCreateOrder(long extId, Func<long, Order> create);
 
 		MyTrade GetOrCreateMyTrade(string id, Func<string, MyTrade> create);
+
+		Trade CreateTrade();
+
+		MarketDepth CreateMarketDepth();
 	}
 }

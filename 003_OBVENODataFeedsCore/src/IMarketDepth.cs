@@ -1,5 +1,7 @@
 namespace OBVENO.DataFeedsCore
 {
+	using System.ComponentModel;
+
 	using BRARIVIA.Attributes;
 
 	/// <summary>

@@ -16,6 +16,11 @@ namespace OBVENO.DataFeedsCore
 
 		void Enqueue(IDataFeedConnector connector, TMessage message);
 
+		/// <summary>
+		/// Runs the action on the queue's worker thread, in turn with the messages.
+		/// </summary>
+		void Enqueue(IDataFeedConnector connector, Action action);
+
 		void Start(IDataFeedConnector connector, Action<TMessage> handler);
 
 		void Stop(IDataFeedConnector connector);

@@ -5,7 +5,7 @@ namespace OBVENO.DataFeedsCore
 	/// <summary>
 	/// Запись в стакан.
 	/// </summary>
-	public class MarketDepth : IEntity
+	public class MarketDepth : IEntity, IMarketDepth
 	{
 		/// <summary>
 		/// Создать <see cref="MarketDepth"/>.
@@ -56,6 +56,10 @@ namespace OBVENO.DataFeedsCore
 		/// Инструмент.
 		/// </summary>
 		public Security Security { get; set; }
+
+		public bool IsAsk => Type == MarketDataType.Ask;
+
+		public bool IsBid => Type == MarketDataType.Bid;
 
 		/// <summary>
 		/// <see cref="object.ToString"/>.

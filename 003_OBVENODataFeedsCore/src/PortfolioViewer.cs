@@ -34,12 +34,11 @@ namespace OBVENO.DataFeedsCore
 		}
 
 		/// <summary>
-		/// The association key is spelled AccountID while the column here is AccountId; both names
-		/// have to match the mapped members as written.
+		/// ThisKey names this class's AccountId column, OtherKey the portfolio's AccountID.
 		/// </summary>
 		[Category("1. Common")]
 		[DisplayName("Account")]
-		[Association(ThisKey="AccountID", OtherKey="AccountId")]
+		[Association(ThisKey="AccountId", OtherKey="AccountID")]
 		[PropertyOrder(10)]
 		public Portfolio Portfolio
 		{

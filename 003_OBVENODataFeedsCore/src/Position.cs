@@ -32,6 +32,10 @@ namespace OBVENO.DataFeedsCore
 
 		private decimal commission;
 
+		private TPlusLimits? tPlusLimit;
+
+		private PositionAveragePriceValueTypes averagePriceValueType;
+
 		[PrimaryKey(1)]
 		[Column(CanBeNull=false)]
 		public string AccountID
@@ -254,6 +258,29 @@ namespace OBVENO.DataFeedsCore
 				}
 				this.commission = value;
 				this.OnPropertyChanged(StringLookup.gl(1746690463));
+			}
+		}
+
+		/// <summary>
+		/// The T+ limit this position is kept for; null for the plain position.
+		/// </summary>
+		public TPlusLimits? TPlusLimit
+		{
+			get => this.tPlusLimit;
+			set => this.tPlusLimit = value;
+		}
+
+		public PositionAveragePriceValueTypes AveragePriceValueType
+		{
+			get => this.averagePriceValueType;
+			set
+			{
+				if (this.averagePriceValueType == value)
+				{
+					return;
+				}
+				this.averagePriceValueType = value;
+				this.OnPropertyChanged(nameof(AveragePriceValueType));
 			}
 		}
 

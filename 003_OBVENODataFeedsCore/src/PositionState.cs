@@ -8,7 +8,7 @@ namespace OBVENO.DataFeedsCore
 	[Table(Name="PositionState")]
 	public class PositionState : IEntity
 	{
-		[Column]
+		[Column, PrimaryKey(2)]
 		public string SecurityId
 		{
 			get;
@@ -16,10 +16,9 @@ namespace OBVENO.DataFeedsCore
 		}
 
 		/// <summary>
-		/// Only PortfolioStateId is the key, so a snapshot can hold only one row per key unless the
-		/// schema says otherwise.
+		/// The key is PortfolioStateId with SecurityId, so a snapshot holds one row per security.
 		/// </summary>
-		[PrimaryKey]
+		[PrimaryKey(1)]
 		public long PortfolioStateId
 		{
 			get;

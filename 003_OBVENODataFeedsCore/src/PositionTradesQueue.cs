@@ -26,6 +26,10 @@ public sealed class PositionTradesQueue
 		}
 	}
 
+	public PositionTradesQueue(ILoggerSource logger, Position position) : this(logger, position.Portfolio, position.Security, position.OpenVolume)
+	{
+	}
+
 	public PositionTradesQueue(ILoggerSource logger, Portfolio portfolio, Security security, decimal openVolume)
 	{
 		if (logger == null)
@@ -136,7 +140,7 @@ public sealed class PositionTradesQueue
 	/// Returns the signed net volume and the average price of the open part. openVolume is not
 	/// included. VolumeInWork is reset first, because the averaging step consumes it.
 	/// </summary>
-	public ValueTuple<decimal, decimal> GetPosition()
+	public (decimal Volume, decimal Price) GetPosition()
 	{
 		decimal num = 0m;
 		foreach (PositionTradesQueue.TradesItem tradesItem in this._tradesList)

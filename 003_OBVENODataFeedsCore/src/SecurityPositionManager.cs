@@ -316,9 +316,10 @@ namespace OBVENO.DataFeedsCore
 			//В случае если за расчет объема отвечает серверная часть - не реагируем.
 			if (this.CalculateVolume)
 			{
-				// Counts as a change even when the queue volume equals the current volume.
+				// Counts as a change even when the queue volume equals the current volume. The
+				// position opened before the trades (OpenVolume) stays in the volume.
 				isChanged = true;
-				this.Volume = this.tradesQueue.Volume;
+				this.Volume = this.Position.OpenVolume + this.tradesQueue.Volume;
 			}
 
 			if (this.CalculateAveragePrice)

@@ -162,7 +162,6 @@ namespace OBVENO.DataFeedsCore
 
         [DisplayName("Exchanges")]
         [Category("2. Common")]
-        [Association(ThisKey = nameof(Id), OtherKey = nameof(Exchange.GroupId))]
         [PropertyOrder(30)]
         public List<Exchange> Exchanges
         {

@@ -32,6 +32,8 @@ namespace OBVENO.Indicators
 
 		PaintBars = 12,
 
-		CustomValue = 13
+		CustomValue = 13,
+
+		Object = 14
 	}
 }

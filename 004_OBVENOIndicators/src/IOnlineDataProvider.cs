@@ -9,7 +9,7 @@ namespace OBVENO.Indicators
     /// <summary>
     /// Live link between an indicator and the chart's instrument, ticks, depth and drawing.
     /// </summary>
-    public interface IOnlineDataProvider
+    public interface IOnlineDataProvider : IKnowFixedProfiles
     {
         string ChartType { get; }
         decimal TickSize { get; }
@@ -20,12 +20,17 @@ namespace OBVENO.Indicators
         /// <summary>
         /// Each tick and each order-book depth change arrive as MarketDataArg.
         /// </summary>
-        event Action<MarketDataArg> NewTick;
-        event Action<MarketDataArg> DepthChanged;
+        event Action<MarketDataArg> NewTrade;
+        event Action<MarketDataArg> MarketDepthChanged;
+        event Action<MarketDataArg> BestBidAskChanged;
         /// <summary>
         /// Occurs when the cumulative trade is formed
         /// </summary>
-        event Action<CumulativeTrade> CumulativeTrade;
+        event Action<CumulativeTrade> NewCumulativeTrade;
+        /// <summary>
+        /// Occurs when a cumulative trade that is still forming changes
+        /// </summary>
+        event Action<CumulativeTrade> UpdateCumulativeTrade;
         /// <summary>
         /// Occurs when data on the requested cumulative trades became available
         /// </summary>
@@ -35,7 +40,7 @@ namespace OBVENO.Indicators
         /// </summary>
         void Subscribe();
         void Unsubscribe();
-        void RedrawChart();
+        void RedrawChart(RedrawArg redrawArg);
         /// <summary>
         /// Requests the actual cumulative trades data
         /// </summary>
@@ -58,5 +63,6 @@ namespace OBVENO.Indicators
         /// </summary>
         decimal CumulativeDomAsks { get; }
         decimal CumulativeDomBids { get; }
+        IEnumerable<MarketDataArg> GetMarketDepthSnapshot();
     }
 }

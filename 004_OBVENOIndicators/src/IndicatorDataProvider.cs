@@ -4,13 +4,13 @@ using System.Windows.Media;
 
 namespace OBVENO.Indicators
 {
-	public class IndicatorDataProvider
+	public class IndicatorDataProvider : IIndicatorDataProvider
 	{
 		/// <summary>
 		/// Panel names offered to indicators; the chart panel is named "Chart".
 		/// </summary>
 		public const string NewPanel = "NewPanel";
-		public const string CandlesPanel = "Chart";
+		public const string CandlesPanelKey = "Chart";
 
 		public string Name { get; private set; }
 
@@ -34,6 +34,16 @@ namespace OBVENO.Indicators
 
 		public ObservableCollection<string> Panels { get; private set; }
 
+		public IChart ChartInfo { get; set; }
+
+		public IInstrumentInfo InstrumentInfo { get; set; }
+
+		public MarketDepthInfoProvider MarketDepthInfoProvider { get; private set; }
+
+		public ITradingManager TradingManager { get; set; }
+
+		public IPlatformSettings GlobalPlatformSettings { get; set; }
+
 		public IndicatorDataProvider(ICandleCreator candleCreator,
 			IndicatorManager indicatorManager, IOnlineDataProvider onlineDataProvider)
 		{
@@ -51,7 +61,13 @@ namespace OBVENO.Indicators
 				new CandlePartSeries(candleCreator, DataSeriesType.Volume)
 			};
 			Indicators = indicatorManager.Types;
-			Panels = new ObservableCollection<string> { NewPanel, CandlesPanel };
+			Panels = new ObservableCollection<string> { NewPanel, CandlesPanelKey };
+
+			if (onlineDataProvider != null)
+			{
+				InstrumentInfo = new InstrumentInfo(onlineDataProvider.Instrument, null, onlineDataProvider.TickSize, 0);
+				MarketDepthInfoProvider = new MarketDepthInfoProvider(onlineDataProvider);
+			}
 		}
 
 		/// <summary>
@@ -72,6 +88,12 @@ namespace OBVENO.Indicators
 		{
 			return OnlineDataProvider.IsNewMonth(prevTime, newTime, isUtc);
 		}
+
+		bool IIndicatorDataProvider.IsNewSession(DateTime prevTime, DateTime newTime) => IsNewSession(prevTime, newTime);
+
+		bool IIndicatorDataProvider.IsNewWeek(DateTime prevTime, DateTime newTime) => IsNewWeek(prevTime, newTime);
+
+		bool IIndicatorDataProvider.IsNewMonth(DateTime prevTime, DateTime newTime) => IsNewMonth(prevTime, newTime);
 
 		public void AddAlert(string soundFile, string instrument, string message, Color background, Color foreground)
 		{

@@ -121,7 +121,7 @@ namespace OBVENO.Indicators
 		/// <summary>
 		/// Load indicator from settings string
 		/// </summary>
-		public Indicator Load(string settings, IndicatorDataProvider dataProvider)
+		public Indicator Load(string settings, IIndicatorDataProvider dataProvider)
 		{
 			// Settings are an IndicatorInfo envelope whose fields hold further serialized strings,
 			// written by Save.
@@ -148,9 +148,11 @@ namespace OBVENO.Indicators
 			switch (main.SourceType)
 			{
 				case DataSeriesType.Candle:
-				case DataSeriesType.PriceBar:
-				case DataSeriesType.Tick:
-				case DataSeriesType.TickVol:
+				case DataSeriesType.Bars:
+				case DataSeriesType.Open:
+				case DataSeriesType.High:
+				case DataSeriesType.Low:
+				case DataSeriesType.Close:
 				case DataSeriesType.Line:
 				case DataSeriesType.Volume:
 					// Chart-sourced indicators attach to the first provider series of the saved

@@ -37,11 +37,11 @@ namespace OBVENO.Indicators
 
 		public override object this[int index]
 		{
-			get => _values.Get(index);
+			get => _values.SafeGetAt(index);
 			set
 			{
 				// Each write raises the change notification for that index.
-				_values.Set(index, value);
+				_values.SafeSetAt(index, value);
 				RaiseChanged(index);
 			}
 		}

@@ -413,7 +413,7 @@ internal sealed class BitmapRenderContext : RenderContext
                 "Drawing of Layouts is only allowed on buffered render sessions");
 
         // Use Command Buffer to render into pixel map
-        var renderOverlayMap = this.renderSurface.GetResources().ToBitmap(layout);
+        var renderOverlayMap = this.renderSurface.GetResources().GetCachedBitmap(layout);
 
         // We can only do layout check when drawing to the canvas
         if (this.renderOverlayBitmap != null)
@@ -426,9 +426,9 @@ internal sealed class BitmapRenderContext : RenderContext
                 var renderSize = renderOverlayMap.Size;
                 var canvasSize = canvasMap.Size;
 
-                // If the sizes differ, only the overlap of both sizes is copied, starting at point
-                // in both bitmaps.
-                if (renderOverlayMap.Size != canvasMap.Size)
+                // If the sizes differ or the layout is placed off the origin, only the overlap of
+                // both sizes is copied, from the layout's origin to point on the canvas.
+                if (renderOverlayMap.Size != canvasMap.Size || point != Point.Empty)
                 {
                     var renderRect = new Rectangle(point,
                         new Size(Math.Min(renderSize.Width, canvasSize.Width),
@@ -437,7 +437,7 @@ internal sealed class BitmapRenderContext : RenderContext
                         return 0;
 
                     this.GetWriteableImage()
-                        .CopyRegion(renderOverlayMap, renderRect, renderRect);
+                        .CopyRegion(renderOverlayMap, new Rectangle(Point.Empty, renderRect.Size), renderRect);
                 }
                 else
                 {
@@ -491,7 +491,7 @@ internal sealed class BitmapRenderContext : RenderContext
 
         // The new context draws into a bitmap made for the layout, using the surface's bitmap
         // factory.
-        var renderOverlayMap = this.renderSurface.GetResources().CreateBitmap(layout);
+        var renderOverlayMap = this.renderSurface.GetResources().GetOrCreateBitmap(layout);
 
         return renderSurface.GetBitmapFactory()(renderOverlayMap, renderSurface);
     }

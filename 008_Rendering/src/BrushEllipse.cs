@@ -15,21 +15,25 @@ internal sealed class BrushEllipse : ColoredCommand
         this.bounds = bounds;
     }
 
+    public BrushEllipse(BinaryReader reader) : base(reader)
+    {
+    }
+
     public override void Render(CommandBufferRenderContext bufferContext, RenderContext context)
     {
         context.FillEllipse(color, bounds);
     }
 
-    public override void Write(BinaryWriter writer)
+    public override void Serialize(BinaryWriter writer)
     {
-        // Keep this order in step with Read: base colour, then bounds.
-        base.Write(writer);
+        // Keep this order in step with Deserialize: base colour, then bounds.
+        base.Serialize(writer);
         WriteRectangle(writer, bounds);
     }
 
-    public override void Read(BinaryReader reader)
+    public override void Deserialize(BinaryReader reader)
     {
-        base.Read(reader);
+        base.Deserialize(reader);
         bounds = ReadRectangle(reader);
     }
 }

@@ -10,6 +10,10 @@ internal abstract class ColoredCommand : RenderItem
 		this.color = color;
 	}
 
+	protected ColoredCommand(BinaryReader reader) : base(reader)
+	{
+	}
+
 	/// <summary>
 	/// Derived commands call this first, so the color always leads their stream data.
 	/// </summary>

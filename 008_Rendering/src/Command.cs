@@ -9,19 +9,27 @@ using System.IO;
 /// </summary>
 internal sealed class ClearCommand : ColoredCommand
 {
+    public ClearCommand(Color color) : base(color)
+    {
+    }
+
+    public ClearCommand(BinaryReader reader) : base(reader)
+    {
+    }
+
     public override void Render(CommandBufferRenderContext commandBufferRenderContext, RenderContext wrappedContext)
     {
         wrappedContext.Clear(color);
     }
 
-    public override void OnSave(BinaryWriter bw)
+    public override void Serialize(BinaryWriter bw)
     {
-        base.OnSave(bw);
+        base.Serialize(bw);
     }
 
-    public override void OnLoad(BinaryReader br)
+    public override void Deserialize(BinaryReader br)
     {
-        base.OnLoad(br);
+        base.Deserialize(br);
     }
 }
 
@@ -41,27 +49,31 @@ internal sealed class FillRectangleCommand : ColoredCommand
         this.antiAlias = antiAlias;
     }
 
+    public FillRectangleCommand(BinaryReader reader) : base(reader)
+    {
+    }
+
     public override void Render(CommandBufferRenderContext commandBufferRenderContext, RenderContext wrappedContext)
     {
         wrappedContext.FillRectangle(color, brushColor, rect, antiAlias);
     }
 
     /// <summary>
-    /// Field order here must match OnLoad exactly: base color, brush color, rectangle, anti-alias
+    /// Field order here must match Deserialize exactly: base color, brush color, rectangle, anti-alias
     /// flag.
     /// </summary>
-    public override void OnSave(BinaryWriter bw)
+    public override void Serialize(BinaryWriter bw)
     {
-        base.OnSave(bw);
+        base.Serialize(bw);
 
         RenderItem.WriteColor(bw, brushColor);
         RenderItem.WriteRectangle(bw, rect);
         bw.Write(antiAlias);
     }
 
-    public override void OnLoad(BinaryReader br)
+    public override void Deserialize(BinaryReader br)
     {
-        base.OnLoad(br);
+        base.Deserialize(br);
 
         brushColor = RenderItem.ReadColor(br);
         rect = RenderItem.ReadRectangle(br);
@@ -81,21 +93,25 @@ internal sealed class FillPolygonCommand : ColoredCommand
         this.points = points?.Clone() as Point[];
     }
 
+    public FillPolygonCommand(BinaryReader reader) : base(reader)
+    {
+    }
+
     public override void Render(CommandBufferRenderContext commandBufferRenderContext, RenderContext wrappedContext)
     {
         wrappedContext.FillPolygon(color, points);
     }
 
-    public override void OnSave(BinaryWriter bw)
+    public override void Serialize(BinaryWriter bw)
     {
-        base.OnSave(bw);
+        base.Serialize(bw);
 
         RenderItem.WritePoints(bw, points);
     }
 
-    public override void OnLoad(BinaryReader br)
+    public override void Deserialize(BinaryReader br)
     {
-        base.OnLoad(br);
+        base.Deserialize(br);
 
         points = RenderItem.ReadPoints(br);
     }
@@ -112,28 +128,32 @@ internal sealed class DrawLinesCommand : PenCommand
         this.points = points?.Clone() as Point[];
     }
 
+    public DrawLinesCommand(BinaryReader reader) : base(reader)
+    {
+    }
+
     public override void Render(CommandBufferRenderContext commandBufferRenderContext, RenderContext wrappedContext)
     {
         wrappedContext.DrawLines(pen, points);
     }
 
-    public override void OnSave(BinaryWriter bw)
+    public override void Serialize(BinaryWriter bw)
     {
-        base.OnSave(bw);
+        base.Serialize(bw);
 
         RenderItem.WritePoints(bw, points);
     }
 
-    public override void OnLoad(BinaryReader br)
+    public override void Deserialize(BinaryReader br)
     {
-        base.OnLoad(br);
+        base.Deserialize(br);
 
         points = RenderItem.ReadPoints(br);
     }
 }
 
 /// <summary>
-/// The image itself is not serialized; after OnLoad only the destination rectangle is restored and
+/// The image itself is not serialized; after Deserialize only the destination rectangle is restored and
 /// the image field keeps whatever it held before.
 /// </summary>
 internal sealed class DrawImageCommand : RenderItem
@@ -148,17 +168,21 @@ internal sealed class DrawImageCommand : RenderItem
         this.destRect = destRect;
     }
 
+    public DrawImageCommand(BinaryReader reader) : base(reader)
+    {
+    }
+
     public override void Render(CommandBufferRenderContext commandBufferRenderContext, RenderContext wrappedContext)
     {
         wrappedContext.DrawStaticImage(image, destRect);
     }
 
-    public override void OnSave(BinaryWriter bw)
+    public override void Serialize(BinaryWriter bw)
     {
         RenderItem.WriteRectangle(bw, destRect);
     }
 
-    public override void OnLoad(BinaryReader br)
+    public override void Deserialize(BinaryReader br)
     {
         destRect = RenderItem.ReadRectangle(br);
     }
@@ -176,11 +200,15 @@ internal abstract class TextCommand : RenderItem
         this.color = color;
     }
 
+    protected TextCommand(BinaryReader reader) : base(reader)
+    {
+    }
+
     /// <summary>
-    /// Layout is family string, style as one byte, size as single, then color; OnLoad reads in the
+    /// Layout is family string, style as one byte, size as single, then color; Deserialize reads in the
     /// same order.
     /// </summary>
-    public override void OnSave(BinaryWriter bw)
+    public override void Serialize(BinaryWriter bw)
     {
         bw.Write(this.font.FontFamily);
         bw.Write((byte)this.font.Style);
@@ -188,7 +216,7 @@ internal abstract class TextCommand : RenderItem
         RenderItem.WriteColor(bw, color);
     }
 
-    public override void OnLoad(BinaryReader br)
+    public override void Deserialize(BinaryReader br)
     {
         var fontFamily = br.ReadString();
         var fontStyle = (System.Drawing.FontStyle)br.ReadByte();
@@ -248,25 +276,29 @@ internal sealed class DrawFillRectangleCommand : PenCommand
         this.rect = rect;
     }
 
+    public DrawFillRectangleCommand(BinaryReader reader) : base(reader)
+    {
+    }
+
     public override void Render(CommandBufferRenderContext commandBufferRenderContext, RenderContext wrappedContext)
     {
         wrappedContext.DrawFillRectangle(pen, ForeColor, rect);
     }
 
     /// <summary>
-    /// The pen goes first via the base, then the fill color and rectangle; OnLoad mirrors this.
+    /// The pen goes first via the base, then the fill color and rectangle; Deserialize mirrors this.
     /// </summary>
-    public override void OnSave(BinaryWriter bw)
+    public override void Serialize(BinaryWriter bw)
     {
-        base.OnSave(bw);
+        base.Serialize(bw);
 
         RenderItem.WriteColor(bw, ForeColor);
         RenderItem.WriteRectangle(bw, rect);
     }
 
-    public override void OnLoad(BinaryReader br)
+    public override void Deserialize(BinaryReader br)
     {
-        base.OnLoad(br);
+        base.Deserialize(br);
 
         ForeColor = RenderItem.ReadColor(br);
         rect = RenderItem.ReadRectangle(br);
@@ -286,9 +318,13 @@ internal abstract class PenCommand : RenderItem
         this.pen = pen?.Clone();
     }
 
-    public override void OnSave(BinaryWriter bw)
+    protected PenCommand(BinaryReader reader) : base(reader)
     {
-        // With no pen nothing is written, yet OnLoad always reads a full pen, so a null pen cannot
+    }
+
+    public override void Serialize(BinaryWriter bw)
+    {
+        // With no pen nothing is written, yet Deserialize always reads a full pen, so a null pen cannot
         // round-trip.
         if (pen == null)
             return;
@@ -339,7 +375,7 @@ internal abstract class PenCommand : RenderItem
         }
     }
 
-    public override void OnLoad(BinaryReader br)
+    public override void Deserialize(BinaryReader br)
     {
         // Color is read before width because C# evaluates arguments left to right, matching the
         // write order.

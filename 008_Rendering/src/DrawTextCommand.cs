@@ -18,6 +18,10 @@ internal sealed class DrawTextCommand : TextCommand
         // what this command draws; a null format stays null.
         this.format=format?.Clone();
     }
+    public DrawTextCommand(BinaryReader reader) : base(reader)
+    {
+    }
+
     public override void Render(CommandBufferRenderContext buffer, RenderContext context)
     {
         context.DrawString(this.text, this.font, this.color, this.bounds, this.format);
@@ -27,16 +31,16 @@ internal sealed class DrawTextCommand : TextCommand
     /// Writes the base fields first, then text, bounds and format; the read method below must
     /// consume them in exactly this order or every later field is misread.
     /// </summary>
-    public override void __n3695c16b5d1f973dab14fadf(BinaryWriter writer)
+    public override void Serialize(BinaryWriter writer)
     {
-        base.__n3695c16b5d1f973dab14fadf(writer);
+        base.Serialize(writer);
         writer.Write(this.text);
         RenderItem.WriteRectangle(writer, this.bounds);
         TextCommand.WriteStringFormat(writer, format);
     }
-    public override void __nafe5b23683e3942189f722c4(BinaryReader reader)
+    public override void Deserialize(BinaryReader reader)
     {
-        base.__nafe5b23683e3942189f722c4(reader);
+        base.Deserialize(reader);
         this.text=reader.ReadString();
         this.bounds=RenderItem.ReadRectangle(reader);
         this.format=TextCommand.ReadStringFormat(reader);

@@ -15,6 +15,10 @@ internal sealed class HistogramFill : ColoredCommand
 		_points = points?.Clone() as Point[];
 	}
 
+	public HistogramFill(BinaryReader reader) : base(reader)
+	{
+	}
+
 	public override void Render(CommandBufferRenderContext owner, RenderContext context)
 	{
 		context.FillHistogram(color, _points);

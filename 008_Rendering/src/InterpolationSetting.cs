@@ -14,18 +14,22 @@ internal sealed class InterpolationSetting : RenderItem
         this.mode = mode;
     }
 
+    public InterpolationSetting(BinaryReader reader) : base(reader)
+    {
+    }
+
     public override void Render(CommandBufferRenderContext bufferContext, RenderContext context)
     {
         context.SetInterpolationMode(mode);
     }
 
-    public override void Write(BinaryWriter writer)
+    public override void Serialize(BinaryWriter writer)
     {
         // Stored as one byte, so only mode values from 0 to 255 survive a round trip.
         writer.Write((byte)mode);
     }
 
-    public override void Read(BinaryReader reader)
+    public override void Deserialize(BinaryReader reader)
     {
         mode = (RenderInterpolationModes)reader.ReadByte();
     }

@@ -8,12 +8,17 @@ using BRARIVIA.Rendering.Context.CommandBuffer;
 internal sealed class LayoutCommand : RenderItem
 {
 	private DrawingLayout _drawingLayout;
+	private int _layoutId;
 	private Point _location;
 
 	public LayoutCommand(DrawingLayout drawingLayout, Point location)
 	{
 		_drawingLayout = drawingLayout;
 		_location = location;
+	}
+
+	public LayoutCommand(BinaryReader reader) : base(reader)
+	{
 	}
 
 	public override void Render(CommandBufferRenderContext owner, RenderContext context)
@@ -30,10 +35,18 @@ internal sealed class LayoutCommand : RenderItem
 
 	public override void Deserialize(BinaryReader reader)
 	{
-		// The stored ID is read and discarded so the location that follows is read from the right
-		// position.
-		reader.ReadInt32();
+		// The stored ID is kept so the loading context can join this command to the layout it
+		// reads back (see Attach).
+		_layoutId = reader.ReadInt32();
 
 		_location = ReadPoint(reader);
+	}
+
+	internal void Attach(int layoutId, DrawingLayout drawingLayout)
+	{
+		if (_layoutId == layoutId)
+		{
+			_drawingLayout = drawingLayout;
+		}
 	}
 }

@@ -19,6 +19,10 @@ internal sealed class LineCommand : PenCommand
 		_y2 = y2;
 	}
 
+	public LineCommand(BinaryReader reader) : base(reader)
+	{
+	}
+
 	public override void Render(CommandBufferRenderContext context, RenderContext obj)
 	{
 		obj.DrawLine(pen, _x1, _y1, _x2, _y2);

@@ -16,21 +16,25 @@ internal sealed class PenEllipse : PenCommand
         this.bounds = bounds;
     }
 
+    public PenEllipse(BinaryReader reader) : base(reader)
+    {
+    }
+
     public override void Render(CommandBufferRenderContext bufferContext, RenderContext context)
     {
         context.DrawEllipse(pen, bounds);
     }
 
-    public override void Write(BinaryWriter writer)
+    public override void Serialize(BinaryWriter writer)
     {
-        // Base fields must be written first because Read restores them first.
-        base.Write(writer);
+        // Base fields must be written first because Deserialize restores them first.
+        base.Serialize(writer);
         WriteRectangle(writer, bounds);
     }
 
-    public override void Read(BinaryReader reader)
+    public override void Deserialize(BinaryReader reader)
     {
-        base.Read(reader);
+        base.Deserialize(reader);
         bounds = ReadRectangle(reader);
     }
 }

@@ -20,26 +20,30 @@ internal sealed class PolygonFill : ColoredCommand
         this.option = option;
     }
 
+    public PolygonFill(BinaryReader reader) : base(reader)
+    {
+    }
+
     public override void Render(CommandBufferRenderContext bufferContext, RenderContext context)
     {
         context.FillPolygon(color, secondaryColor, points, option);
     }
 
     /// <summary>
-    /// Stream order is base colour, secondary colour, point count and points, then the flag; Read
-    /// mirrors it.
+    /// Stream order is base colour, secondary colour, point count and points, then the flag;
+    /// Deserialize mirrors it.
     /// </summary>
-    public override void Write(BinaryWriter writer)
+    public override void Serialize(BinaryWriter writer)
     {
-        base.Write(writer);
+        base.Serialize(writer);
         WriteColor(writer, secondaryColor);
         WritePoints(writer, points);
         writer.Write(option);
     }
 
-    public override void Read(BinaryReader reader)
+    public override void Deserialize(BinaryReader reader)
     {
-        base.Read(reader);
+        base.Deserialize(reader);
         secondaryColor = ReadColor(reader);
         // Points written from a null or empty array come back as null.
         points = ReadPoints(reader);

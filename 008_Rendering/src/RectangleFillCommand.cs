@@ -13,6 +13,10 @@ internal sealed class RectangleFillCommand : ColoredCommand
 		_rt = rt;
 	}
 
+	public RectangleFillCommand(BinaryReader reader) : base(reader)
+	{
+	}
+
 	public override void Render(CommandBufferRenderContext owner, RenderContext context)
 	{
 		context.FillRectangle(color, _rt);

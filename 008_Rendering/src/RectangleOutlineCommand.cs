@@ -14,6 +14,10 @@ internal sealed class RectangleOutlineCommand : PenCommand
 		_rt = rt;
 	}
 
+	public RectangleOutlineCommand(BinaryReader reader) : base(reader)
+	{
+	}
+
 	public override void Render(CommandBufferRenderContext context, RenderContext obj)
 	{
 		obj.DrawRectangle(pen, _rt);

@@ -9,6 +9,14 @@ using BRARIVIA.Rendering.Tools;
 /// </summary>
 internal sealed class ResetClipCommand : RenderItem
 {
+    public ResetClipCommand()
+    {
+    }
+
+    public ResetClipCommand(BinaryReader reader) : base(reader)
+    {
+    }
+
     /// <inheritdoc />
     public override void Render(CommandBufferRenderContext commandBufferRenderContext, RenderContext context)
     {
@@ -20,12 +28,12 @@ internal sealed class ResetClipCommand : RenderItem
     /// No state, so nothing is written or read; the stream order of other commands depends on this
     /// staying empty.
     /// </summary>
-    public override void WriteToStream(BinaryWriter bw)
+    public override void Serialize(BinaryWriter bw)
     {
         
     }
     
-    public override void ReadFromStream(BinaryReader br)
+    public override void Deserialize(BinaryReader br)
     {
         
     }
@@ -44,19 +52,23 @@ internal sealed class SetClipCommand : RenderItem
         this.clipRectangle = clip;
     }
     
+    public SetClipCommand(BinaryReader reader) : base(reader)
+    {
+    }
+
     /// <inheritdoc />
     public override void Render(CommandBufferRenderContext commandBufferRenderContext, RenderContext context)
     {
         context.SetClip(this.clipRectangle);
     }
     
-    public override void WriteToStream(BinaryWriter bw)
+    public override void Serialize(BinaryWriter bw)
     {
         // The rectangle is the whole payload; the read side must take it back in the same format.
         WriteRectangle(bw, clipRectangle);
     }
     
-    public override void ReadFromStream(BinaryReader br)
+    public override void Deserialize(BinaryReader br)
     {
         clipRectangle = ReadRectangle(br);
     }
@@ -78,24 +90,28 @@ internal sealed class PolygonCommand : PenCommand
         this.renderPoints = points.Clone() as System.Drawing.Point[];
     }
 
+    public PolygonCommand(BinaryReader reader) : base(reader)
+    {
+    }
+
     /// <inheritdoc />
     public override void Render(CommandBufferRenderContext commandBufferRenderContext, RenderContext context)
     {
         context.DrawPolygon(this.pen, this.renderPoints);
     }
     
-    public override void WriteToStream(BinaryWriter writer)
+    public override void Serialize(BinaryWriter writer)
     {
-        // The pen data is written by the base class first, and ReadFromStream reads it back in the
+        // The pen data is written by the base class first, and Deserialize reads it back in the
         // same order.
-        base.WriteToStream(writer);
+        base.Serialize(writer);
 
         WritePoints(writer, this.renderPoints);
     }
     
-    public override void ReadFromStream(BinaryReader reader)
+    public override void Deserialize(BinaryReader reader)
     {
-        base.ReadFromStream(reader);
+        base.Deserialize(reader);
 
         this.renderPoints = ReadPoints(reader);
     }
@@ -120,14 +136,18 @@ internal sealed class DrawFormattedStringCommand : TextCommand
         this.stringFormat = format?.Clone();
     }
 
+    public DrawFormattedStringCommand(BinaryReader reader) : base(reader)
+    {
+    }
+
     public override void Render(CommandBufferRenderContext commandBufferRenderContext, RenderContext context)
     {
         context.DrawString(this.text, this.font, this.color, this.x, this.y, this.stringFormat);
     }
 
-    public override void WriteToStream(BinaryWriter bw)
+    public override void Serialize(BinaryWriter bw)
     {
-        base.WriteToStream(bw);
+        base.Serialize(bw);
         
         // BinaryWriter.Write(string) throws on null text, so commands saved to a stream need
         // non-null text.
@@ -139,9 +159,9 @@ internal sealed class DrawFormattedStringCommand : TextCommand
         WriteStringFormat(bw, this.stringFormat);
     }
 
-    public override void ReadFromStream(BinaryReader br)
+    public override void Deserialize(BinaryReader br)
     {
-        base.ReadFromStream(br);
+        base.Deserialize(br);
         
         this.text = br.ReadString();
         this.x = br.ReadInt32();
@@ -166,25 +186,29 @@ internal sealed class DrawStringCommand : TextCommand
         this.y = y;
     }
     
+    public DrawStringCommand(BinaryReader reader) : base(reader)
+    {
+    }
+
     public override void Render(CommandBufferRenderContext commandBufferRenderContext, RenderContext context)
     {
         context.DrawString(this.text, this.font, this.color, this.x, this.y);
     }
     
-    public override void WriteToStream(BinaryWriter bw)
+    public override void Serialize(BinaryWriter bw)
     {
-        base.WriteToStream(bw);
+        base.Serialize(bw);
         
         bw.Write(this.text);
         bw.Write(this.x);
         bw.Write(this.y);
     }
     
-    public override void ReadFromStream(BinaryReader br)
+    public override void Deserialize(BinaryReader br)
     {
-        base.ReadFromStream(br);
+        base.Deserialize(br);
         
-        // Field order must match WriteToStream: text, x, y after the base font and colour.
+        // Field order must match Serialize: text, x, y after the base font and colour.
         this.text = br.ReadString();
         this.x = br.ReadInt32();
         this.y = br.ReadInt32();

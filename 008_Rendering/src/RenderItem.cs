@@ -9,15 +9,28 @@ using BRARIVIA.Rendering.Context.CommandBuffer;
 /// </summary>
 internal abstract class RenderItem
 {
-    public abstract void Render(CommandBufferRenderContext bufferContext, RenderContext context);
-
-    public abstract void Write(BinaryWriter writer);
+    protected RenderItem()
+    {
+    }
 
     /// <summary>
-    /// Read must consume fields in exactly the order Write produced them, since the stream carries
-    /// no field tags or lengths.
+    /// Loading constructor: CommandBufferRenderContext.Deserialize builds each command from the
+    /// stream through its (BinaryReader) constructor.
     /// </summary>
-    public abstract void Read(BinaryReader reader);
+    protected RenderItem(BinaryReader reader)
+    {
+        Deserialize(reader);
+    }
+
+    public abstract void Render(CommandBufferRenderContext bufferContext, RenderContext context);
+
+    public abstract void Serialize(BinaryWriter writer);
+
+    /// <summary>
+    /// Deserialize must consume fields in exactly the order Serialize produced them, since the
+    /// stream carries no field tags or lengths.
+    /// </summary>
+    public abstract void Deserialize(BinaryReader reader);
 
     protected static void WritePoint(BinaryWriter writer, Point point)
     {

@@ -127,6 +127,29 @@ internal sealed class RenderSurface : IRenderSurface
         return renderContext;
     }
 
+    /// <summary>
+    /// Ends the frame that BeginRender started: finishes the context, copies the bitmap into the
+    /// WPF bitmap and releases the lock BeginRender took. A null context (BeginRender failed) only
+    /// releases the lock.
+    /// </summary>
+    public int EndRender(RenderContext renderContext)
+    {
+        try
+        {
+            if (renderContext != null)
+            {
+                renderContext.EndRender();
+                LockSource();
+            }
+        }
+        finally
+        {
+            this.renderContext = null;
+            Monitor.Exit(syncLock);
+        }
+        return 0;
+    }
+
     public void WpfOnRender(System.Windows.Controls.Image image, System.Windows.Size tSize)
     {
         // If bitmap is not created or changed.

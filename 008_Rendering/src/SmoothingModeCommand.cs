@@ -12,6 +12,10 @@ internal sealed class SmoothingModeCommand : RenderItem
 		_mode = mode;
 	}
 
+	public SmoothingModeCommand(BinaryReader reader) : base(reader)
+	{
+	}
+
 	public override void Render(CommandBufferRenderContext owner, RenderContext context)
 	{
 		context.SetSmoothingMode(_mode);

@@ -16,6 +16,10 @@ internal sealed class TextCommand2 : TextCommand
 		_rt = rt;
 	}
 
+	public TextCommand2(BinaryReader reader) : base(reader)
+	{
+	}
+
 	public override void Render(CommandBufferRenderContext owner, RenderContext context)
 	{
 		context.DrawString(_caption, font, color, _rt);

@@ -13,6 +13,10 @@ internal sealed class TranslateCommand : RenderItem
 		_offsetY = offsetY;
 	}
 
+	public TranslateCommand(BinaryReader reader) : base(reader)
+	{
+	}
+
 	/// <summary>
 	/// The offset applies to every later command on the same context until changed.
 	/// </summary>

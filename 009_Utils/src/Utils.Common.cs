@@ -2,7 +2,7 @@
 /// Pool of reusable items that grows one segment of segmentSize items at a time, up to maxSegments
 /// segments.
 /// </summary>
-internal abstract class SegmentedObjectPool<T0> : ch<T0> {
+internal abstract class SegmentedObjectPool<T0> : Utils.Common.Collections.IObjectPool<T0> {
   private readonly System.Collections.Concurrent.ConcurrentStack<T0> items;
   private readonly SegmentedObjectPool<T0>.IPoolSegment[] segments;
   private readonly int segmentSize;
@@ -20,7 +20,7 @@ internal abstract class SegmentedObjectPool<T0> : ch<T0> {
     segments = new SegmentedObjectPool<T0>.IPoolSegment[d];
   }
 
-  public T0 __nf6bdfaef89a4f2e54aa416da() {
+  public T0 Take() {
     T0 tmp;
     if (this.items.TryPop(out tmp))
       return tmp;
@@ -43,7 +43,7 @@ internal abstract class SegmentedObjectPool<T0> : ch<T0> {
     return default (T0);
   }
 
-  public void __nfb6b0c68a1f5f37201d601e3(T0 c) {
+  public void Return(T0 c) {
     // Nulls are refused so that a null popped from the stack never looks like a pooled item.
     if ((object) c == null)
       throw new System.ArgumentNullException(r.km(-1190852166));

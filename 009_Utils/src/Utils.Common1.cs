@@ -1,4 +1,4 @@
-internal sealed class SocketDataQueuePool : SegmentedObjectPool<Utils.Common.Network.Sessions.Sockets.ISocketDataQueue>, bw, ch<Utils.Common.Network.Sessions.Sockets.ISocketDataQueue> {
+internal sealed class SocketDataQueuePool : SegmentedObjectPool<Utils.Common.Network.Sessions.Sockets.ISocketDataQueue>, bw, Utils.Common.Collections.IObjectPool<Utils.Common.Network.Sessions.Sockets.ISocketDataQueue> {
   private readonly int queueCapacity;
 
   /// <summary>

@@ -123,6 +123,10 @@ namespace OBVENO.View.Commissions
 			if (newValue == null)
 				return;
 
+			// Another source replaces the copies of the previous one.
+			if (oldValue != null)
+				Items.Clear();
+
 			// Each source entry is cloned, so edits change only the copies until PersistChanges. A
 			// null new list leaves Items unchanged.
 			foreach (var item in newValue)

@@ -87,7 +87,7 @@ namespace OBVENO.View.Themes
 
 		private static void ApplyTheme(FrameworkElement element, Uri uri)
 		{
-			if (element == null)
+			if (element == null || uri == null)
 			{
 				return;
 			}

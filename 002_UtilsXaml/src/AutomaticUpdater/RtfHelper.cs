@@ -39,14 +39,14 @@ public static class RtfHelper
             rtb.Document.Blocks.Clear();
     }
 
-    public static void SetText(DependencyObject element, bool value)
+    public static void SetText(DependencyObject element, string value)
     {
         element.SetValue(TextProperty, value);
     }
 
-    public static bool GetText(DependencyObject element)
+    public static string GetText(DependencyObject element)
     {
-        return (bool)element.GetValue(TextProperty);
+        return (string)element.GetValue(TextProperty);
     }
 
     /// <summary>

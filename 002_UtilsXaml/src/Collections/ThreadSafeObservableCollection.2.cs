@@ -9,35 +9,31 @@ using Utils.Common.Logging;
 
 namespace Utils.Xaml.Collections
 {
-    public class ThreadSafeObservableCollection<T> : ObservableCollection<T>
+    public partial class ThreadSafeObservableCollection<T>
     {
         private bool _suspendChanges;
         private readonly object _sync = new object();
 
-        public ThreadSafeObservableCollection()
+        public ThreadSafeObservableCollection(List<T> list) : this((IEnumerable<T>)list)
         {
         }
 
-        public ThreadSafeObservableCollection(List<T> list) : base(list)
+        public ThreadSafeObservableCollection(IEnumerable<T> collection) : this()
         {
+            _source.AddRange(collection);
+            _items.AddRange(_source);
         }
-
-        public ThreadSafeObservableCollection(IEnumerable<T> collection) : base(collection)
-        {
-        }
-
-        public override event NotifyCollectionChangedEventHandler CollectionChanged;
 
         public void Add(IEnumerable<T> items)
         {
             lock (_sync)
             {
-                // Per-item change events are dropped while this is set; listeners get one Reset at
-                // the end instead. Count and indexer property notices still fire per item.
+                // Each item is queued by Add and replayed with its own events at the next flush;
+                // listeners also get one Reset now.
                 _suspendChanges = true;
                 foreach (var item in items)
                 {
-                    InsertItem(Count, item);
+                    Add(item);
                 }
                 // This must be cleared before raising Reset, or OnCollectionChanged would drop the
                 // Reset too.
@@ -55,7 +51,7 @@ namespace Utils.Xaml.Collections
                 {
                     // Items that are not present are skipped, and only the first equal occurrence
                     // of each is removed.
-                    base.Remove(item);
+                    Remove(item);
                 }
                 _suspendChanges = false;
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
@@ -89,9 +85,8 @@ namespace Utils.Xaml.Collections
             }
         }
 
-        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        private void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            using (BlockReentrancy())
             {
                 // While suspended, events are discarded, not queued.
                 if (_suspendChanges) return;

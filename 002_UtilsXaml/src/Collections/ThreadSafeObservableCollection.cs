@@ -14,7 +14,7 @@ namespace Utils.Xaml.Collections;
 /// dispatcher by replaying queued actions in order every 300 ms. Change events are raised only for
 /// _items, so bound controls see indices that match what they read.
 /// </summary>
-public class ThreadSafeObservableCollection<T> : IList<T>, IList, INotifyCollectionChanged, INotifyPropertyChanged
+public partial class ThreadSafeObservableCollection<T> : IList<T>, IList, INotifyCollectionChanged, INotifyPropertyChanged
 {
     #region Constructors
 
@@ -366,11 +366,6 @@ public class ThreadSafeObservableCollection<T> : IList<T>, IList, INotifyCollect
     #endregion
 
     #region Private Event Methods
-
-    private void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
-    {
-        CollectionChanged?.Invoke(this, e);
-    }
 
 
     private void RaiseAdd(T item)

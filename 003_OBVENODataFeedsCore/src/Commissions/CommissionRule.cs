@@ -3,6 +3,8 @@ namespace OBVENO.DataFeedsCore.Commissions
 	using System.ComponentModel;
 	using System.Runtime.Serialization;
 
+	using Utils.Common;
+
 	using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 
 	/// <summary>
@@ -21,7 +23,7 @@ namespace OBVENO.DataFeedsCore.Commissions
 		{
 			// The default name comes from the type's display name and is a data member, so it can
 			// be overwritten on deserialization.
-			Name = this.GetDisplayName();
+			Name = GetType().GetDisplayName();
 		}
 
 		[Browsable(false)]

@@ -106,8 +106,7 @@ namespace OBVENO.DataFeedsCore.Commissions
 			var sb = new StringBuilder();
 			foreach (var rule in _rules.Where(c => c.NeedSave))
 			{
-				// Each line is "name|state"; a name or state containing '|' will not read back
-				// correctly.
+				// Each line is "name|state"; a name containing '|' will not read back correctly.
 				sb.AppendLine("{0}|{1}", rule.Name, rule.Save());
 			}
 
@@ -124,7 +123,8 @@ namespace OBVENO.DataFeedsCore.Commissions
 			var rows = Portfolio.CommissionState.Split(new []{Environment.NewLine},StringSplitOptions.RemoveEmptyEntries);
 			foreach (var row in rows)
 			{
-				var ss = row.Split(new []{'|'}, StringSplitOptions.RemoveEmptyEntries);
+				// Split at the first '|' only, so an empty state ("name|") reads back as "".
+				var ss = row.Split(new []{'|'}, 2);
 				// A duplicate name throws, and a line with no '|' part also throws.
 				result.Add(ss[0], ss[1]);
 			}

@@ -6,20 +6,15 @@ namespace OBVENO.DataFeedsCore.Database
     using System.Linq;
     using System.Runtime.CompilerServices;
 
-    using OBVENO.DataFeedsCore.PortfolioDataProvider;
-    using OBVENO.DataFeedsCore.Services;
-
+    using LinqToDB;
     using LinqToDB.Data;
 
     using Newtonsoft.Json;
-
-    using BRARIVIA.Attributes;
 
     using Utils.Common;
     using Utils.Common.Collections.Synchronized;
     using Utils.Common.Logging;
 
-    using LogLevel = OBVENO.DataFeedsCore.Services.LogLevel;
     using Task = System.Threading.Tasks.Task;
 
     public abstract partial class Cache<TConnection> : BaseLoggerSource, ICache, IEntityFactory
@@ -107,19 +102,21 @@ namespace OBVENO.DataFeedsCore.Database
                     db.Insert(new Exchange { Code = s, Name = s, ExchangeCode = s , Country="United states", TimeZone = "America/New_York"});
                 }
 
-                db.Insert(new UserRole { Name = Constants.Admin });
-                db.Insert(new UserRole { Name = Constants.UserMng });
-                db.Insert(new UserRole { Name = Constants.Users });
-                db.Insert(new UserRole {Name = Constants.DataWriterOnlyNasdaqMini});
-                db.Insert(new UserRole {Name = Constants.DataWriterAll});
+                // Roles, right and groups as in Cache.2.2.cs: ids 1 are the first role, group and
+                // trading options inserted here.
+                db.Insert(new UserRole { Name = "Administrator" });
+                db.Insert(new UserRole { Name = "Observer" });
+                db.Insert(new UserRole { Name = "Trader" });
+                db.Insert(new UserRole { Name = "Manager" });
+                db.Insert(new UserRole { Name = "Client" });
 
-                db.Insert(new UserRoleRight { UserRoleId = (long)UserRoleType.Admin, Action = EntityAction.ServerSettings });
+                db.Insert(new UserRoleRight { UserRoleId = 1, Action = EntityAction.ServerSettings });
 
                 db.Insert(new TradingOptions());
-                db.Insert(new UserGroup { ParentId = null, Code = Constants.All, Name = Constants.All });
+                db.Insert(new UserGroup { ParentId = null, Code = "Demo", Name = "Demo" });
                 // The default group hangs under the root group and starts portfolio numbering at
                 // 573.
-                db.Insert(new UserGroup { ParentId = UserGroup.RootId, TradingOptionsId = TradingOptions.SimulationNOTLimitId, Code = Constants.Default, Name = Constants.Everyone, LastPortfolioNumber = 573 });
+                db.Insert(new UserGroup { ParentId = 1, TradingOptionsId = 1, Code = "DemoGroup", Name = "Demo Group", LastPortfolioNumber = 573 });
                 // The version is written last, just before commit, so a partial run leaves no
                 // marker and is retried on the next start.
                 db.InsertOrReplace(new SettingsItem { Name = "database_version", Value = DatabaseManager.Version });
@@ -144,24 +141,20 @@ namespace OBVENO.DataFeedsCore.Database
             if (logLevel == Utils.Common.Logging.LoggingLevel.Debug)
             {
                 DataConnection.TurnTraceSwitchOn(TraceLevel.Info);
-                DataConnection.WriteTraceLine = (s, s1) => this.LogDebug("Writing line {0}", s);
+                DataConnection.WriteTraceLine = (s, s1, l) => this.LogDebug("Writing line {0}", s);
             }
             else
             {
                 DataConnection.TurnTraceSwitchOn(TraceLevel.Off);
-                DataConnection.WriteTraceLine = (s, s1) => { };
+                DataConnection.WriteTraceLine = (s, s1, l) => { };
             }
         }
 
-        protected override void RaiseLoggingSettingsChanged(string propertyName = "")
+        protected override void RaiseLoggingSettingsChanged()
         {
-            // Only a change of logging level resets tracing; other logging settings just pass
-            // through.
-            if (propertyName == nameof(LoggingLevel))
-            {
-                this.SetLogLevel();
-            }
-            base.RaiseLoggingSettingsChanged(propertyName);
+            // The base raises this for a change of name or level; tracing follows the level.
+            this.SetLogLevel();
+            base.RaiseLoggingSettingsChanged();
         }
 
         #endregion
@@ -214,23 +207,14 @@ namespace OBVENO.DataFeedsCore.Database
         public IEnumerable<MyTrade> GetPositionMyTrdades(Position position)
         {
             return GetPortfolioCache(position.AccountID).MyTrades
-                                                        .Where(mt => mt.SecurityID == position.SecurityID)
+                                                        .Where(mt => mt.SecurityId == position.SecurityId)
                                                         .ToArray();
         }
 
         public IEnumerable<MyTrade> GetOpenedMyTrades()
         {
-            // Open trades are matched per order by comment suffix: an order counts as open while
-            // its close-marked records are fewer than its open-marked ones, and every non-deleted
-            // record of such an order is returned. For example, 2 open-marked and 1 close-marked
-            // record for one order leaves all 3 records in the result.
-            return this.ProcessDb(
-                       db => db.MyTrades
-                               .Where(
-                                   t => !t.IsDeleted
-                                        && db.MyTrades.Count(x => x.OrderId == t.OrderId && x.Comment.EndsWith(Constants.CloseRecordMarker))
-                                        < db.MyTrades.Count(x => x.OrderId == t.OrderId && x.Comment.EndsWith(Constants.OpenRecordMarker)))
-                               .ToArray());
+            // A trade is open while part of its volume is not closed yet (as OpenTradeFilter).
+            return this.ProcessDb(db => db.MyTrades.Where(t => t.OpenVolume > 0).ToArray());
         }
 
         public IEnumerable<Order> GetOrders(
@@ -243,12 +227,12 @@ namespace OBVENO.DataFeedsCore.Database
                        db =>
                        {
                            var orders = db.Orders
-                                          .Where(o => o.UpdateTimeStamp >= from && o.UpdateTimeStamp <= to);
+                                          .Where(o => o.Time >= from && o.Time <= to);
                            // A null filter means no filtering by account; an empty list matches
                            // nothing.
                            if (accounts != null)
                            {
-                               orders = orders.Where(o => accounts.Contains(o.AccountId));
+                               orders = orders.Where(o => accounts.Contains(o.AccountID));
                            }
 
                            // A null filter means no filtering by security; an empty list matches
@@ -289,8 +273,9 @@ namespace OBVENO.DataFeedsCore.Database
 
         public IEnumerable<MyTrade> GetMyTrades(string accountId, long tradeId)
         {
+            var id = tradeId.ToString(System.Globalization.CultureInfo.InvariantCulture);
             return ProcessDb(db => 
-                db.MyTrades.Where(o => o.AccountID == accountId && o.TradeID == tradeId).ToArray());
+                db.MyTrades.Where(o => o.AccountID == accountId && o.Id == id).ToArray());
         }
 
         public IEnumerable<HistoryMyTrade> GetHistoryTrades(
@@ -303,7 +288,7 @@ namespace OBVENO.DataFeedsCore.Database
                        db =>
                        {
                            var trades = db.HistoryMyTrades
-                                          .Where(t => t.Time >= from && t.Time <= to);
+                                          .Where(t => t.OpenTime >= from && t.CloseTime <= to);
 
                            if (accounts != null)
                            {
@@ -355,7 +340,7 @@ namespace OBVENO.DataFeedsCore.Database
 
             // The database lookup here matches by trade id alone, across all accounts, and the hit
             // is added to this account's cache.
-            trade = this.ProcessDb(db => db.MyTrades.FirstOrDefault(o => o.TradeID == tradeId));
+            trade = this.ProcessDb(db => db.MyTrades.FirstOrDefault(o => o.Id == tradeId));
 
             if (trade != null)
             {
@@ -383,14 +368,31 @@ namespace OBVENO.DataFeedsCore.Database
             this.AddToQueue(
                 db =>
                 {
-                    this.Log(LogLevel.Debug, "DeletePortfolioData {0}", portfolio.AccountID);
-                    db.DeletePortfolioData(portfolio);
+                    this.LogDebug("DeletePortfolioData {0}", portfolio.AccountID);
+                    // The body of Cache.5.cs Delete: a server deletes changes and snapshots, a
+                    // client the round trips; both then delete trades, orders and positions.
+                    if (_isServer)
+                    {
+                        db.PortfolioChanges.Where(z => z.AccountId == portfolio.AccountID).Delete();
+                        db.PositionStates
+                            .Join(db.PortfolioStates, pos => pos.PortfolioStateId, port => port.Id, (pos, c) => new { pos, c })
+                            .Where(z => z.c.AccountId == portfolio.AccountID)
+                            .Select(z => z.pos).Delete();
+                        db.PortfolioStates.Where(z => z.AccountId == portfolio.AccountID).Delete();
+                    }
+                    else
+                    {
+                        db.HistoryMyTrades.Where(z => z.AccountID == portfolio.AccountID).Delete();
+                    }
+                    db.MyTrades.Where(z => z.AccountID == portfolio.AccountID).Delete();
+                    db.Orders.Where(z => z.AccountID == portfolio.AccountID).Delete();
+                    db.Positions.Where(z => z.AccountID == portfolio.AccountID).Delete();
                 }, true);
         }
 
         public IEnumerable<PortfolioChange> GetPortfolioChanges(DateTime from, DateTime to)
         {
-            return this.ProcessDb(db => db.PortfolioChanges.Where(c => c.Timestamp >= from && c.Timestamp <= to).ToArray());
+            return this.ProcessDb(db => db.PortfolioChanges.Where(c => c.Date >= from && c.Date <= to).ToArray());
         }
 
         public void Save(PortfolioChange portfolioChange, bool wait = false)
@@ -403,8 +405,9 @@ namespace OBVENO.DataFeedsCore.Database
             this.AddToQueue(
                 db =>
                 {
-                    this.Log(LogLevel.Debug, "Cache: save change portfolio to database {0}", portfolioChange);
-                    db.InsertOrReplace(portfolioChange);
+                    this.LogDebug("Cache: save change portfolio to database {0}", portfolioChange);
+                    // A change has no key, so it is inserted.
+                    db.Insert(portfolioChange);
                 }, wait);
         }
 
@@ -415,42 +418,19 @@ namespace OBVENO.DataFeedsCore.Database
                 throw new ArgumentNullException(nameof(portfolioState));
             }
 
-            // A group id is taken only when the caller waits, so both queued writes share one id
-            // and the wait below covers them both; with no wait they go in under group 0.
-            var groupId = wait ? _idGenerator.GetLong() : 0;
-
+            // The body of Cache.5.cs InsertPortfolioState: the state gets its identity first, since
+            // each position copies it as its PortfolioStateId.
             AddToQueue(
-                groupId,
                 db =>
                     {
-                        this.Log(LogLevel.Debug, "Cache: save portfolio to database {0}", portfolioState);
-                        db.InsertOrReplace(portfolioState);
-                    });
-
-            // Related entities are written in a second queued action after the state row itself,
-            // in this order: exchanges, portfolios, securities, orders, then margins.
-            AddToQueue(
-                groupId,
-                db =>
-                    {
-                        db.InsertOrReplaceRange(portfolioState.Exchanges);
-                        db.InsertOrReplaceRange(portfolioState.Portfolios);
-                        db.InsertOrReplaceRange(portfolioState.Securities);
-                        db.InsertOrReplaceRange(portfolioState.Orders);
-                        db.InsertOrReplaceRange(portfolioState.SecurityMargins);
-
-                        this.Log(LogLevel.Debug, "Cache: save {0} exchanges to database", portfolioState.Exchanges.Length);
-                        this.Log(LogLevel.Debug, "Cache: save {0} portfolios to database", portfolioState.Portfolios.Length);
-                        this.Log(LogLevel.Debug, "Cache: save {0} securities to database", portfolioState.Securities.Length);
-                        this.Log(LogLevel.Debug, "Cache: save {0} orders to database", portfolioState.Orders.Length);
-                        this.Log(LogLevel.Debug, "Cache: save {0} security margins to database", portfolioState.SecurityMargins.Length);
-                    });
-            // Waiting happens after both actions are queued, so the caller returns only once the
-            // whole group is done.
-            if (wait)
-            {
-                this.Wait(groupId);
-            }
+                        this.LogDebug("Cache: save portfolio to database {0}", portfolioState);
+                        InsertWithIdentityOrUpdate(db, portfolioState, t => t.Id, (t, id) => t.Id = id);
+                        foreach (var state in portfolioState.Positions)
+                        {
+                            state.PortfolioStateId = portfolioState.Id;
+                            Insert(db, state);
+                        }
+                    }, wait);
         }
 
         public ICollection<Security> LoadAllSecurities()
@@ -567,7 +547,7 @@ namespace OBVENO.DataFeedsCore.Database
             this.AddToQueue(
                 db =>
                     {
-                        this.Log(LogLevel.Debug, "Cache: save security to database {0}", security);
+                        this.LogDebug("Cache: save security to database {0}", security);
                         db.InsertOrReplace(security);
                     }, wait);
         }
@@ -602,7 +582,7 @@ namespace OBVENO.DataFeedsCore.Database
             this.AddToQueue(
                 db =>
                     {
-                        this.Log(LogLevel.Debug, "Cache: save security margin to database {0}", margin);
+                        this.LogDebug("Cache: save security margin to database {0}", margin);
                         db.InsertOrReplace(margin);
                     }, wait);
         }

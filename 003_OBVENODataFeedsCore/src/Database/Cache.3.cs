@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
 using LinqToDB;
-using Newtonsoft.Json;
 using Utils.Common;
 using Utils.Common.Collections.Synchronized;
 using Utils.Common.Logging;
 using OBVENO.DataFeedsCore.Commissions;
-using OBVENO.DataFeedsCore.Estimators;
 
 namespace OBVENO.DataFeedsCore.Database
 {
@@ -82,17 +80,8 @@ namespace OBVENO.DataFeedsCore.Database
                 var exchange = _exchanges.TryGetValue(code);
                 if(exchange != null)
                     return exchange;
-                exchange = ProcessDb<Exchange>(db =>
-                {
-                    var exchange1 = db.Exchanges.FirstOrDefault(i => i.Code == code);
-                    // A row marked IsDeleted counts as absent: the create callback runs, or null
-                    // comes back when there is none.
-                    if(exchange1 is null || exchange1.IsDeleted)
-                        return create?.Invoke(code);
-                    var instrumentExchanges = db.InstrumentExchanges.Where(i => i.ExchangeCode == exchange1.Code).ToArray();
-                    exchange1.InstrumentExchange.AddRange(instrumentExchanges);
-                    return exchange1;
-                });
+                // As in Cache.2.2.cs: the stored row, else the create callback, else null.
+                exchange = ProcessDb(db => db.Exchanges.FirstOrDefault(i => i.Code == code) ?? create?.Invoke(code));
                 // GetExchange's create callback already adds the new exchange through Save, so it
                 // is added here only when the cache still lacks the code. Adding it a second time
                 // would fail.
@@ -113,10 +102,19 @@ namespace OBVENO.DataFeedsCore.Database
                     throw new InvalidOperationException();
             }
             // Id 0 means nobody waits. When waiting, both writes share one id, so Wait returns
-            // only after the exchange row and its instrument exchanges have been queued under it.
+            // only after the exchange row and its working times have been written (Cache.6.cs
+            // InsertExchange: the working times are replaced wholesale).
             var id        = wait ? _idGenerator.GetLong() : 0;
-            AddToQueue(id, db => db.Exchanges.Where(i => i.Code == exchange.Code).Merge().UpdateWithIdentity(exchange));
-            AddToQueue(id, db => db.InstrumentExchanges.Merge(i => i.IsDeleted, exchange.InstrumentExchange));
+            AddToQueue(id, db => InsertOrUpdate(db, exchange));
+            AddToQueue(id, db =>
+            {
+                db.WorkingTimes.Where(e => e.Exchange == exchange.Code).Delete();
+                foreach(var item in exchange.WorkingTimes)
+                {
+                    item.Exchange = exchange.Code;
+                    Insert(db, item);
+                }
+            });
             if(wait)
                 Wait(id);
         }
@@ -129,21 +127,20 @@ namespace OBVENO.DataFeedsCore.Database
                 if(!ReferenceEquals(instrumentExchange1, instrumentExchange))
                     throw new InvalidOperationException();
             }
-            AddToQueue(db => db.InstrumentExchanges.Where(i => i.Code == instrumentExchange.Code).Merge().UpdateWithIdentity(instrumentExchange), wait);
+            AddToQueue(db => InsertOrUpdate(db, instrumentExchange), wait);
         }
 
         public void Remove([NotNull] Exchange exchange)
         {
-            // Drops the exchange from the cache, then writes its current state, so any deleted
-            // flag the caller set is what reaches the database.
+            // Drops the exchange from the cache, then deletes its row (Cache.6.cs DeleteExchange).
             _exchanges.Remove(exchange.Code);
-            AddToQueue(db => db.Exchanges.Where(i => i.Code == exchange.Code).Merge().UpdateWithIdentity(exchange), false);
+            AddToQueue(db => db.Delete(exchange), false);
         }
 
         public void Remove([NotNull] InstrumentExchange instrumentExchange)
         {
             _instrumentExchanges.Remove(instrumentExchange.Code);
-            AddToQueue(db => db.InstrumentExchanges.Where(i => i.Code == instrumentExchange.Code).Merge().UpdateWithIdentity(instrumentExchange), false);
+            AddToQueue(db => db.Delete(instrumentExchange), false);
         }
         #endregion
 
@@ -175,26 +172,19 @@ namespace OBVENO.DataFeedsCore.Database
                 if(role1 != null && !ReferenceEquals(role1, role))
                     throw new InvalidOperationException();
             }
+            // As Cache.6.cs InsertUserRole: the role gets its identity first, since its rights are
+            // keyed by role.Id; a new role joins the cache under its new id.
             var id = wait ? _idGenerator.GetLong() : 0;
-            AddToQueue(id, db => db.UserRoles.Merge(i => i.IsDeleted, role));
-            // Permissions go to a separate UserRoleData row keyed by role id, stored as JSON pairs
-            // of descriptor code and enabled flag.
+            AddToQueue(id, db => InsertWithIdentityOrUpdate(db, role, t => t.Id, (t, newId) =>
+            {
+                t.Id = newId;
+                _userRoles.Add(newId, t);
+            }));
             AddToQueue(id, db =>
             {
-                string permissions = null;
-                // A role with no permissions stores null rather than an empty JSON array.
-                if(role.Permissions.Count > 0)
-                    permissions = JsonConvert.SerializeObject(role.Permissions.Select(permission => new
-                    {
-                        Code    = permission.Descriptor.Code,
-                        Enabled = permission.Enabled
-                    }));
-                var roleData = new UserRoleData
-                {
-                    Id          = role.Id,
-                    Permissions = permissions
-                };
-                db.UserRoleDatas.Merge(i => i.Id, roleData);
+                db.UserRoleRights.Where(e => e.UserRoleId == role.Id).Delete();
+                foreach(var item in role.Rights)
+                    Insert(db, new UserRoleRight { UserRoleId = role.Id, Action = item });
             });
             if(wait)
                 Wait(id);
@@ -288,20 +278,38 @@ namespace OBVENO.DataFeedsCore.Database
                 if(group1 != null && !ReferenceEquals(group1, group))
                     throw new InvalidOperationException();
             }
+            // As Cache.6.cs InsertUserGroup: options first, so the group row holds their new id;
+            // routes and exchanges are replaced wholesale.
             var id = wait ? _idGenerator.GetLong() : 0;
             var @opt = group.TradingOptions;
             if(@opt != null)
             {
-                // Trading options and their routes are queued before the group row under the same
-                // wait id, so a waiting caller sees all of them written.
-                AddToQueue(id, db => db.TradingOptions.Where(i => i.Id == @opt.Id).Merge().UpdateWithIdentity(@opt));
+                AddToQueue(id, db => InsertWithIdentityOrUpdate(db, @opt, t => t.Id, (t, newId) =>
+                {
+                    t.Id = newId;
+                    group.TradingOptionsId = newId;
+                }));
                 AddToQueue(id, db =>
                                {
-                                   db.SecurityRoutes.Where(i => i.TradingOptionsId == @opt.Id).Merge(i => i.IsDeleted, @opt.SecurityRoutes);
+                                   db.SecurityRoutes.Where(e => e.TradingOptionsId == @opt.Id).Delete();
+                                   foreach(var item in @opt.SecurityRoutes.GetRoutes())
+                                   {
+                                       item.TradingOptionsId = @opt.Id;
+                                       Insert(db, item);
+                                   }
                                });
             }
-            AddToQueue(id, db => db.UserGroups.Where(i => i.Id == group.Id).Merge().UpdateWithIdentity(group));
-            AddToQueue(id, db => db.BalanceEstimators.Merge(i => i.IsDeleted, group.BalanceEstimators));
+            AddToQueue(id, db => InsertWithIdentityOrUpdate(db, group, t => t.Id, (t, newId) =>
+            {
+                t.Id = newId;
+                _userGroups.Add(newId, t);
+            }));
+            AddToQueue(id, db =>
+            {
+                db.GroupExchanges.Where(e => e.GroupId == group.Id).Delete();
+                foreach(var item in group.Exchanges)
+                    Insert(db, new GroupExchange { Exchange = item.Code, GroupId = group.Id });
+            });
 
             if(wait)
                 Wait(id);
@@ -378,29 +386,12 @@ namespace OBVENO.DataFeedsCore.Database
                     throw new InvalidOperationException();
             }
 
-            // The whole user write runs as one queued action. Portfolio links not in
-            // user.Portfolios are deleted before the rest are merged, and viewers are fully
-            // replaced, so an empty collection removes every link.
-            AddToQueue(db =>
+            // As Cache.7.cs SaveUser: a new user gets its identity and joins the cache.
+            AddToQueue(db => InsertWithIdentityOrUpdate(db, user, t => t.Id, (t, id) =>
             {
-                db.Users.Where(i => i.Id == user.Id).Merge().UpdateWithIdentity(user);
-                var userData = new UserData { Id = user.Id, Comment = user.Comment };
-                db.UserDatas.Merge(i => i.Id, userData);
-                var ids = user.Portfolios.Select(i => i.Id).ToArray();
-                db.UserPortfolios.Where(i => i.UserId == user.Id && !ids.Contains(i.PortfolioId))
-                    .Delete();
-                db.UserPortfolios.Merge(user.Portfolios);
-                db.UserPortfolioViewers.Where(i => i.UserId == user.Id).Delete();
-                foreach(var userPortfolioViewer in user.PortfolioViewers)
-                {
-                    db.UserPortfolioViewers.Insert(() => new UserPortfolioViewer
-                    {
-                        UserId      = userPortfolioViewer.UserId,
-                        PortfolioId = userPortfolioViewer.PortfolioId,
-                        ViewByLogin = userPortfolioViewer.ViewByLogin
-                    });
-                }
-            }, wait);
+                t.Id = id;
+                _users.Add(id, t);
+            }), wait);
         }
         #endregion
 
@@ -408,8 +399,7 @@ namespace OBVENO.DataFeedsCore.Database
         [NotNull, ItemNotNull]
         public ICollection<CommissionGroup> GetCommissionGroups([NotNull] UserGroup group)
         {
-            // Throws a NullReferenceException when the group has no TradingOptions.
-            return _commissionGroups.Values.Where(i => i.TradingOptionsId == group.TradingOptions.Id).ToArray();
+            return _commissionGroups.Values.Where(i => i.GroupId == group.Id).ToArray();
         }
 
         [CanBeNull]
@@ -423,9 +413,9 @@ namespace OBVENO.DataFeedsCore.Database
         {
             if(portfolio == null)
                 throw new ArgumentNullException(nameof(portfolio));
-            // Reads the database on every call. The commission group comes from the navigation on
-            // the row, not from the commission group cache.
-            return ProcessDb(db => db.PortfolioCommissions.FirstOrDefault(pc => pc.PortfolioId == portfolio.Id)?.CommissionGroup);
+            // Reads the database on every call (Cache.7.cs TryGetCommissionGroupByPortfolio): the
+            // portfolio's trading options name the group, which comes from the cache.
+            return ProcessDb(db => db.GetCommissionGroupByPortfolio(portfolio.AccountID) is { } id ? TryGetCommissionGroup(id) : null);
         }
 
         public void Save(CommissionGroup commissionGroup, bool wait = false)
@@ -437,9 +427,23 @@ namespace OBVENO.DataFeedsCore.Database
                 if(cachedCommissionGroup != null && !ReferenceEquals(cachedCommissionGroup, commissionGroup))
                     throw new InvalidOperationException();
             }
+            // As Cache.7.cs SaveCommissionGroup: the group gets its identity first, then its rules
+            // are replaced wholesale under that id.
             var id = wait ? _idGenerator.GetLong() : 0;
-            AddToQueue(id, db => db.CommissionGroups.Merge(i => i.IsDeleted, commissionGroup));
-            AddToQueue(id, db => db.CommissionRates.Merge(i => i.IsDeleted, commissionGroup.Rates));
+            AddToQueue(id, db => InsertWithIdentityOrUpdate(db, commissionGroup, t => t.Id, (t, newId) =>
+            {
+                t.Id = newId;
+                _commissionGroups.Add(newId, t);
+            }));
+            AddToQueue(id, db =>
+            {
+                db.CommissionGroupItems.Delete(t => t.GroupId == commissionGroup.Id);
+                foreach(var commissionGroupItem in commissionGroup.Rules)
+                {
+                    commissionGroupItem.GroupId = commissionGroup.Id;
+                    Insert(db, commissionGroupItem);
+                }
+            });
             if(wait)
                 Wait(id);
         }
@@ -462,7 +466,7 @@ namespace OBVENO.DataFeedsCore.Database
             // The cache is updated before the write is queued, so readers see the new value at
             // once, even while the database write is still pending or fails.
             _settings[name] = value;
-            AddToQueue(db => db.Settings.Merge(i => i.Name, new Setting { Name = name, Value = value }), wait);
+            AddToQueue(db => InsertOrUpdate(db, new SettingsItem { Name = name, Value = value }), wait);
         }
 
         #region Orders
@@ -476,9 +480,8 @@ namespace OBVENO.DataFeedsCore.Database
                 if(CheckConsistency)
                     throw new InvalidOperationException();
             }
-            // The row is matched on order id plus parent account, so the same id under different
-            // parent accounts gives separate rows.
-            AddToQueue(db => db.Orders.Where(i => i.Id == order.Id && i.ParentAccountId == order.ParentAccountId).Merge().UpdateWithIdentity(order), wait);
+            // The row is keyed by ExtId.
+            AddToQueue(db => InsertOrUpdate(db, order), wait);
         }
         #endregion
 
@@ -490,12 +493,12 @@ namespace OBVENO.DataFeedsCore.Database
                 if(CheckConsistency)
                     throw new InvalidOperationException();
             }
-            AddToQueue(db => db.MyTrades.Where(i => i.Id == trade.Id && i.ParentAccountId == trade.ParentAccountId && i.OrderId == trade.OrderId).Merge().UpdateWithIdentity(trade), wait);
+            AddToQueue(db => InsertOrUpdate(db, trade), wait);
         }
 
         public void Save([NotNull] HistoryMyTrade trade, bool wait = false)
         {
-            AddToQueue(db => db.HistoryMyTrades.Where(i => i.Id == trade.Id && i.ParentAccountId == trade.ParentAccountId).Merge().UpdateWithIdentity(trade), wait);
+            AddToQueue(db => InsertWithIdentityOrUpdate(db, trade, t => t.Id, (t, id) => t.Id = id), wait);
         }
         #endregion
 
@@ -511,27 +514,42 @@ namespace OBVENO.DataFeedsCore.Database
                 if(CheckConsistency)
                     throw new InvalidOperationException();
             }
+            // As Cache.7.cs SavePortfolio: on an extended save the options come first, so a new
+            // one gets its id into TradingOptionsId before the portfolio row; routes and
+            // sub-accounts are replaced wholesale, and clearing the options persists a null id.
             var id = wait ? _idGenerator.GetLong() : 0;
             var @opt = portfolio.TradingOptions;
-            // Read before queueing, because the queued actions run later and the condition below
-            // needs the value at save time.
-            var tradingOptionsId = portfolio.TradingOptionsId;
             if(extended && @opt != null)
             {
-                AddToQueue(id, db => db.TradingOptions.Where(i => i.Id == @opt.Id).Merge().UpdateWithIdentity(@opt));
+                AddToQueue(id, db => InsertWithIdentityOrUpdate(db, @opt, t => t.Id, (t, newId) =>
+                {
+                    t.Id = newId;
+                    portfolio.TradingOptionsId = newId;
+                }));
                 AddToQueue(id, db =>
                                {
-                                   db.SecurityRoutes.Where(i => i.TradingOptionsId == @opt.Id).Merge(i => i.IsDeleted, @opt.SecurityRoutes);
+                                   db.SecurityRoutes.Delete(t => t.TradingOptionsId == @opt.Id);
+                                   foreach(var securityRoute in @opt.SecurityRoutes.GetRoutes())
+                                   {
+                                       securityRoute.TradingOptionsId = @opt.Id;
+                                       Insert(db, securityRoute);
+                                   }
                                });
             }
-            AddToQueue(id, db => db.Portfolios.Where(i => i.Id == portfolio.Id).Merge().UpdateWithIdentity(portfolio));
+            AddToQueue(id, db =>
+            {
+                if(extended && @opt == null)
+                    portfolio.TradingOptionsId = null;
+                InsertOrUpdate(db, portfolio);
+            });
             if(extended)
             {
-                // The trading options link is written explicitly, so clearing the options on an
-                // extended save persists a null id. The former options row is then marked deleted.
-                AddToQueue(id, db => db.Portfolios.Where(i => i.Id == portfolio.Id).Set(i => i.TradingOptionsId, portfolio.TradingOptionsId).Update());
-                if(@opt == null && tradingOptionsId != null)
-                    AddToQueue(id, db => db.TradingOptions.Where(i => i.Id == portfolio.TradingOptionsId).Set(i => i.IsDeleted, true).Update());
+                AddToQueue(id, db =>
+                {
+                    db.PortfolioGroups.Delete(t => t.ParentAccountId == portfolio.AccountID);
+                    foreach(var portfolioGroup in portfolio.Accounts)
+                        Insert(db, portfolioGroup);
+                });
             }
             if(wait)
                 Wait(id);
@@ -546,16 +564,15 @@ namespace OBVENO.DataFeedsCore.Database
                 if(CheckConsistency)
                     throw new InvalidOperationException();
             }
-            AddToQueue(db => db.Positions.Where(i => i.Id == position.Id && i.ParentAccountId == position.ParentAccountId).Merge().UpdateWithIdentity(position), wait);
+            AddToQueue(db => InsertOrUpdate(db, position), wait);
         }
         #endregion
 
         #region Trades cleanup
         public void Remove([NotNull] MyTrade trade)
         {
-            // Despite its name, this merges the trade's current state rather than deleting it, and
-            // it does not touch the portfolio cache.
-            AddToQueue(db => db.MyTrades.Where(i => i.Id == trade.Id && i.ParentAccountId == trade.ParentAccountId).Merge().UpdateWithIdentity(trade), false);
+            // Deletes the trade's row; the portfolio cache is not touched.
+            AddToQueue(db => db.Delete(trade), false);
         }
 
         /// <summary>

@@ -23,9 +23,9 @@ namespace OBVENO.DataFeedsCore.Database
         #region Methods
 
         /// <summary>
-        /// Loads the account's positions, the filled, uncancelled orders traded on or after the
-        /// processed trade date (today in UTC if unset), those orders' trades, and the trades that
-        /// have no order id. Trades with an empty Time are skipped.
+        /// Loads the account's positions, its active orders and the orders (not failed) from the
+        /// processed trade date on (today in UTC if unset) with their trades, and the other trades
+        /// from that day on or still open (the filters of Cache.4.2.cs).
         /// </summary>
         private PortfolioCache CreatePortfolioCache([NotNull] IAccountDataProvider dataProvider,
             [NotNull] Portfolio portfolio)
@@ -51,49 +51,48 @@ namespace OBVENO.DataFeedsCore.Database
             }
 
             // The filter compares against date.Date, so only the calendar day counts. A
-            // ProcessedTradeTime of 2024-03-05 14:00 includes orders traded on 2024-03-05.
-            foreach (var order in dataProvider.GetOrders(accountId, e => !e.IsCanceled && e.Status() == OrderStatus.Filled
-                && e.TradeDate != null && (DateTime)e.TradeDate >= date.Date))
+            // ProcessedTradeTime of 2024-03-05 14:00 includes orders placed on 2024-03-05.
+            foreach (var order in dataProvider.GetOrders(accountId, e => e.State == OrderStates.Active
+                || (e.Time >= date.Date && e.State != OrderStates.Failed)))
             {
                 order.Portfolio = portfolio;
                 order.Security = GetSecurity(order.SecurityId);
                 cache.TryAdd(order);
 
-                var trades = dataProvider.GetMyTrades(accountId, t => t.OrderId == order.ExtId
-                    && !string.IsNullOrEmpty(t.Time));
+                var trades = dataProvider.GetMyTrades(accountId, t => t.OrderId == order.Id);
                 ProcessTrades(dataProvider, portfolio, order, trades, cache);
             }
-            var myTrades = dataProvider.GetMyTrades(accountId, e => e.OrderId == 0
-                    && !string.IsNullOrEmpty(e.Time));
+            var myTrades = dataProvider.GetMyTrades(accountId, e => (e.Time < date.Date && e.OpenVolume > 0)
+                    || e.Time >= date.Date);
             ProcessTrades(dataProvider, portfolio, null, myTrades, cache);
             return cache;
         }
 
         /// <summary>
-        /// When order is null, the first trade that resolves an order by ExtId sets it. That order
-        /// is then kept for the rest of the loop, so later trades in the sequence get that same
-        /// order.
+        /// When order is null, each trade not linked to a cached order looks up its own order by Id
+        /// (as in Cache.4.2.cs).
         /// </summary>
         private void ProcessTrades([NotNull] IAccountDataProvider dataProvider, [NotNull] Portfolio portfolio,
             Order order, IEnumerable<MyTrade> trades, [NotNull] PortfolioCache cache)
         {
             foreach (var myTrade in trades)
             {
+                var tradeOrder = order;
                 myTrade.Portfolio = portfolio;
                 myTrade.Security = GetSecurity(myTrade.SecurityId);
-                myTrade.Order = order;
+                myTrade.Order = tradeOrder;
                 cache.TryAdd(myTrade);
 
-                if (order != null)
+                if (myTrade.Order != null)
                     continue;
 
-                order = dataProvider.GetOrders(portfolio.AccountID, e => e.ExtId == myTrade.OrderId).FirstOrDefault();
-                if (order == null)
+                tradeOrder = dataProvider.GetOrders(portfolio.AccountID, e => e.Id == myTrade.OrderId).FirstOrDefault();
+                if (tradeOrder == null)
                     continue;
-                order.Portfolio = portfolio;
-                order.Security = GetSecurity(order.SecurityId);
-                myTrade.Order = order;
-                cache.TryAdd(order);
+                tradeOrder.Portfolio = portfolio;
+                tradeOrder.Security = GetSecurity(tradeOrder.SecurityId);
+                myTrade.Order = tradeOrder;
+                cache.TryAdd(tradeOrder);
             }
         }
 
@@ -137,12 +136,12 @@ namespace OBVENO.DataFeedsCore.Database
                     throw new InvalidOperationException("Viewers mismatch");
             }
 
-            AddToQueue(db => db.InsertWithRelations(viewer), wait);
+            AddToQueue(db => InsertWithIdentityOrUpdate(db, viewer, t => t.Id, (t, id) => t.Id = id), wait);
         }
 
         public IEnumerable<ServerPnL> GetServerPnL(DateTime from, DateTime to)
         {
-            return ProcessDb(db => db.ServerPnLs.Where(e => e.Time >= from && e.Time <= to).ToArray());
+            return ProcessDb(db => db.ServerPnL.Where(e => e.Date >= from && e.Date <= to).ToArray());
         }
 
         /// <summary>
@@ -186,7 +185,7 @@ namespace OBVENO.DataFeedsCore.Database
             }
             catch (Exception e)
             {
-                this.LogError("Transaction error", e, true);
+                this.LogError("Transaction error", e);
                 throw new DatabaseException("Operation not completed", e);
             }
             finally
@@ -209,7 +208,7 @@ namespace OBVENO.DataFeedsCore.Database
             }
             catch (Exception e)
             {
-                this.LogError($"Insert entity {entity} error", e, true);
+                this.LogError($"Insert entity {entity} error", e);
             }
         }
 
@@ -221,7 +220,7 @@ namespace OBVENO.DataFeedsCore.Database
             }
             catch (Exception e)
             {
-                this.LogError($"InsertOrUpdate entity {entity} error", e, true);
+                this.LogError($"InsertOrUpdate entity {entity} error", e);
             }
         }
 
@@ -247,7 +246,7 @@ namespace OBVENO.DataFeedsCore.Database
             }
             catch (Exception e)
             {
-                this.LogError($"InsertWithIdentityOrUpdate entity {entity} error", e, true);
+                this.LogError($"InsertWithIdentityOrUpdate entity {entity} error", e);
             }
         }
 
@@ -324,7 +323,7 @@ namespace OBVENO.DataFeedsCore.Database
             }
             catch (Exception e)
             {
-                this.LogError("OnFlush error", e, true);
+                this.LogError("OnFlush error", e);
             }
             finally
             {
@@ -362,7 +361,7 @@ namespace OBVENO.DataFeedsCore.Database
                 }
                 catch (Exception e)
                 {
-                    this.LogError("OnFlush error", e, true);
+                    this.LogError("OnFlush error", e);
                     error = e;
                 }
                 finally
@@ -377,7 +376,11 @@ namespace OBVENO.DataFeedsCore.Database
                 // After a failed run the enumerator may still sit inside it; skip to that
                 // request's WaitItem so its waiter gets the error.
                 if (error != null)
+                {
                     item = SkipRequestId(enumerator, request);
+                    if (item == null)
+                        break;
+                }
 
                 // MoveNext runs only after a WaitItem has been signalled; when the run stopped at
                 // the next request's first entry, the loop starts that run without advancing.
@@ -391,8 +394,8 @@ namespace OBVENO.DataFeedsCore.Database
         }
 
         /// <summary>
-        /// Advances past entries of the failed request and returns the first WaitItem reached, or
-        /// null if the snapshot ends first.
+        /// Advances past entries of the failed request and returns the first WaitItem reached or
+        /// the first entry of the next request, or null if the snapshot ends first.
         /// </summary>
         private Tuple<long, Action<TConnection>> SkipRequestId
             (IEnumerator<Tuple<long, Action<TConnection>>> enumerator, long request)
@@ -407,7 +410,7 @@ namespace OBVENO.DataFeedsCore.Database
                 if (item.Item2.Target is WaitItem)
                     return item;
             }
-            return null;
+            return item;
         }
 
         /// <summary>
@@ -545,7 +548,7 @@ namespace OBVENO.DataFeedsCore.Database
 
         public MyTrade GetOrCreateMyTrade(string tradeId, Func<string, MyTrade> create)
         {
-            var trade = ProcessDb(db => db.MyTrades.FirstOrDefault(e => e.TradeId == tradeId));
+            var trade = ProcessDb(db => db.MyTrades.FirstOrDefault(e => e.Id == tradeId));
             if (trade == null)
                 return create(tradeId);
 

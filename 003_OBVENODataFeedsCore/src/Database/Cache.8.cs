@@ -1,8 +1,6 @@
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Linq.Expressions;
-using OBVENO.DataFeedsCore.ExtendedProperties;
-using OBVENO.DataFeedsCore.PortfolioSecurityRouting;
 using JetBrains.Annotations;
 using LinqToDB;
 using MoreLinq;
@@ -20,7 +18,7 @@ namespace OBVENO.DataFeedsCore.Database
 		/// </summary>
 		protected virtual int Init([NotNull] TConnection db)
 		{
-			if (IsServer)
+			if (_isServer)
 			{
 				LoggerHelper.LogInfo(this, "Make update from cache files if exists");
 				// The id counters are set before AddDefaults so that default records get ids after

@@ -102,7 +102,7 @@ namespace OBVENO.DataFeedsCore.Database
 		/// </summary>
 		/// <param name="provider">СУБД.</param>
 		/// <param name="connectionString">Строка соединения.</param>
-		protected Cache(DataProviderBase provider, string connectionString)
+		protected Cache(IDataProvider provider, string connectionString)
 		{
 			// This constructor does not chain to the private one, so ClearCachePeriod stays zero
 			// and CheckConsistency stays false.
@@ -123,7 +123,7 @@ namespace OBVENO.DataFeedsCore.Database
 		/// <summary>
 		/// СУБД.
 		/// </summary>
-		public DataProviderBase Provider { get; }
+		public IDataProvider Provider { get; }
 
 		/// <summary>
 		/// Имя конфигурации.
@@ -199,21 +199,9 @@ namespace OBVENO.DataFeedsCore.Database
 				// process, since the default mapping schema is shared.
 				MappingSchema.Default.SetDataType(typeof(TimeSpan), DataType.VarChar);
 
-				ProcessDb(db =>
-				{
-					InitSettings(db);
-					InitExchanges(db);
-					InitInstrumentExchanges(db);
-					InitSecurities(db);
-					InitSecurityMargins(db);
-					InitCommissionGroups(db);
-					InitUserRoles(db);
-					InitUserGroups(db);
-					InitPortfolios(db);
-					InitUsers(db);
-					OnInit(db);
-					return 0;
-				});
+				// Init(TConnection) loads what a server or a terminal needs (defaults, viewers and last
+				// ids on a server).
+				ProcessDb(Init);
 
 				// The clear period is counted from the end of loading, not from construction.
 				_lastClearDate = DateTime.UtcNow;
@@ -282,7 +270,7 @@ namespace OBVENO.DataFeedsCore.Database
 					.ToArray();
 
 				// Rights become a set, so a right listed twice for one role appears once.
-				userRole.Rights = rights.ToHashSet();
+				userRole.Rights = new HashSet<EntityAction>(rights);
 				_userRoles.Add(userRole.Id, userRole);
 			}
 		}
@@ -351,7 +339,7 @@ namespace OBVENO.DataFeedsCore.Database
 
 		private void InitUserPortfolioViewers(Portfolio portfolio)
 		{
-			foreach (var viewer in _portfolioViewers.Cache.Where(v => v.AccountID == portfolio.AccountID))
+			foreach (var viewer in _portfolioViewers.Cache.Where(v => v.AccountId == portfolio.AccountID))
 				portfolio.Viewers.Add(viewer);
 		}
 

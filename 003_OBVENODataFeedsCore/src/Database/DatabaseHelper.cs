@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using OBVENO.DataFeedsCore.Common.Model;
-using OBVENO.DataFeedsCore.Database.Repositories;
 using OBVENO.DataFeedsCore.Statistics;
 using LinqToDB;
 using Utils.Common.Collections;

@@ -101,7 +101,7 @@ namespace OBVENO.DataFeedsCore.Statistics
 			
 			// Every stored fill is replayed with its full volume restored, rebuilding the round
 			// trips as if the removed fill never arrived.
-			foreach (var myTrade in _cache.GetMyTrades(DateTime.MinValue, DateTime.MaxValue))
+			foreach (var myTrade in _cache.GetMyTrades(DateTime.MinValue, DateTime.MaxValue, null, null))
 			{
 				myTrade.OpenVolume = myTrade.Volume;
 				AddToStatistics(myTrade);

@@ -32,7 +32,7 @@ namespace OBVENO.DataFeedsCore.Statistics
 		public decimal Volume
 		{
 			// Net signed open volume: buys count positive, sells negative.
-			get { return _myTrades.Sum(c => c.OpenVolume * (c.OrderDirection == Sides.Buy ? 1 : -1)); }
+			get { return _myTrades.Sum(c => c.OpenVolume * (c.OrderDirection == OrderDirections.Buy ? 1 : -1)); }
 		}
 
 		/// <summary>
@@ -99,11 +99,11 @@ namespace OBVENO.DataFeedsCore.Statistics
 							SecurityCode = trade.Security != null ? trade.Security.Code : null,
 							OpenTime = tradeInQueue.Time,
 							OpenPrice = tradeInQueue.Price,
-							OpenVolume = tradeInQueue.OrderDirection == Sides.Buy ? volumeToClose : -volumeToClose,
+							OpenVolume = tradeInQueue.OrderDirection == OrderDirections.Buy ? volumeToClose : -volumeToClose,
 							CloseTime = trade.Time,
 							ClosePrice = trade.Price,
-							CloseVolume = trade.OrderDirection == Sides.Buy ? volumeToClose : -volumeToClose,
-							PricePnL = (tradeInQueue.Price - trade.Price)*volumeToClose * (tradeInQueue.OrderDirection == Sides.Buy ? -1 : 1),
+							CloseVolume = trade.OrderDirection == OrderDirections.Buy ? volumeToClose : -volumeToClose,
+							PricePnL = (tradeInQueue.Price - trade.Price)*volumeToClose * (tradeInQueue.OrderDirection == OrderDirections.Buy ? -1 : 1),
 						};
 
 						if (FillTrades)

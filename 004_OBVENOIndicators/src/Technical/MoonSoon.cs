@@ -167,7 +167,7 @@ namespace OBVENO.Indicators.Technical
 		{
 			// The band is read from the last closed bar, taking the larger of the super trend's
 			// two series.
-			var atr = Math.Max(_superTrend.DataSeries[0][CurrentBar - 1], _superTrend.DataSeries[1][CurrentBar - 1]);
+			var atr = Math.Max((decimal)_superTrend.DataSeries[0][CurrentBar - 1], (decimal)_superTrend.DataSeries[1][CurrentBar - 1]);
 
 			if (arg.Price < atr)
 			{
@@ -178,7 +178,7 @@ namespace OBVENO.Indicators.Technical
 				// the first close above the band.
 				for (var i = CurrentBar - 1; i > _lastSellBar; i--)
 				{
-					var atr2 = Math.Max(_superTrend.DataSeries[0][i], _superTrend.DataSeries[1][i]);
+					var atr2 = Math.Max((decimal)_superTrend.DataSeries[0][i], (decimal)_superTrend.DataSeries[1][i]);
 
 					var candle = GetCandle(i);
 
@@ -217,7 +217,7 @@ namespace OBVENO.Indicators.Technical
 
 				for (var i = CurrentBar - 1; i > _lastBuyBar; i--)
 				{
-					var atr2 = Math.Max(_superTrend.DataSeries[0][i], _superTrend.DataSeries[1][i]);
+					var atr2 = Math.Max((decimal)_superTrend.DataSeries[0][i], (decimal)_superTrend.DataSeries[1][i]);
 
 					var candle = GetCandle(i);
 					

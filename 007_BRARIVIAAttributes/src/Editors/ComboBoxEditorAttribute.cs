@@ -32,9 +32,9 @@ namespace BRARIVIA.Attributes.Editors
 				throw new ArgumentException("The type source is not of type: " + typeof(IEnumerable).FullName, nameof(typeSource));
 			}
 
-			// Only checks that some constructor takes parameters; the exact one-argument match
-			// against the instance happens later in GenerateItemsSource.
-			if (!typeSource.GetConstructors().Any(x => x.GetParameters().Length > 0))
+			// Only checks that some constructor takes one parameter or none (GenerateItemsSource's
+			// fallback); the exact one-argument match against the instance happens there later.
+			if (!typeSource.GetConstructors().Any(x => x.GetParameters().Length <= 1))
 			{
 				throw new ArgumentException(
 					"Provided type of type source, do not contain a constructor, which takes a instance of the containing type.",

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Threading;
 using BRARIVIA.Rendering.Context;
 
 namespace BRARIVIA.Rendering
@@ -20,7 +21,7 @@ namespace BRARIVIA.Rendering
         private static RenderContext measureStringRenderContext;
 
         /// <summary>
-        /// Not assigned in this file, so ID keeps its default unless set elsewhere.
+        /// The last ID handed out; each new layout takes the next one.
         /// </summary>
         private static int currentID;
 
@@ -38,6 +39,11 @@ namespace BRARIVIA.Rendering
 
         #endregion
 
+
+        public DrawingLayout()
+        {
+            ID = Interlocked.Increment(ref currentID);
+        }
 
         #region Class properties
 

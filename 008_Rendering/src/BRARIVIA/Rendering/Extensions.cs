@@ -185,11 +185,11 @@ namespace BRARIVIA.Rendering
         }
 
         /// <summary>
-        /// Only SingleBitPerPixelGridFit is kept; every other hint becomes AntiAlias.
+        /// Only Aliased maps to SingleBitPerPixelGridFit; every other hint becomes AntiAlias.
         /// </summary>
         public static System.Drawing.Text.TextRenderingHint ToTextRenderingHint(this RenderTextRenderingHint textRenderingHint)
         {
-            if (textRenderingHint == RenderTextRenderingHint.SingleBitPerPixelGridFit)
+            if (textRenderingHint == RenderTextRenderingHint.Aliased)
             {
                 return System.Drawing.Text.TextRenderingHint.SingleBitPerPixelGridFit;
             }

@@ -9,7 +9,6 @@ using System.Text;
 
 namespace Utils.Common
 {
-	using Reflection;
 
 	public static class CommonExtensions
 	{

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Utils.Common
 {
-    public static class DateTimeExtensions
+    public static partial class DateTimeExtensions
     {
         public static IEnumerable<DateTime> EachDay(this DateTime from, DateTime to)
         {

@@ -11,7 +11,7 @@ namespace Utils.Common
     /// 二、将UNIX时间戳转换为DateTime实例的方法：
     ///     var instance = ut..FromUnixTimestamp();
     /// </summary>
-    public static class DateTimeExtensions
+    public static partial class DateTimeExtensions
     {
         #region 私有成员
 
@@ -271,13 +271,13 @@ namespace Utils.Common
         /// <returns>时间是否处于指定的时间段范围内的时间。</returns>
         public static Boolean IsInTimeRange(this DateTime time, TimeSpan from, TimeSpan to)
         {
-            // When from >= to the range is treated as wrapping past midnight; this branch uses
-            // strict bounds, so both end points fall outside.
+            // When from >= to the range is treated as wrapping past midnight: from "from" to the end
+            // of the day, or from the start of the day to "to", both end points included.
             if (from < to)
             {
                 return (time >= time.Date + from) && (time <= time.Date + to);
             }
-            return (time > time.Date + to) || (time < time.Date + from);
+            return (time >= time.Date + from) || (time <= time.Date + to);
         }
 
         /// <summary>

@@ -103,6 +103,10 @@ namespace Utils.Common
 
 			lock (_syncRoot)
 			{
+				// A tick queued before the timer was stopped belongs to no countdown.
+				if (_timer == null)
+					return;
+
 				if (_needReset)
 				{
 					_needReset = false;

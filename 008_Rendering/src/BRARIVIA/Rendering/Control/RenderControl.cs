@@ -855,10 +855,9 @@ namespace BRARIVIA.Rendering.Control
         {
             var mb = e.ChangedButton.ToMouseButtons();
             var clicks = e.ClickCount;
-            // The position comes from the last recorded move, not from this event, so it stays at
-            // (-1, -1) until the mouse has moved at least once; values are truncated device
-            // pixels.
-            RenderControlMouseEventArgs mouseEventArgs = new RenderControlMouseEventArgs(mb, clicks, (int)_lastMouseMovePosition.X, (int)_lastMouseMovePosition.Y, 0, RenderControlKeyModifiers.None);
+            // The position comes from this event, in truncated device pixels.
+            var position = GetMousePosition(e);
+            RenderControlMouseEventArgs mouseEventArgs = new RenderControlMouseEventArgs(mb, clicks, (int)position.X, (int)position.Y, 0, GetKeyModifiers());
 
             return mouseEventArgs;
         }
@@ -866,16 +865,23 @@ namespace BRARIVIA.Rendering.Control
         private RenderControlMouseEventArgs GenerateMouseEvent(MouseWheelEventArgs e)
         {
             // No button or click count for the wheel; only the delta is forwarded.
-            var mouseEventArgs = new RenderControlMouseEventArgs(0, 0, (int)_lastMouseMovePosition.X, (int)_lastMouseMovePosition.Y, e.Delta, RenderControlKeyModifiers.None);
+            var position = GetMousePosition(e);
+            var mouseEventArgs = new RenderControlMouseEventArgs(0, 0, (int)position.X, (int)position.Y, e.Delta, GetKeyModifiers());
 
             return mouseEventArgs;
         }
 
         private RenderControlMouseEventArgs GenerateMouseEvent(MouseEventArgs e)
         {
-            var mouseEventArgs = new RenderControlMouseEventArgs(0, 0, (int)_lastMouseMovePosition.X, (int)_lastMouseMovePosition.Y, 0, RenderControlKeyModifiers.None);
+            var position = GetMousePosition(e);
+            var mouseEventArgs = new RenderControlMouseEventArgs(0, 0, (int)position.X, (int)position.Y, 0, GetKeyModifiers());
             return mouseEventArgs;
         }
+
+        // Alt, Control and Shift have the same bit values in WPF ModifierKeys and
+        // RenderControlKeyModifiers.
+        private static RenderControlKeyModifiers GetKeyModifiers()
+            => (RenderControlKeyModifiers)(Keyboard.Modifiers & (ModifierKeys.Alt | ModifierKeys.Control | ModifierKeys.Shift));
 
         private RenderControlMouseEventArgs GenerateMouseEvent(System.Windows.Forms.MouseEventArgs e)
         {
@@ -883,7 +889,7 @@ namespace BRARIVIA.Rendering.Control
             var clicks = e.Clicks;
             // WinForms coordinates are already in the hosted window's pixels, so no DPI scaling is
             // applied here.
-            RenderControlMouseEventArgs mouseEventArgs = new RenderControlMouseEventArgs(mb, clicks, e.X, e.Y, e.Delta, RenderControlKeyModifiers.None);
+            RenderControlMouseEventArgs mouseEventArgs = new RenderControlMouseEventArgs(mb, clicks, e.X, e.Y, e.Delta, GetKeyModifiers());
 
             return mouseEventArgs;
         }
@@ -979,7 +985,7 @@ namespace BRARIVIA.Rendering.Control
             }
             catch (Exception exp)
             {
-                LoggerHelper.LogError(this, "Unknown Exception in RenderLoop", exp, true);
+                LoggerHelper.LogError(this, "Unknown Exception in RenderLoop", exp);
 
                 // Inform the surface to reset (in case it has had a device lost)
                 RenderSurface.Reset();
@@ -1022,7 +1028,7 @@ namespace BRARIVIA.Rendering.Control
             }
             catch (Exception exp)
             {
-                LoggerHelper.LogError(this, "Error in Render", exp, true);
+                LoggerHelper.LogError(this, "Error in Render", exp);
             }
         }
 

@@ -64,7 +64,7 @@ namespace BRARIVIA.Rendering.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Start color.
+        ///   Looks up a localized string similar to End color.
         /// </summary>
         public static string EndColor {
             get {

@@ -126,8 +126,15 @@ namespace BRARIVIA.Rendering.Settings
 
     #endregion
 
+    /// <summary>
+    /// The installed font names offered by the FontFamily editor.
+    /// </summary>
     private sealed class FontFamilyList : List<string>
     {
+      public FontFamilyList()
+        : base(new InstalledFontCollection().Families.Select(family => family.Name))
+      {
+      }
     }
   }
 }

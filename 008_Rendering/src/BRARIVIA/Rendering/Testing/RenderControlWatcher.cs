@@ -85,7 +85,7 @@ namespace BRARIVIA.Rendering.Testing
             {
                 // Drawing errors are logged and swallowed, so a broken overlay never stops the
                 // frame being rendered.
-                Utils.Common.Logging.LoggerHelper.LogError(nameof(RenderControlWatcher), nameof(this.Draw), ex, true);
+                Utils.Common.Logging.LoggerHelper.LogError(nameof(RenderControlWatcher), nameof(this.Draw), ex);
             }
             finally
             {

@@ -18,13 +18,21 @@ namespace BRARIVIA.Rendering.Tools
         #region Internal Constructors
 
         /// <summary>
-        /// The only constructor is internal, so instances come only from this assembly.
+        /// The constructors are internal, so instances come only from this assembly.
         /// </summary>
         internal RenderAdjustableArrowCap(float width, float height, bool isFilled)
         {
             _width = width;
             _height = height;
             _filled = isFilled;
+        }
+
+        /// <summary>
+        /// A filled cap, as GDI+ makes by default.
+        /// </summary>
+        internal RenderAdjustableArrowCap(float width, float height)
+            : this(width, height, true)
+        {
         }
 
         #endregion

@@ -67,6 +67,19 @@ namespace BRARIVIA.Rendering.Tools
             _size = inches * 72f;
         }
 
+        /// <summary>
+        /// A font whose size is given in points.
+        /// </summary>
+        public RenderFont(string font, float size, FontStyle style)
+            : this(font, size, style, GraphicsUnit.Point, 1, false)
+        {
+        }
+
+        public RenderFont(string font, float size, FontStyle style, GraphicsUnit unit, byte charset)
+            : this(font, size, style, unit, charset, false)
+        {
+        }
+
         #endregion
 
         #region Public Properties

@@ -90,6 +90,8 @@ namespace Utils.Common.Collections
 
 				_dic1.Add(first, value);
 
+				ClearCache();
+
 				return value;
 			}
 		}

@@ -12,10 +12,8 @@ namespace Utils.Common.Compression
 			if (data == null) throw new ArgumentNullException("data");
 			if (directory == null) throw new ArgumentNullException("directory");
 
-			ZipConstants.DefaultCodePage = 866;
-
 			using (var source = new MemoryStream(data))
-			using (var zinput = new ZipInputStream(source))
+			using (var zinput = new ZipInputStream(source, StringCodec.FromCodePage(866)))
 			{
 				var entry = zinput.GetNextEntry();
 

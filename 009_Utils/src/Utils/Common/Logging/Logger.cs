@@ -348,9 +348,8 @@ public class Logger : BaseLoggerSource
 
         var date = DateTime.Today.AddDays(-storeDays);
 
-        // The age test uses the folder's creation and last-write times, not each file's, so either
-        // all files in the folder are deleted or none.
-        foreach (var file in Directory.GetFiles(path).Select(item => new FileInfo(item)).Where(info => info.Directory != null && (info.Directory.CreationTime <= date && info.Directory.LastWriteTime <= date)))
+        // Each file is aged by its own last-write time.
+        foreach (var file in Directory.GetFiles(path).Select(item => new FileInfo(item)).Where(info => info.LastWriteTime <= date))
         {
             file.Delete();
         }

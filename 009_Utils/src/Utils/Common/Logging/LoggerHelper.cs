@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Management;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Utils.Common.Resources;
 using log4net;
@@ -21,6 +22,11 @@ namespace Utils.Common.Logging
 		/// is disposed; the lookup uses the key's Equals and GetHashCode.
 		/// </summary>
 		private static readonly ConcurrentDictionary<object, ILog> _loggers = new ConcurrentDictionary<object, ILog>();
+
+		/// <summary>
+		/// The LoggerSettingsChanged handler of each source that has a logger.
+		/// </summary>
+		private static readonly ConditionalWeakTable<Common.Logging.ILoggerSource, Action> _settingsHandlers = new ConditionalWeakTable<Common.Logging.ILoggerSource, Action>();
 
 		public static void LogSystemInfo(this Common.Logging.Logger logger)
 		{
@@ -324,9 +330,36 @@ namespace Utils.Common.Logging
 			log.Set(source.GetLoggingLevel());
 
 			if (!noRemove)
+			{
 				_loggers[source] = log;
+				WatchSettings(source);
+			}
 
 			return log;
+		}
+
+		/// <summary>
+		/// Once per source: a change of its name or level recreates its logger and those of the
+		/// children that inherit its level.
+		/// </summary>
+		private static void WatchSettings(Common.Logging.ILoggerSource source)
+		{
+			lock (_settingsHandlers)
+			{
+				if (_settingsHandlers.TryGetValue(source, out _))
+					return;
+
+				Action handler = () =>
+				{
+					if (_loggers.ContainsKey(source))
+						Log(source, false);
+
+					UpdateChildLoggers(source);
+				};
+
+				_settingsHandlers.Add(source, handler);
+				source.LoggerSettingsChanged += handler;
+			}
 		}
 
 		private static ILog Log(this object source)
@@ -357,6 +390,9 @@ namespace Utils.Common.Logging
 					break;
 				case LoggingLevel.Error:
 					logger.Level = Level.Error;
+					break;
+				case LoggingLevel.Off:
+					logger.Level = Level.Off;
 					break;
 				// Unknown values and 0, which means inherit, fall back to Info.
 				default:

@@ -9,6 +9,7 @@ namespace Utils.Common.Logging
         Debug,
         Info,
         Warning,
-        Error
+        Error,
+        Off
     }
 }

@@ -67,6 +67,7 @@ namespace Utils.Common.Network
 
 			_listener.Stop();
 			_listener.Close();
+			_listener = null;
 
 			this.LogInfo("HttpServer stopped.");
 		}

@@ -209,8 +209,9 @@ namespace Utils.Common.Serialization
 			{
 				settings.Error = (sender, args) =>
 				{
-					eventHandler(sender, args.ErrorContext.Error);
-					args.ErrorContext.Handled = true;
+					var errorArgs = new DeserializeErrorEventArgs(args.ErrorContext.Error);
+					eventHandler(errorArgs);
+					args.ErrorContext.Handled = errorArgs.Handled;
 				};
 			}
 

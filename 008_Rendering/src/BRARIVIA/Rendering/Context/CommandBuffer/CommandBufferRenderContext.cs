@@ -351,16 +351,21 @@ public sealed class CommandBufferRenderContext : RenderContext
         commandsCount = reader.ReadInt32();
         for (var i = 0; i < commandsCount; i++)
         {
-            // Nested contexts are read recursively. The ID and size that Serialize writes before
-            // each nested context are not read here first.
+            // Nested contexts are read recursively, each after the ID and size Serialize writes
+            // before it. A new layout stands for the saved one and is joined to the layout
+            // commands that carry its ID.
+            var layoutId = reader.ReadInt32();
+            reader.ReadInt32();
+            reader.ReadInt32();
             var currentContext = Deserialize(reader, createRenderContext);
             if (currentContext != null)
             {
-                DrawingLayout layout = null;
-                if (layout != null)
+                DrawingLayout layout = new DrawingLayout();
+                foreach (var layoutCommand in context._commands.OfType<LayoutCommand>())
                 {
-                    context._layouts.Add(layout, currentContext);
+                    layoutCommand.Attach(layoutId, layout);
                 }
+                context._layouts.Add(layout, currentContext);
             }
         }
 

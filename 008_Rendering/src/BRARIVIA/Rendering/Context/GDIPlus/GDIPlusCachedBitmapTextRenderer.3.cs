@@ -45,5 +45,55 @@ namespace BRARIVIA.Rendering.Context.GDIPlus
 				removedKeys.Clear();
 			}
 		}
+
+		/// <summary>
+		/// Prune over the sized cache, which has one more level (the layout size) above the text.
+		/// </summary>
+		private void PruneSized(List<string> removedKeys)
+		{
+			foreach (var pair in cacheWithSize.SelectMany(hintEntry =>
+				hintEntry.Value.SelectMany(alignmentEntry =>
+				alignmentEntry.Value.SelectMany(lineAlignmentEntry =>
+				lineAlignmentEntry.Value.SelectMany(flagsEntry =>
+				flagsEntry.Value.SelectMany(trimmingEntry =>
+				trimmingEntry.Value.SelectMany(fontNameEntry =>
+				fontNameEntry.Value.SelectMany(fontStyleEntry =>
+				fontStyleEntry.Value.SelectMany(sizeEntry =>
+				sizeEntry.Value.SelectMany(colorEntry =>
+				colorEntry.Value))))))))))
+			{
+				foreach (var entry in pair.Value)
+				{
+					if (!entry.Value.Touched)
+					{
+						entry.Value.GetBitmap()?.Dispose();
+						removedKeys.Add(entry.Key);
+					}
+					else
+					{
+						entry.Value.UnTouch();
+					}
+				}
+
+				foreach (var key in removedKeys)
+				{
+					pair.Value.Remove(key);
+				}
+				removedKeys.Clear();
+			}
+		}
+
+		/// <summary>
+		/// Frees every cached text image and empties both caches.
+		/// </summary>
+		private void CleanResources()
+		{
+			// The first pass frees the untouched images and untouches the rest, so the second pass
+			// frees those too.
+			CleanUnusedResources();
+			CleanUnusedResources();
+			bitmapCache.Clear();
+			cacheWithSize.Clear();
+		}
 	}
 }

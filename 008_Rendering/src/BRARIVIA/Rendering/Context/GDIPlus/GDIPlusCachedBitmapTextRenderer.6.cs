@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using Utils.Common.BaseServices;
 
 namespace BRARIVIA.Rendering.Context.GDIPlus
 {

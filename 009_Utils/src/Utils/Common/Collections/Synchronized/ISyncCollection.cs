@@ -4,7 +4,7 @@ namespace Utils.Common.Collections.Synchronized
 	{
 		object SyncRoot { get; }
 	}
-	public interface ICachedCollection<T>
+	public interface ICachedCollection<T> : System.Collections.Generic.ICollection<T>
 	{
 		/// <summary>
 		/// Get Cache

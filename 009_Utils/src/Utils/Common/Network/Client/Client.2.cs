@@ -7,7 +7,7 @@ namespace Utils.Common.Network.Client
 	using System;
 	using System.Net;
 
-	public abstract class Client<TRequest, TResponse> : BaseLoggerSource, IClient<TRequest, TResponse>
+	public abstract class Client<TRequest, TResponse> : BaseLoggerSource, IClient<TRequest, TResponse>, IQueueProcessor
 	{
 		private readonly IQueue _queue;
 		private readonly INetworkSerializer<TRequest> _requestSerializer;

@@ -55,9 +55,9 @@ namespace Utils.Common.Network.Server
             _requestSerializer = requestSerializer;
             _responseSerializer = responseSerializer;
 
-            // By default the server listens on localhost. Set EndPoint before Start, because
-            // OnStart reads it to bind.
-            EndPoint = "localhost".ToEndPoint(); // default settings
+            // By default the server listens on localhost (any free port). Set EndPoint before
+            // Start, because OnStart reads it to bind.
+            EndPoint = new IPEndPoint(IPAddress.Loopback, 0); // default settings
             // A zero timeout means every heartbeat pings every session, since no elapsed time is
             // ever below zero.
             HeartbeatTimeout = TimeSpan.Zero;

@@ -16,7 +16,7 @@ namespace Utils.Common.Network.Sessions.Sockets {
         private readonly ISocketSessionContext context;
         private readonly IDataFormatter formatter;
         private readonly StateFlags state = new StateFlags();
-        private readonly byte[] pingData = new byte[2];
+        private readonly byte[] pingData = new byte[0];
         private SpinLock closeLock;
         private ISocketDataQueue queue;
         private long receivedBytes;
@@ -221,7 +221,8 @@ namespace Utils.Common.Network.Sessions.Sockets {
         /// This method will be called my Ping.
         /// </remarks>
         protected override bool OnPing() {
-            return this.OnSendRaw(pingData);
+            // An empty message framed by the session's formatter; the peer drops empty messages.
+            return this.OnSend(pingData);
         }
 
         private void StartReceive(int offset) {

@@ -1,0 +1,78 @@
+using System.Linq;
+using OBVENO.DataFeedsCore;
+using Xunit;
+
+namespace Tests.DataFeeds
+{
+	public class PositionTests
+	{
+		private static Order Place(TestConnector c, OrderDirections direction, decimal quantity)
+		{
+			var order = new Order { Portfolio = c.Portfolios.Single(), Security = c.Securities.Single(s => s.Code == "ES"), Direction = direction, QuantityToFill = quantity };
+			c.RegisterOrder(order);
+			c.Flush();
+			return order;
+		}
+
+		private static TestConnector Start()
+		{
+			var c = new TestConnector();
+			Assert.True(c.ConnectAndWait());
+			// One point is 12.5 / 0.25 = 50 in money.
+			c.ServerSecurity("ES", 0.25m, 12.5m);
+			c.ServerPortfolio("A1", 0);
+			c.Flush();
+			return c;
+		}
+
+		// D4: volume, average price, unrealized and realized PnL from fills and quotes; setting an average price.
+		[Fact]
+		public void FillsAndQuotesGivePositionAndPnL()
+		{
+			var c = Start();
+			c.ServerPosition("A1", "ES", 0);
+			c.Flush();
+			c.SubscribeToMarketData(c.Securities.Single(), SubscriptionType.Best);
+			var buy = Place(c, OrderDirections.Buy, 4);
+			var sell = Place(c, OrderDirections.Sell, 3);
+
+			c.ServerFill("A1", "ES", buy.ExtId, buy.Id, "T1", 100, 2);
+			c.ServerFill("A1", "ES", buy.ExtId, buy.Id, "T2", 102, 2);
+			c.Flush();
+			var position = c.Positions.Single();
+			Assert.Equal(4, position.Volume);
+			Assert.Equal(101, position.AveragePrice);
+			Assert.Equal(PositionAveragePriceValueTypes.CalculatedByAllTrades, position.AveragePriceValueType);
+
+			c.ServerQuote("ES", 103, 103.25m);
+			c.Flush();
+			Assert.Equal(400, position.UnrealizedPnL);
+
+			c.ServerFill("A1", "ES", sell.ExtId, sell.Id, "T3", 104, 3);
+			c.Flush();
+			Assert.Equal(500, position.RealizedPnL);
+			Assert.Equal(1, position.Volume);
+			Assert.Equal(102, position.AveragePrice);
+			Assert.Equal(50, position.UnrealizedPnL);
+
+			Assert.True(c.CanSetPositionAveragePrice(position));
+			c.SetPositionAveragePrice(position, 101.5m);
+			c.Flush();
+			Assert.Equal(101.5m, position.AveragePrice);
+			c.Disconnect();
+		}
+
+		// A position the server reports as already open keeps that volume when fills add to it.
+		[Fact]
+		public void OpeningVolumeCountsWithFills()
+		{
+			var c = Start();
+			c.ServerPosition("A1", "ES", openVolume: 5);
+			var buy = Place(c, OrderDirections.Buy, 1);
+			c.ServerFill("A1", "ES", buy.ExtId, buy.Id, "T1", 100, 1);
+			c.Flush();
+			Assert.Equal(6, c.Positions.Single().Volume);
+			c.Disconnect();
+		}
+	}
+}

@@ -1,0 +1,150 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Threading;
+using ICSharpCode.SharpZipLib.Zip;
+using Utils.Common;
+using Utils.Common.Collections;
+using Utils.Common.Collections.Synchronized;
+using Utils.Common.Compression;
+using Utils.Common.Network;
+using Xunit;
+
+namespace Tests.Utils
+{
+	/// <summary>
+	/// U11: helpers the other parts rest on.
+	/// </summary>
+	public class HelpersTests
+	{
+		[DisplayName("Order book")]
+		private sealed class Book { }
+
+		private interface IClock { }
+		private sealed class Clock : IClock { }
+
+		[Fact]
+		public void HelpersDoTheirJobs()
+		{
+			var dict = new SyncDictionary<string, int>();
+			Assert.Equal(3, dict.GetOrAdd("a", k => 3));
+			Assert.Equal(3, dict.GetOrAdd("a", k => 4));
+			Assert.Equal(new[] { 3 }, dict.Cache);
+
+			var ids = new IdGenerator(100);
+			Assert.Equal(101, ids.GetLong());
+			Assert.Equal("102", ids.GetString());
+
+			ServiceProvider.Register<IClock>(new Clock());
+			Assert.IsType<Clock>(ServiceProvider.Get<IClock>());
+			ServiceProvider.UnRegister<IClock>();
+
+			Assert.Equal(2, 1.50m.GetDigits());
+			Assert.Equal(1.25m, 1.21m.RoundUp(0.05m));
+			Assert.Equal("Order book", typeof(Book).GetDisplayName());
+			Assert.Equal("a:b", new[] { "a", "b" }.Join(":"));
+			Assert.True("ABC".CompareInvariant("abc"));
+
+			var window = new MovingAverage(TimeSpan.FromSeconds(10));
+			window.Update(2);
+			window.Update(6);
+			Assert.Equal(8, window.GetSum());
+			Assert.Equal(4, window.GetAverage());
+			Assert.Equal(6, window.GetMax());
+		}
+
+		[Fact]
+		public void CryptoAndZip()
+		{
+			var salt = "salt-value".ToBytes();
+			var secret = "top secret".ToBytes();
+			var encrypted = secret.Encrypt("pass", salt);
+			Assert.NotEqual(secret, encrypted);
+			Assert.Equal(secret, encrypted.Decrypt("pass", salt));
+
+			using (var rsa = new RSACryptoServiceProvider(1024))
+			{
+				var sign = secret.GetSign(rsa.ExportCspBlob(true));
+				Assert.True(secret.CheckSign(sign, rsa.ExportCspBlob(false)));
+				Assert.False("other".ToBytes().CheckSign(sign, rsa.ExportCspBlob(false)));
+			}
+
+			var zip = new MemoryStream();
+			using (var output = new ZipOutputStream(zip) { IsStreamOwner = false })
+			{
+				var data = new byte[5000];
+				new Random(1).NextBytes(data);
+				output.PutNextEntry(new ZipEntry("docs/readme.txt"));
+				output.Write(data, 0, data.Length);
+				output.PutNextEntry(new ZipEntry("empty.txt"));
+			}
+
+			var dir = Path.Combine(Path.GetTempPath(), "utils-zip-" + Guid.NewGuid().ToString("N")).CreateIfNotExists();
+			zip.ToArray().ExtractZipTo(dir);
+
+			Assert.Equal(5000, new FileInfo(Path.Combine(dir, "docs", "readme.txt")).Length);
+			Assert.True(File.Exists(Path.Combine(dir, "empty.txt")));
+		}
+
+		[Fact]
+		public void TimeRangeCrossingMidnight()
+		{
+			var day = new DateTime(2024, 3, 1);
+			var from = TimeSpan.FromHours(22);
+			var to = TimeSpan.FromHours(6);
+
+			Assert.True(day.AddHours(23).IsInTimeRange(from, to));
+			Assert.True(day.AddHours(5).IsInTimeRange(from, to));
+			Assert.True(day.AddHours(22).IsInTimeRange(from, to));
+			Assert.False(day.AddHours(12).IsInTimeRange(from, to));
+			Assert.False(day.AddHours(21).IsInTimeRange(from, to));
+
+			Assert.True(day.AddHours(12).IsInTimeRange(TimeSpan.FromHours(10), TimeSpan.FromHours(18)));
+			Assert.False(day.AddHours(19).IsInTimeRange(TimeSpan.FromHours(10), TimeSpan.FromHours(18)));
+		}
+
+		[Fact]
+		public void MultiKeyStorageValuesFollowGetOrAdd()
+		{
+			var storage = new MultiKeyStorage<int, string, object>();
+			var first = storage.GetOrAdd(1, "one", () => new object());
+			Assert.Equal(new[] { first }, storage.Values);
+
+			var second = storage.GetOrAdd(2, "two", () => new object());
+			Assert.Same(first, storage.GetOrAdd(3, "one", () => new object()));
+			Assert.Equal(3, storage.Values.Length);
+			Assert.Contains(second, storage.Values);
+		}
+
+		private static void WaitFor(Func<bool> condition)
+		{
+			var until = DateTime.UtcNow.AddSeconds(10);
+			while (!condition() && DateTime.UtcNow < until)
+				Thread.Sleep(10);
+		}
+
+		[Fact]
+		public void ResettableTimerFiresOnceAfterTheLastReset()
+		{
+			var fired = 0;
+			using (var timer = new ResettableTimer { Period = TimeSpan.FromMilliseconds(100) })
+			{
+				timer.Activated += () => Interlocked.Increment(ref fired);
+
+				timer.Reset();
+				Thread.Sleep(30);
+				timer.Reset();
+				WaitFor(() => fired > 0);
+				Thread.Sleep(300);
+				Assert.Equal(1, fired);
+
+				timer.Reset();
+				timer.Flush();
+				WaitFor(() => fired > 1);
+				Assert.Equal(2, fired);
+			}
+		}
+	}
+}
