@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Runtime.Serialization;
+using OBVENO.Indicators.Editors;
 using OBVENO.Indicators.Properties;
 using Newtonsoft.Json;
 using Utils.Common;
@@ -77,6 +78,7 @@ namespace OBVENO.Indicators
 		}
 
 		[Display(ResourceType = typeof(Resources), Name = "Panel", GroupName = "Drawing", Order = 0)]
+		[Editor(typeof(IndicatorPanelEditor), typeof(IndicatorPanelEditor))]
 		[DataMember]
 		public string Panel
 		{
@@ -130,6 +132,7 @@ namespace OBVENO.Indicators
 		}
 
 		[Display(ResourceType = typeof(Resources), Name = "SourceDataSeries", GroupName = "Common", Order = 10)]
+		[Editor(typeof(IndicatorSourceEditor), typeof(IndicatorSourceEditor))]
 		[IgnoreDataMember]
 		[JsonIgnore]
 		public IDataSeries SourceDataSeries

@@ -53,6 +53,12 @@ namespace ChartHost
 			foreach (var setting in args.Skip(2).Select(a => a.Split(new[] { '=' }, 2)))
 			{
 				var property = TypeDescriptor.GetProperties(indicator)[setting[0]];
+				if (property == null)
+				{
+					Console.WriteLine($"{type.Name} has no property {setting[0]}");
+					return 1;
+				}
+
 				property.SetValue(indicator, property.Converter.ConvertFromInvariantString(setting[1]));
 			}
 

@@ -59,7 +59,8 @@ namespace Tests.DataFeeds
 			c.Flush();
 			Assert.Equal(2, quotes.Count);
 			Assert.Equal(99, es.BestBidPrice);
-			Assert.Equal(new[] { TradeDirection.Between, TradeDirection.Buy }, ticks.Select(t => t.OrderDirection));
+			Assert.Equal(TradeDirection.Between, ticks[0].OrderDirection);
+			Assert.Equal(TradeDirection.Buy, ticks[1].OrderDirection);
 			Assert.Single(depths);
 
 			var order = new Order { Portfolio = pf, Security = es, Direction = OrderDirections.Buy, Price = 100, QuantityToFill = 2 };

@@ -86,7 +86,7 @@ namespace Tests.Database
             Assert.Single(reloaded.GetCommissionGroups(u.Group).Single().Rules);
             Assert.Equal(500, reloaded.TryGetSecurityMargin("ES@CME").MarginBuy);
             Assert.Equal(DayOfWeek.Saturday, reloaded.GetExchange("NEWX").WorkingTimes.Single().StartDay);
-            Assert.Equal("NEWX", reloaded.TryGetInstrumentExchange("ESZ5").Exchange.Code);
+            Assert.Equal("NEWX", reloaded.GetInstrumentExchanges().Single().ExchangeCode);
             Assert.Equal("v", reloaded.GetValue("k"));
             Assert.Equal("hello", reloaded.GetNews(time.AddHours(-1), time.AddHours(1)).Single().Text);
             Assert.Same(p, reloaded.GetPortfolioViewers().Single().Portfolio);

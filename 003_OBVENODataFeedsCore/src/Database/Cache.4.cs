@@ -114,7 +114,8 @@ namespace OBVENO.DataFeedsCore.Database
             if (news == null)
                 throw new ArgumentNullException(nameof(news));
 
-            AddToQueue(db => InsertOrUpdate(db, news), wait);
+            // News has an identity key, which InsertOrReplace cannot fill.
+            AddToQueue(db => InsertWithIdentityOrUpdate(db, news, t => t.Id, (t, id) => t.Id = id), wait);
         }
 
         public ICollection<PortfolioViewer> GetPortfolioViewers()

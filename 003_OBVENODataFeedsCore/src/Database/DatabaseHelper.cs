@@ -29,9 +29,9 @@ namespace OBVENO.DataFeedsCore.Database
             // always takes the date-only query and resets OpenVolume below.
             lastPnL = null;
 
-            // Without trades the walk starts on 2015-01-01 and yields only days with zero totals,
-            // so the result is empty.
-            var start = db.MyTrades.FirstOrDefault()?.Time.Date ?? new DateTime(2015, 1, 1);
+            // The walk starts on the day of the earliest trade. Without trades it starts on
+            // 2015-01-01 and yields only days with zero totals, so the result is empty.
+            var start = db.MyTrades.OrderBy(t => t.Time).FirstOrDefault()?.Time.Date ?? new DateTime(2015, 1, 1);
 
             var serverPnL = new ServerPnL();
 
@@ -42,10 +42,12 @@ namespace OBVENO.DataFeedsCore.Database
                 var tradesAndIsRealFlags = lastPnL != null
                     ? db.MyTrades
                         .Where(t => t.Time.Date == date || t.OpenVolume > 0)
+                        .OrderBy(t => t.Time)
                         .Select(t => new { Trade = t, IsReal = t.Order.RoutedAccountId != null })
                         .ToArray()
                     : db.MyTrades
                         .Where(t => t.Time.Date == date)
+                        .OrderBy(t => t.Time)
                         .Select(t => new { Trade = t, IsReal = t.Order.RoutedAccountId != null })
                         .ToArray();
 

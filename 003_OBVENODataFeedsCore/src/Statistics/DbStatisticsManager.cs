@@ -99,10 +99,13 @@ namespace OBVENO.DataFeedsCore.Statistics
 			// replay sees the remaining fills only.
 			_cache.Wait(); 
 			
-			// Every stored fill is replayed with its full volume restored, rebuilding the round
-			// trips as if the removed fill never arrived.
-			foreach (var myTrade in _cache.GetMyTrades(DateTime.MinValue, DateTime.MaxValue, null, null))
+			// Every stored fill is replayed in time order with its full volume restored, from empty
+			// statistics and queues, rebuilding the round trips as if the removed fill never
+			// arrived; a fill the cache holds is replayed as that instance.
+			Clear(true);
+			foreach (var stored in _cache.GetMyTrades(DateTime.MinValue, DateTime.MaxValue, null, null).OrderBy(t => t.Time))
 			{
+				var myTrade = _cache.TryGetMyTrade(stored.AccountID, stored.Id, false) ?? stored;
 				myTrade.OpenVolume = myTrade.Volume;
 				AddToStatistics(myTrade);
 			}

@@ -1,7 +1,7 @@
 namespace OBVENO.Indicators.Drawing
 {
 	/// <summary>
-	/// Text label at a price; the tick size turns pixel offsets the chart asks for into prices.
+	/// Text label at a bar and price, with the instrument's tick size it was made for.
 	/// </summary>
 	public class DrawingText : BaseDrawingText
 	{

@@ -62,7 +62,7 @@ namespace OBVENO.Indicators.Editors
 		{
 			var dialog = new IndicatorSourceWindow
 			{
-				DataProvider = _indicator.DataProvider,
+				DataProvider = (IndicatorDataProvider)_indicator.DataProvider,
 				SourceIndicator = _indicator,
 				Title = _indicator.Name,
 				Series = this.Series,

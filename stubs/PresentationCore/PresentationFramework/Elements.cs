@@ -1,11 +1,17 @@
-// Stand-in for WPF's System.Windows.FrameworkElement, Controls.Control and Controls.ComboBox
-// (PresentationFramework); not the real thing. Only the types: 004's property-grid editors name
-// them in their signatures, and IndicatorManager loads every type of the indicators assembly
-// under Mono. Nothing here draws; WPF screens do not run under Mono. ThemeInfoAttribute: the
-// attribute the toolkit stand-in's assembly carries, read when indicator properties are listed.
+// Stand-in for WPF's FrameworkElement, Window, ThemeInfoAttribute, Controls.Control, ComboBox,
+// TreeView, TreeViewItem, Border, Button and Markup.IStyleConnector (PresentationFramework); not
+// the real thing. Only the types: 004's property-grid editors and source window (with 001's
+// StyledWindow, its base) name them in their signatures and fields, and IndicatorManager loads
+// every type of the indicators assembly under Mono; the toolkit stand-in's assembly carries
+// ThemeInfo, read when indicator properties are listed. Nothing here draws; WPF screens do not
+// run under Mono.
 namespace System.Windows
 {
     public class FrameworkElement
+    {
+    }
+
+    public class Window : FrameworkElement
     {
     }
 
@@ -40,5 +46,29 @@ namespace System.Windows.Controls
 
     public class ComboBox : Control
     {
+    }
+
+    public class TreeView : Control
+    {
+    }
+
+    public class TreeViewItem : Control
+    {
+    }
+
+    public class Border : FrameworkElement
+    {
+    }
+
+    public class Button : Control
+    {
+    }
+}
+
+namespace System.Windows.Markup
+{
+    public interface IStyleConnector
+    {
+        void Connect(int connectionId, object target);
     }
 }
