@@ -5,6 +5,7 @@
 #   sh tests/db.sh stop
 # DB_DIR (default /tmp/obveno-mariadb) holds the data directory, socket and pid; DB_PORT defaults to 3307.
 set -e
+PATH=$PATH:/usr/sbin:/usr/bin
 D=${DB_DIR:-/tmp/obveno-mariadb}
 P=${DB_PORT:-3307}
 CS="Server=127.0.0.1;Port=$P;Database=obveno;User ID=obveno;Password=obveno;AllowUserVariables=true"
@@ -22,6 +23,9 @@ start)
   echo "export OBVENO_DB='$CS'"
   ;;
 stop)
-  [ -f "$D/pid" ] && kill "$(cat "$D/pid")" || true
+  if [ -f "$D/pid" ]; then
+    pid=$(cat "$D/pid"); kill "$pid" 2>/dev/null || true
+    i=0; while kill -0 "$pid" 2>/dev/null && [ $i -lt 60 ]; do i=$((i+1)); sleep 0.5; done
+  fi
   ;;
 esac

@@ -44,6 +44,8 @@ namespace ConnectorExample
 			};
 			connector.PositionsChanged += ps => { foreach (var p in ps) Console.WriteLine($"position     {p.Security.Code} vol {p.Volume} avg {p.AveragePrice} unrealized {p.UnrealizedPnL} realized {p.RealizedPnL}"); };
 
+			// Orders, fills and statistics in the database cache (Storage.cs).
+			var storage = Storage.Open(connector);
 			connector.Connect();
 			connected.Wait();
 			connector.Wait();
@@ -81,6 +83,7 @@ namespace ConnectorExample
 
 			var position = connector.Positions.Single();
 			Console.WriteLine($"result       {es.Code}: volume {position.Volume}, average {position.AveragePrice}, unrealized {position.UnrealizedPnL}, realized {position.RealizedPnL}, commissions {commissionTotal}, orders {connector.Orders.Count()}, fills {connector.MyTrades.Count()}");
+			storage?.Reload();
 			connector.Disconnect();
 		}
 	}

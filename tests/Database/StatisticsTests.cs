@@ -14,7 +14,7 @@ namespace Tests.Database
     public class StatisticsTests
     {
         private static readonly Security Es = new Security { SecurityId = "ES@CME", Code = "ES", Exchange = "CME", TickSize = 0.25m, TickCost = 12.5m };
-        private static readonly DateTime Day = DateTime.UtcNow.Date.AddDays(-3);
+        private static readonly DateTime Day = DateTime.UtcNow.Date;
 
         private static MyTrade Fill(Portfolio portfolio, string id, OrderDirections side, decimal price, decimal volume, double hours)
             => new MyTrade { Id = id, OrderId = id, Portfolio = portfolio, Security = Es, OrderDirection = side, Price = price, Volume = volume, Time = Day.AddHours(hours), Commission = volume };

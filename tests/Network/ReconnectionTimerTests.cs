@@ -16,11 +16,14 @@ namespace Tests.Network
 		private static ReconnectionTimer Failing(BlockingCollection<long> attempts, Stopwatch clock)
 		{
 			ReconnectionTimer timer = null;
+			var calls = 0;
 			// Each failed connect starts the timer again, as Client does when its session closes.
 			timer = new ReconnectionTimer(new BaseLoggerSource(), () => false, () =>
 			{
 				attempts.Add(clock.ElapsedMilliseconds);
-				timer.Start();
+				// Four attempts are all a test waits for; a later restart would race with its Stop.
+				if (++calls < 4)
+					timer.Start();
 			});
 			return timer;
 		}

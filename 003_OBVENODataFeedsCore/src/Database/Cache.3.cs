@@ -615,10 +615,10 @@ namespace OBVENO.DataFeedsCore.Database
                 portfolioCache = ProcessDb(db =>
                 {
                     // When the portfolio row is missing, create supplies one: either the caller's
-                    // instance or the exception above. Either way the result is cached for the
-                    // account.
-                    var portfolio = db.Portfolios.FirstOrDefault(i => i.AccountID == accountId) ?? create(accountId);
-                    return CreatePortfolioCache(db, portfolio);
+                    // instance or the exception above, and the result is cached for the account.
+                    // Without create (TryGetPortfolio) an unknown account gives null.
+                    var portfolio = db.Portfolios.FirstOrDefault(i => i.AccountID == accountId) ?? create?.Invoke(accountId);
+                    return portfolio == null ? null : CreatePortfolioCache(db, portfolio);
                 });
                 if(portfolioCache != null)
                     _caches.Add(accountId, portfolioCache);

@@ -130,7 +130,10 @@ namespace OBVENO.DataFeedsCore.Statistics
 			_cache.GetOrders(from, to, accounts, securities)
 				.ForEach(Add);
 
+			// A fill the cache already holds is counted as that instance, since the cache refuses
+			// to save another object for it.
 			_cache.GetMyTrades(from, to, accounts, securities)
+				.Select(t => _cache.TryGetMyTrade(t.AccountID, t.Id, false) ?? t)
 				.ForEach(Add);
 		}
 

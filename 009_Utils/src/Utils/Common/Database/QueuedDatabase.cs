@@ -281,7 +281,7 @@ namespace Utils.Common.Database
             }
             catch (Exception ex)
             {
-                this.LogError(null, ex);
+                this.LogError("写入线程——出错", ex);
             }
             finally
             {
@@ -315,7 +315,7 @@ namespace Utils.Common.Database
                 }
                 catch (Exception ex)
                 {
-                    this.LogError(null, ex);
+                    this.LogError("写入——出错", ex);
                     exception = ex;
                 }
                 finally
@@ -354,7 +354,7 @@ namespace Utils.Common.Database
         {
             var message = enumerator.Current;
             // Skips the rest of a failed run; a marker found on the way stops the skip even if its
-            // id differs.
+            // id differs, and the first message of another id is handled next.
             while (message.Id == id)
             {
                 if (!enumerator.MoveNext())
@@ -369,7 +369,7 @@ namespace Utils.Common.Database
                     return message;
                 }
             }
-            return null;
+            return message;
         }
 
         private QueuedMessage HandleMessage(IEnumerator enumerator, long id)
