@@ -844,7 +844,7 @@ namespace OBVENO.DataFeedsCore
                 }
 
                 if (extId != 0)
-                    _pendingByOrder.GetOrAdd(w.hx(1895770042) + extId).Add(message);
+                    _pendingByOrder.GetOrAdd(string.Format(w.hx(1895770042), extId)).Add(message);
                 else
                     _pendingByOrder.GetOrAdd(w.hx(1895770028) + orderId).Add(message);
             });
@@ -857,7 +857,7 @@ namespace OBVENO.DataFeedsCore
             if (order != null)
                 ProcessMyTradeForOrder(order, tradeId, message, update);
             else
-                _pendingByOrder.GetOrAdd(w.hx(1895770042) + extId).Add(message);
+                _pendingByOrder.GetOrAdd(string.Format(w.hx(1895770042), extId)).Add(message);
         }
 
         protected void ClearDataForPortfolio(Portfolio portfolio)
@@ -931,7 +931,7 @@ namespace OBVENO.DataFeedsCore
                     LoggerHelper.LogInfo(this, w.hx(1895769165), order);
                     _newOrders?.Invoke(new[] { order });
                     
-                    var list = _pendingByOrder.TryGetAndRemove(w.hx(1895770042) + order.ExtId) ?? _pendingByOrder.TryGetAndRemove(w.hx(1895770028) + order.Id);
+                    var list = _pendingByOrder.TryGetAndRemove(string.Format(w.hx(1895770042), order.ExtId)) ?? _pendingByOrder.TryGetAndRemove(w.hx(1895770028) + order.Id);
 
                     if (list == null)
                         return;

@@ -13,7 +13,7 @@ namespace ChartHost
 	/// Does the chart's part for one indicator: loads the indicator types through the project's
 	/// IndicatorManager, attaches the named indicator to the project's IndicatorDataProvider over
 	/// the candles of a data file, replays the file's live part, then prints what it computed.
-	/// Usage: ChartHost.exe Indicator data-file [Property=Value ...]
+	/// Usage: ChartHost.exe Indicator data-file [Property=Value ...] [+ Indicator data-file ...]
 	/// </summary>
 	public static class Program
 	{
@@ -26,14 +26,36 @@ namespace ChartHost
 
 		private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
+		/// <summary>
+		/// Charts separated by "+" run one after another in one process, as in the terminal, where
+		/// indicators of one instrument may share static state.
+		/// </summary>
 		public static int Main(string[] args)
+		{
+			var rc = 0;
+			var chart = new List<string>();
+			foreach (var arg in args.Concat(new[] { "+" }))
+			{
+				if (arg != "+")
+					chart.Add(arg);
+				else if (rc == 0)
+				{
+					rc = Run(chart.ToArray());
+					chart.Clear();
+				}
+			}
+
+			return rc;
+		}
+
+		private static int Run(string[] args)
 		{
 			var baseDir = AppDomain.CurrentDomain.BaseDirectory;
 			var manager = new IndicatorManager(Path.Combine(baseDir, "Indicators"));
 
 			if (args.Length < 2)
 			{
-				Console.WriteLine("Usage: ChartHost.exe Indicator data-file [Property=Value ...]");
+				Console.WriteLine("Usage: ChartHost.exe Indicator data-file [Property=Value ...] [+ Indicator data-file ...]");
 				Console.WriteLine("Indicators: " + string.Join(", ", manager.Types.Select(t => t.Type.Name)));
 				return 1;
 			}
