@@ -28,7 +28,7 @@ namespace OBVENO.View
 	[TemplatePart(Name = "PART_TOPMOST", Type = typeof(Button))]
 	[TemplatePart(Name = "PART_BOTTOMLEFTRESIZE", Type = typeof(Rectangle))]
 	[TemplatePart(Name = "PART_TOPRIGHTRESIZE", Type = typeof(Rectangle))]
-	[TemplatePart(Name = "PART_ICON", Type = typeof(Image))]
+	[TemplatePart(Name = "PART_ICON", Type = typeof(Viewbox))]
 	[TemplatePart(Name = "PART_CLOSE", Type = typeof(Button))]
 	public class StyledWindow : Window, ILoggerSource
 	{

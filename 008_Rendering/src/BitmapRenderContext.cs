@@ -112,6 +112,9 @@ internal sealed class BitmapRenderContext : RenderContext
 
     public override int DrawLine(RenderPen pen, int x1, int y1, int x2, int y2)
     {
+        if (pen == null)
+            return 0;
+
         this.UpdateCanvasLine(this.bitmapResourceCache.GetPen(pen), x1, y1, x2, y2);
 
         this.Modified();

@@ -324,8 +324,8 @@ internal abstract class PenCommand : RenderItem
 
     public override void Serialize(BinaryWriter bw)
     {
-        // With no pen nothing is written, yet Deserialize always reads a full pen, so a null pen cannot
-        // round-trip.
+        // A presence flag leads, as for the caps below, so a null pen comes back null.
+        bw.Write(pen != null);
         if (pen == null)
             return;
 
@@ -377,6 +377,9 @@ internal abstract class PenCommand : RenderItem
 
     public override void Deserialize(BinaryReader br)
     {
+        if (!br.ReadBoolean())
+            return;
+
         // Color is read before width because C# evaluates arguments left to right, matching the
         // write order.
         pen = new RenderPen(RenderItem.ReadColor(br), br.ReadSingle());

@@ -39,6 +39,5 @@ namespace System.Windows.Media
         public static Color Maroon => Color.FromRgb(128, 0, 0);
         public static Color Red => Color.FromRgb(255, 0, 0);
         public static Color Transparent => Color.FromArgb(0, 255, 255, 255);
-        public static Color White => Color.FromRgb(255, 255, 255);
     }
 }

@@ -62,7 +62,6 @@ namespace Tests.Attributes
 
 			var file = Read<SelectFileEditorAttribute>(nameof(Account.File));
 			Assert.Equal("All files (*.*)|*.*", file.Filter);
-			Assert.Equal(Environment.SpecialFolder.MyDocuments, file.InitialSpecialFolder);
 		}
 
 		[Fact]

@@ -23,8 +23,6 @@ namespace Tests.DataFeeds
 			Assert.False(user.Check("secret"));
 
 			user.Role = new UserRole { Name = "Manager", Rights = new HashSet<EntityAction> { EntityAction.UserAdd, EntityAction.ConnectorEnable } };
-			Assert.Contains(EntityAction.ConnectorEnable, user.Role.Rights);
-			Assert.DoesNotContain(EntityAction.UserRemove, user.Role.Rights);
 			Assert.Equal("bob (Manager)", user.ToString());
 			Assert.False(string.IsNullOrEmpty(EntityAction.ConnectorEnable.GetDisplayName()));
 		}

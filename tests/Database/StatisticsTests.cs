@@ -83,6 +83,15 @@ namespace Tests.Database
             Assert.Equal(new[] { 50m, -50m }, manager.HistoryMyTrades.Select(t => t.PnL));
             Assert.Equal(2m, manager.Statistics[0].Total);
             Assert.Equal(4, cache.GetMyTrades(DateTime.MinValue, DateTime.MaxValue, null, null).Count());
+
+            // On a restart Init puts the open short back into the matching queue.
+            var restarted = new Cache(TestDb.Provider, cs);
+            restarted.Init(true);
+            var replay = new DbStatisticsManager(restarted);
+            replay.Init();
+            replay.LoadStatistics(Day.AddDays(-1), Day.AddDays(2), null, null);
+            replay.Process(Fill(restarted.GetPortfolio("S2"), "6", OrderDirections.Buy, 98, 1, 36));
+            Assert.Equal(new[] { -50m, 50m, 100m }, replay.HistoryMyTrades.Select(t => t.PnL).OrderBy(p => p));
         }
     }
 }

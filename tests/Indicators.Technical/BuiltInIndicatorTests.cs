@@ -46,12 +46,21 @@ namespace Tests.Indicators.Technical
 			Assert.Contains(alert, run.Section("Alerts:"));
 		}
 
+		/// <summary>
+		/// Without an External instance on the instrument it only marks the last bar (gray); once an
+		/// External instance has published its volume flag it signals at the live block start.
+		/// </summary>
 		[Fact]
-		public void MelrobexMultiDrawsBestLevelLines()
+		public void MelrobexMultiSignalsOnlyWithTheExternalFlag()
 		{
-			var run = ChartHostRun.Run("MELROBEX_multi", "es.txt");
+			var alone = ChartHostRun.Run("MELROBEX_multi", "es.txt", "UseAlert=True");
+			ChartHostRun.Run("MELROBEX_multi", "es.txt", "SignalMode=External_chart", "Period=1");
+			var run = ChartHostRun.Run("MELROBEX_multi", "es.txt", "UseAlert=True");
 
-			Assert.Contains(run.Section("Lines till touch"), l => l.EndsWith("Gray 3"));
+			Assert.Contains(alone.Section("Lines till touch"), l => l.EndsWith("Gray 3"));
+			Assert.Empty(alone.Section("Alerts:"));
+			Assert.Equal(5103.75m, run.Series(1)[30]);
+			Assert.Contains("ES: Alert Sell:  (sound alert1)", run.Section("Alerts:"));
 		}
 
 		[Fact]

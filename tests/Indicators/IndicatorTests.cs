@@ -26,8 +26,6 @@ namespace Tests.Indicators
 		{
 		}
 
-		public int Offset { get; set; } = 1;
-
 		protected override void OnCalculate(int bar, decimal value)
 		{
 			var candle = GetCandle(bar);
@@ -35,7 +33,8 @@ namespace Tests.Indicators
 
 			if (bar == 0)
 			{
-				HorizontalLinesTillTouch.Add(new LineTillTouch(0, candle.High + Offset, new Pen(System.Drawing.Color.Red)));
+				// Bar 2's high reaches this price exactly.
+				HorizontalLinesTillTouch.Add(new LineTillTouch(0, candle.High + 2, new Pen(System.Drawing.Color.Red)));
 				HorizontalLinesTillTouch.Add(new LineTillTouch(0, candle.Low - 10, new Pen(System.Drawing.Color.Red), 2));
 				HorizontalLinesTillTouch.Add(new LineTillTouch(0, candle.High + 10, new Pen(System.Drawing.Color.Red)));
 			}

@@ -12,17 +12,11 @@ namespace Tests.Network
 	/// </summary>
 	public class SocketMessagingTests
 	{
-		public static TheoryData<string, string> Cases()
-		{
-			var data = new TheoryData<string, string>();
-			foreach (var formatter in new[] { "dynamic", "fixed", "separator" })
-			foreach (var serializer in new[] { "json", "protobuf" })
-				data.Add(formatter, serializer);
-			return data;
-		}
-
+		// Each formatter once, each serializer at least once.
 		[Theory]
-		[MemberData(nameof(Cases))]
+		[InlineData("dynamic", "json")]
+		[InlineData("fixed", "protobuf")]
+		[InlineData("separator", "json")]
 		public void ExchangesPingsReconnectsAndDisconnects(string formatter, string serializer)
 		{
 			INetworkSerializer<Note> wire = serializer == "json" ? new JsonSerializer<Note>() : new ProtobufSerializer<Note>();

@@ -38,6 +38,7 @@ namespace Tests.Rendering
 			buffer.Clear(Color.White);
 			buffer.FillRectangle(Color.Blue, new Rectangle(0, 0, 10, 10));
 			buffer.DrawRectangle(new RenderPen(Color.Red, 2) { DashPattern = new float[] { 2, 1 } }, new Rectangle(20, 0, 20, 20));
+			buffer.DrawLine(null, 0, 0, 99, 59);
 			buffer.DrawString("Hi", DrawingTests.Font, Color.Black, 50, 0);
 			var width = buffer.MeasureString("Hi", DrawingTests.Font).Width;
 			layout.SetSizeAndCheckIsNeedToRedraw(buffer, 20, 10);

@@ -40,6 +40,7 @@ namespace Tests.Rendering
 				context.ResetClip();
 				context.TranslateTransform(100, 80);
 				context.DrawLine(new RenderPen(Color.Magenta, 3), 0, 5, 10, 5);
+				context.DrawLine(null, 0, 0, 10, 10);
 				context.TranslateTransform(-100, -80);
 				context.DrawString("Text", Font, Color.Black, 140, 60);
 				var size = context.MeasureString("Text", Font);

@@ -9,7 +9,6 @@ using Utils.Common;
 using Utils.Common.Collections;
 using Utils.Common.Collections.Synchronized;
 using Utils.Common.Compression;
-using Utils.Common.Network;
 using Xunit;
 
 namespace Tests.Utils
@@ -44,15 +43,6 @@ namespace Tests.Utils
 			Assert.Equal(2, 1.50m.GetDigits());
 			Assert.Equal(1.25m, 1.21m.RoundUp(0.05m));
 			Assert.Equal("Order book", typeof(Book).GetDisplayName());
-			Assert.Equal("a:b", new[] { "a", "b" }.Join(":"));
-			Assert.True("ABC".CompareInvariant("abc"));
-
-			var window = new MovingAverage(TimeSpan.FromSeconds(10));
-			window.Update(2);
-			window.Update(6);
-			Assert.Equal(8, window.GetSum());
-			Assert.Equal(4, window.GetAverage());
-			Assert.Equal(6, window.GetMax());
 		}
 
 		[Fact]

@@ -52,6 +52,20 @@ namespace Tests.Utils
 		}
 
 		[Fact]
+		public void SystemReportIsBracketedAndAFailedProbeIsLogged()
+		{
+			// U13 is Windows-only (WMI, screens); under Mono the failing probe is logged and the
+			// report still closes.
+			var before = ItemsOf(_logger.LoggerName).Length;
+			_logger.LogSystemInfo();
+			var report = ItemsOf(_logger.LoggerName).Skip(before).ToArray();
+
+			Assert.True(report.Length >= 3);
+			Assert.Equal(report.First().Message, report.Last().Message);
+			Assert.Contains(report, i => i.LogLevel == LoggingLevel.Error);
+		}
+
+		[Fact]
 		public void LogsOlderThanTheStoreDaysAreRemoved()
 		{
 			var dir = Path.Combine(Path.GetTempPath(), "utils-oldlogs-" + Guid.NewGuid().ToString("N"));

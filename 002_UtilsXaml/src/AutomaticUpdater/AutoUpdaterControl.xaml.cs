@@ -68,8 +68,8 @@ internal sealed class AutoUpdaterStateToStringConverter : IValueConverter
 }
 
 /// <summary>
-/// Colours an update step: red when a step failed, green when idle or ready to install, dark orange
-/// while any step is in progress.
+/// Colours an update step: red when disabled or stopped, green when ready, dark orange while any
+/// step is in progress or stopping.
 /// </summary>
 internal sealed class UpdateStepToColorConverter : IValueConverter
 {
@@ -80,19 +80,19 @@ internal sealed class UpdateStepToColorConverter : IValueConverter
 
         switch ((UpdateStepOn)value)
         {
-            case UpdateStepOn.Failed:
-            case UpdateStepOn.UpdaterFailed:
+            case UpdateStepOn.Disabled:
+            case UpdateStepOn.Stopped:
                 return Brushes.Red;
 
-            case UpdateStepOn.Nothing:
-            case UpdateStepOn.UpdateReadyToInstall:
+            case UpdateStepOn.Ready:
                 return Brushes.Green;
 
             case UpdateStepOn.Checking:
-            case UpdateStepOn.UpdateAvailable:
-            case UpdateStepOn.DownloadingUpdate:
-            case UpdateStepOn.UpdateDownloaded:
-            case UpdateStepOn.ExtractingUpdate:
+            case UpdateStepOn.Extracting:
+            case UpdateStepOn.Installing:
+            case UpdateStepOn.Prepare:
+            case UpdateStepOn.Downloading:
+            case UpdateStepOn.Stopping:
                 return Brushes.DarkOrange;
             default:
                 throw new ArgumentOutOfRangeException();

@@ -80,7 +80,10 @@ namespace OBVENO.DataFeedsCore.Statistics
 
 		public void Init()
 		{
-			_cache.GetOpenedMyTrades().ForEach(AddToStatistics);
+			// An open fill the cache holds is replayed as that instance (as in LoadStatistics).
+			_cache.GetOpenedMyTrades()
+				.Select(t => _cache.TryGetMyTrade(t.AccountID, t.Id, false) ?? t)
+				.ForEach(AddToStatistics);
 		}
 
 		public void RemoveStatistics()

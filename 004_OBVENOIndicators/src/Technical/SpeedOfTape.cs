@@ -3,8 +3,8 @@ using System.ComponentModel;
 namespace OBVENO.Indicators.Technical
 {
     /// <summary>
-    /// Speed of tape: the amount traded (volume, trades, buys, sells or delta, by Type) in the
-    /// candles that began within the last minute up to this candle's start.
+    /// Speed of tape: the volume or the delta (by Type) of the candles that began within the last
+    /// minute up to this candle's start.
     /// </summary>
     [DisplayName("Speed of Tape")]
     public class SpeedOfTape : Indicator
@@ -40,29 +40,11 @@ namespace OBVENO.Indicators.Technical
             this[bar] = sum;
         }
 
-        private decimal GetValue(IndicatorCandle candle)
-        {
-            switch (_type)
-            {
-                case SpeedOfTapeType.Ticks:
-                    return candle.Ticks;
-                case SpeedOfTapeType.Buys:
-                    return candle.Ask;
-                case SpeedOfTapeType.Sells:
-                    return candle.Bid;
-                case SpeedOfTapeType.Delta:
-                    return candle.Delta;
-                default:
-                    return candle.Volume;
-            }
-        }
+        private decimal GetValue(IndicatorCandle candle) => _type == SpeedOfTapeType.Delta ? candle.Delta : candle.Volume;
 
         public enum SpeedOfTapeType
         {
             Volume,
-            Ticks,
-            Buys,
-            Sells,
             Delta
         }
     }

@@ -150,8 +150,8 @@ namespace Utils.Common
 				if (_timer == null)
 					return;
 
-				// A callback that is already queued sees the flag, clears it, and does not raise
-				// Activated after disposal.
+				// A callback that is already queued finds no timer and does not raise Activated
+				// after disposal.
 				_needReset = true;
 				_timer.Dispose();
 				_timer = null;
