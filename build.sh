@@ -8,7 +8,7 @@ dotnet build Trading.slnx -nologo -v minimal
 # A private MariaDB on loopback for the database tests (started and stopped here).
 eval "$(sh tests/db.sh start)"
 trap 'sh tests/db.sh stop' EXIT
-runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 set +e
 mono "$runner" tests/bin/Debug/Tests.dll -noshadow -parallel none -xml tests/bin/Debug/results.xml
 rc=$?
