@@ -22,28 +22,36 @@ namespace BRARIVIA.Rendering.Context.GDIPlus
 				fontStyleEntry.Value.SelectMany(sizeEntry =>
 				sizeEntry.Value)))))))))
 			{
-				// Keys are collected rather than removed here because changing a dictionary while
-				// enumerating it throws.
-				foreach (var entry in pair.Value)
-				{
-					if (!entry.Value.Touched)
-					{
-						entry.Value.GetBitmap()?.Dispose();
-						removedKeys.Add(entry.Key);
-					}
-					else
-					{
-						entry.Value.UnTouch();
-					}
-				}
-				
-				foreach (var key in removedKeys)
-				{
-					pair.Value.Remove(key);
-				}
-				// Cleared per innermost map so keys from one map are never removed from the next.
-				removedKeys.Clear();
+				PruneEntries(pair.Value, removedKeys);
 			}
+		}
+
+		/// <summary>
+		/// Prunes one innermost map of text images.
+		/// </summary>
+		private static void PruneEntries(Dictionary<string, CachedBitmap> entries, List<string> removedKeys)
+		{
+			// Keys are collected rather than removed here because changing a dictionary while
+			// enumerating it throws.
+			foreach (var entry in entries)
+			{
+				if (!entry.Value.Touched)
+				{
+					entry.Value.GetBitmap()?.Dispose();
+					removedKeys.Add(entry.Key);
+				}
+				else
+				{
+					entry.Value.UnTouch();
+				}
+			}
+			
+			foreach (var key in removedKeys)
+			{
+				entries.Remove(key);
+			}
+			// Cleared per innermost map so keys from one map are never removed from the next.
+			removedKeys.Clear();
 		}
 
 		/// <summary>
@@ -62,24 +70,7 @@ namespace BRARIVIA.Rendering.Context.GDIPlus
 				sizeEntry.Value.SelectMany(colorEntry =>
 				colorEntry.Value))))))))))
 			{
-				foreach (var entry in pair.Value)
-				{
-					if (!entry.Value.Touched)
-					{
-						entry.Value.GetBitmap()?.Dispose();
-						removedKeys.Add(entry.Key);
-					}
-					else
-					{
-						entry.Value.UnTouch();
-					}
-				}
-
-				foreach (var key in removedKeys)
-				{
-					pair.Value.Remove(key);
-				}
-				removedKeys.Clear();
+				PruneEntries(pair.Value, removedKeys);
 			}
 		}
 
