@@ -29,8 +29,9 @@ internal sealed class BitmapRenderContext : RenderContext
     private readonly int height;
 
     /// <summary>
-    /// Kept within the bitmap: x and y are never below zero, and width and height never exceed the
-    /// bitmap size. Refreshed by SetClip, ResetClip and the constructor.
+    /// Kept within the bitmap in device space: x and y are never left of or above it, and width and
+    /// height never exceed the bitmap size. Refreshed by SetClip, ResetClip, TranslateTransform and
+    /// the constructor.
     /// </summary>
     private Rectangle clip;
 
@@ -482,6 +483,7 @@ internal sealed class BitmapRenderContext : RenderContext
     public override int TranslateTransform(int x, int y)
     {
         this.graphics.TranslateTransform(x, y);
+        this.UpdateClipBounds();
 
         return 0;
     }
@@ -512,12 +514,18 @@ internal sealed class BitmapRenderContext : RenderContext
     private void UpdateClipBounds()
     {
         // ClipBounds is a float rectangle in the current transformed space; it is rounded to whole
-        // pixels here.
+        // pixels here, and its origin is kept on the bitmap in device space (dx, dy: translation).
         var clipRectangle = this.graphics.ClipBounds;
+        int dx, dy;
+        using (var transform = this.graphics.Transform)
+        {
+            dx = (int)Math.Round(transform.OffsetX);
+            dy = (int)Math.Round(transform.OffsetY);
+        }
 
         this.clip = new Rectangle(
-            Math.Max((int)Math.Round(clipRectangle.X), 0),
-            Math.Max((int)Math.Round(clipRectangle.Y), 0),
+            Math.Max((int)Math.Round(clipRectangle.X) + dx, 0) - dx,
+            Math.Max((int)Math.Round(clipRectangle.Y) + dy, 0) - dy,
             Math.Min((int)Math.Round(clipRectangle.Width), this.width),
             Math.Min((int)Math.Round(clipRectangle.Height), this.height));
     }

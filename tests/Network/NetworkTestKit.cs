@@ -67,18 +67,24 @@ namespace Tests.Network
 	}
 
 	/// <summary>
-	/// Frames ended by 0xFF, a byte that neither UTF-8 text nor these protobuf notes contain: the
-	/// caller hands SeparatorFormatter its separator.
+	/// The caller hands SeparatorFormatter its separator: MarkFormatter ends frames with 0xFF, a byte
+	/// that neither UTF-8 text nor these protobuf notes contain; CrLfFormatter with "\r\n".
 	/// </summary>
-	public sealed class MarkFormatter : IDataFormatter
+	public abstract class SeparatedFormatter : IDataFormatter
 	{
-		private readonly SeparatorFormatter _inner = new SeparatorFormatter(new byte[] { 0xFF });
+		private readonly SeparatorFormatter _inner;
+
+		protected SeparatedFormatter(params byte[] separator) => _inner = new SeparatorFormatter(separator);
 
 		public int RemainingSize => _inner.RemainingSize;
 		public int OffsetDelta => _inner.OffsetDelta;
 		public byte[] Parse(byte[] buffer, int offset, int currentOffset, int size) => _inner.Parse(buffer, offset, currentOffset, size);
 		public byte[] Format(byte[] buffer) => _inner.Format(buffer);
 	}
+
+	public sealed class MarkFormatter : SeparatedFormatter { public MarkFormatter() : base(0xFF) { } }
+
+	public sealed class CrLfFormatter : SeparatedFormatter { public CrLfFormatter() : base(13, 10) { } }
 
 	public static class NetworkTestKit
 	{

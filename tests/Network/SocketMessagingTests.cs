@@ -1,5 +1,8 @@
 using System;
+using System.IO;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Utils.Common.Network.Serialization;
 using Utils.Common.Network.Sessions.Sockets;
@@ -25,6 +28,36 @@ namespace Tests.Network
 				case "dynamic": Run<DynamicHeaderDataFormatter>(wire); break;
 				case "fixed": Run<FixedHeaderDataFormatter>(wire); break;
 				default: Run<MarkFormatter>(wire); break;
+			}
+		}
+
+		// A "\r\n" separator split across two reads: the carried "\r" completes on the next read.
+		[Fact]
+		public void SeparatorSplitAcrossReadsLosesNothing()
+		{
+			var endPoint = new IPEndPoint(IPAddress.Loopback, NetworkTestKit.FreePort());
+			var server = new EchoServer<CrLfFormatter>(new JsonSerializer<Note>()) { EndPoint = endPoint };
+			server.Start();
+			try
+			{
+				using (var tcp = new TcpClient { ReceiveTimeout = 10000 })
+				{
+					tcp.Connect(endPoint);
+					var stream = tcp.GetStream();
+					foreach (var piece in new[] { "{\"Text\":\"a\"}\r", "\n{\"Text\":\"b\"}\r", "\n" })
+					{
+						var bytes = Encoding.UTF8.GetBytes(piece);
+						stream.Write(bytes, 0, bytes.Length);
+						Thread.Sleep(200);
+					}
+					var reader = new StreamReader(stream);
+					Assert.EndsWith("\"Text\":\"echo:a\"}", reader.ReadLine());
+					Assert.EndsWith("\"Text\":\"echo:b\"}", reader.ReadLine());
+				}
+			}
+			finally
+			{
+				server.Stop();
 			}
 		}
 

@@ -42,6 +42,12 @@ namespace Tests.Rendering
 				context.DrawLine(new RenderPen(Color.Magenta, 3), 0, 5, 10, 5);
 				context.DrawLine(null, 0, 0, 10, 10);
 				context.TranslateTransform(-100, -80);
+				// After a translation only what is really outside the bitmap is skipped or cut.
+				context.TranslateTransform(190, 0);
+				context.FillRectangle(Color.Orange, new Rectangle(-10, 90, 8, 8));
+				context.TranslateTransform(-290, 0);
+				context.FillRectangle(Color.Orange, new Rectangle(150, 90, 100, 8));
+				context.TranslateTransform(100, 0);
 				context.DrawString("Text", Font, Color.Black, 140, 60);
 				var size = context.MeasureString("Text", Font);
 				context.EndRender();
@@ -54,6 +60,9 @@ namespace Tests.Rendering
 				Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(145, 5).ToArgb());
 				Assert.Equal(Color.Red.ToArgb(), bitmap.GetPixel(155, 5).ToArgb());
 				Assert.Equal(Color.Magenta.ToArgb(), bitmap.GetPixel(105, 85).ToArgb());
+				Assert.Equal(Color.Orange.ToArgb(), bitmap.GetPixel(181, 93).ToArgb());
+				Assert.Equal(Color.Orange.ToArgb(), bitmap.GetPixel(140, 93).ToArgb());
+				Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(165, 93).ToArgb());
 				Assert.True(size.Width > 10 && size.Height > 5);
 				Assert.True(AnyPixel(bitmap, new Rectangle(140, 60, size.Width, size.Height), c => c.R < 128));
 			}

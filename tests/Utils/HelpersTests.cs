@@ -93,6 +93,10 @@ namespace Tests.Utils
 
 			Assert.True(day.AddHours(12).IsInTimeRange(TimeSpan.FromHours(10), TimeSpan.FromHours(18)));
 			Assert.False(day.AddHours(19).IsInTimeRange(TimeSpan.FromHours(10), TimeSpan.FromHours(18)));
+
+			// The n-th weekday of a month, also when the month starts on that weekday.
+			Assert.Equal(new DateTime(2026, 11, 1), new DateTime(2026, 11, 5).GetDayInMonth(DayOfWeek.Sunday, 1));
+			Assert.Equal(new DateTime(2026, 3, 20), new DateTime(2026, 3, 1).GetDayInMonth(DayOfWeek.Friday, 3));
 		}
 
 		[Fact]

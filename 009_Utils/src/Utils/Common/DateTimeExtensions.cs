@@ -156,7 +156,7 @@ namespace Utils.Common
             var dowInLIne = (Int32)dayOfWeek;
             // Example: month starts Wednesday (3), second Monday: 1+7 = 8, +7 = 15, minus 3 gives
             // 12 days, the 13th. A large index runs into the next month.
-            if (dowInLIne <= firstDow)
+            if (dowInLIne < firstDow)
             {
                 dowInLIne = dowInLIne + 7;
             }

@@ -128,7 +128,7 @@ namespace Utils.Common.Collections.Synchronized
 		{
 			if (comparer == null) throw new ArgumentNullException("comparer");
 
-			lock (_sync)
+			lock (this.SyncRoot)
 				_base.Sort(comparer);
 
 			ClearCache();

@@ -44,9 +44,8 @@ namespace Utils.Common.Network.Sessions.Sockets {
                 throw new ArgumentNullException("buffer");
             }
 
-            StringExtensions.GetString(buffer);
-
             int start = this.hasPartialSeparator ? offset : currentOffset;
+            size += currentOffset - start; // the carried partial separator is searched too
             int index;
             bool isPartial;
             index = this.FindSeparator(buffer, start, size, out isPartial);
