@@ -140,6 +140,9 @@ public class DomManager<TMarketDepth> where TMarketDepth : class, IMarketDepth
 
         private readonly SortedDictionary<decimal, T> _bids = new SortedDictionary<decimal, T>(MarketDepthComparer.Descending);
 
+        // Head levels changed in place during the current batch; the caller already holds them.
+        private readonly HashSet<T> _changed = new HashSet<T>();
+
         public IEnumerable<T> GetAsks()
         {
             return this._asks.Values;
@@ -219,6 +222,7 @@ public class DomManager<TMarketDepth> where TMarketDepth : class, IMarketDepth
                 }
                 sortedDictionary[price] = item;
                 changes.Add(item);
+                this._changed.Add(item);
                 return;
             }
             else
@@ -243,15 +247,16 @@ public class DomManager<TMarketDepth> where TMarketDepth : class, IMarketDepth
         {
             if (this._askCalculated || !(this._depthCount == depthCount))
             {
-                BidAsk<T>.CalculateHead(this._asks, current.GetAsks(), depthCount, changes);
+                BidAsk<T>.CalculateHead(this._asks, current.GetAsks(), depthCount, changes, this._changed);
             }
             if (this._bidCalculated || !(this._depthCount == depthCount))
             {
-                BidAsk<T>.CalculateHead(this._bids, current.GetBids(), depthCount, changes);
+                BidAsk<T>.CalculateHead(this._bids, current.GetBids(), depthCount, changes, this._changed);
             }
             this._depthCount = depthCount;
             this._askCalculated = false;
             this._bidCalculated = false;
+            this._changed.Clear();
         }
 
         private void UpdateChanges(T item)
@@ -270,7 +275,7 @@ public class DomManager<TMarketDepth> where TMarketDepth : class, IMarketDepth
         /// asks 100 and 101, and a new ask at 99.5: the head becomes 99.5, 100, 101, then 101 is
         /// moved out.
         /// </summary>
-        private static void CalculateHead(SortedDictionary<decimal, T> headSide, IEnumerable<T> currentSide, int depth, ICollection<T> changes)
+        private static void CalculateHead(SortedDictionary<decimal, T> headSide, IEnumerable<T> currentSide, int depth, ICollection<T> changes, ICollection<T> changed)
         {
             int num = 0;
             int num2 = (depth > 0) ? depth : 2147483647;
@@ -290,23 +295,24 @@ public class DomManager<TMarketDepth> where TMarketDepth : class, IMarketDepth
             }
             if (headSide.Count > num2)
             {
-                BidAsk<T>.MoveOutOfDepth(headSide, num2, changes);
+                BidAsk<T>.MoveOutOfDepth(headSide, num2, changes, changed);
             }
         }
 
         /// <summary>
         /// Levels beyond depth are removed and reported as copies with volume 0, so the caller can
         /// delete them. A level that was added earlier in the same batch is dropped from changes
-        /// instead, so it is never reported at all.
+        /// instead, so it is never reported at all; one changed earlier in the batch is reported with
+        /// volume 0 like any other.
         /// </summary>
-        private static void MoveOutOfDepth(SortedDictionary<decimal, T> headSide, int depth, ICollection<T> changes)
+        private static void MoveOutOfDepth(SortedDictionary<decimal, T> headSide, int depth, ICollection<T> changes, ICollection<T> changed)
         {
             foreach (T t in Enumerable.ToArray<T>(Enumerable.Skip<T>(headSide.Values, depth)))
             {
                 T value = t.MemberwiseClone<T>();
                 value.Volume = 0M;
                 headSide.Remove(t.Price);
-                if (!changes.Remove(t))
+                if (!changes.Remove(t) || changed.Contains(t))
                 {
                     changes.Add(value);
                 }

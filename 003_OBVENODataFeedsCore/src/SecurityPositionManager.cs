@@ -410,6 +410,12 @@ namespace OBVENO.DataFeedsCore
 				isChanged = true;
 				this.Volume = volume.GetValueOrDefault();
 			}
+			// A computed volume includes the open volume, as in Process.
+			else if (this.CalculateVolume && this.Volume != this.Position.OpenVolume + this.tradesQueue.Volume)
+			{
+				isChanged = true;
+				this.Volume = this.Position.OpenVolume + this.tradesQueue.Volume;
+			}
 		}
 
 		private void UpdateAveragePrice(decimal? averagePrice, ref bool isChanged)
@@ -447,6 +453,10 @@ namespace OBVENO.DataFeedsCore
 				isChanged = true;
 				this.Position.RealizedPnL = closedPnL.GetValueOrDefault();
 			}
+			// A new manager counts the realized PnL again from every fill it is fed, so it starts
+			// from zero rather than from what an earlier manager left on the same position.
+			else if (this.CalculateClosedPnL && !this.IsPositionInitialized)
+				this.Position.RealizedPnL = 0;
 		}
 
 		private void UpdateCommission(decimal? commission, ref bool isChanged)

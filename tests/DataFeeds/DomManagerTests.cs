@@ -28,6 +28,10 @@ namespace Tests.DataFeeds
 			// Widening the depth shows it.
 			dom.DepthLevelsCount = 3;
 			Assert.Equal(104, dom.Update(new MarketDepth[0]).Single().Price);
+
+			// A level changed in the batch that pushes it past the depth is reported as removed.
+			changes = dom.Update(new[] { Ask(104, 2), Ask(101, 1) });
+			Assert.Equal(new[] { "101:1", "104:0" }, changes.Select(c => c.Price + ":" + c.Volume).OrderBy(s => s));
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using OBVENO.DataFeedsCore;
 using Xunit;
 
@@ -62,16 +63,37 @@ namespace Tests.DataFeeds
 			c.Disconnect();
 		}
 
-		// A position the server reports as already open keeps that volume when fills add to it.
+		// A position the server reports as already open has that volume at once and keeps it when fills add to it.
 		[Fact]
 		public void OpeningVolumeCountsWithFills()
 		{
 			var c = Start();
 			c.ServerPosition("A1", "ES", openVolume: 5);
 			var buy = Place(c, OrderDirections.Buy, 1);
+			Assert.Equal(5, c.Positions.Single().Volume);
 			c.ServerFill("A1", "ES", buy.ExtId, buy.Id, "T1", 100, 1);
 			c.Flush();
 			Assert.Equal(6, c.Positions.Single().Volume);
+			c.Disconnect();
+		}
+
+		// Disconnect and Connect rebuild the position from the known fills, each counted once.
+		[Fact]
+		public void RealizedPnLKeptAfterReconnect()
+		{
+			var c = Start();
+			c.ServerPosition("A1", "ES", 0);
+			var buy = Place(c, OrderDirections.Buy, 2);
+			var sell = Place(c, OrderDirections.Sell, 2);
+			c.ServerFill("A1", "ES", buy.ExtId, buy.Id, "T1", 100, 2);
+			c.ServerFill("A1", "ES", sell.ExtId, sell.Id, "T2", 100.75m, 2);
+			c.Flush();
+			c.Disconnect();
+			Assert.True(SpinWait.SpinUntil(() => !c.WaitConnected(0), 5000));
+			Assert.True(c.ConnectAndWait());
+			c.ServerPosition("A1", "ES", 0);
+			c.Flush();
+			Assert.Equal(75, c.Positions.Single().RealizedPnL);
 			c.Disconnect();
 		}
 	}

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using OBVENO.DataFeedsCore;
 using OBVENO.DataFeedsCore.SessionServer;
 using Xunit;
@@ -78,6 +79,34 @@ namespace Tests.DataFeeds
 			}
 			server.Stop();
 			Assert.Equal(ServerStates.Stopped, server.State);
+		}
+
+		// A logged-in client that closes its socket ends its session.
+		[Fact]
+		public void ClosedClientEndsLoggedInSession()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+
+			LineSession session = null;
+			var server = new SessionServer<LineSession, string>("test", (socket, handler) => session = new LineSession(socket, handler), (s, line) =>
+			{
+				s.User = new User { Login = line };
+				s.Send("ok");
+			}) { Address = "127.0.0.1", Port = port };
+			server.Start();
+
+			using (var client = new TcpClient("127.0.0.1", port))
+			{
+				Assert.True(SpinWait.SpinUntil(() => session?.State == ServerStates.Started, 5000));
+				client.GetStream().Write(Encoding.ASCII.GetBytes("u1\n"), 0, 3);
+				Assert.Equal("ok", new StreamReader(client.GetStream()).ReadLine());
+				Assert.Equal(ServerStates.LoggedIn, session.State);
+			}
+			Assert.True(SpinWait.SpinUntil(() => session.State == ServerStates.Stopped, 5000));
+			server.Stop();
 		}
 	}
 }

@@ -318,13 +318,14 @@ namespace OBVENO.DataFeedsCore.SessionServer
                 return;
             }
 
-            // Zero bytes with success means the peer closed the connection.
+            // Zero bytes with success means the peer closed the connection, so the session ends
+            // without a logout, whether logged in or not.
             if (e.BytesTransferred == 0)
             {
                 if (User != null)
                     this.LogError("No data available. User is still logged in");
 
-                CloseClientSocket();
+                Stop();
                 return;
             }
 
