@@ -96,6 +96,34 @@ namespace Tests.Database
         }
 
         [Fact]
+        public void Save_NewPortfolioWithNewTradingOptions_StoresThem()
+        {
+            var cs = TestDb.Create();
+            var cache = new Cache(TestDb.Provider, cs);
+            cache.Init(true);
+            cache.Save(new Portfolio { AccountID = "A4", TradingOptions = new TradingOptions { Leverage = 3 } }, true, true);
+
+            var reloaded = new Cache(TestDb.Provider, cs);
+            reloaded.Init(true);
+            Assert.Equal(3, reloaded.GetPortfolio("A4").TradingOptions.Leverage);
+        }
+
+        [Fact]
+        public void Init_RestartedServerLoadsInstrumentExchangesAndPortfoliosWithoutUser()
+        {
+            var cs = TestDb.Create();
+            var cache = new Cache(TestDb.Provider, cs);
+            cache.Init(true);
+            cache.Save(new InstrumentExchange { Code = "QQ", ExchangeCode = "NYMEX" });
+            cache.Save(new Portfolio { AccountID = "A5" }, false, true);
+
+            var restarted = new Cache(TestDb.Provider, cs);
+            restarted.Init(true);
+            Assert.Equal("NYMEX", restarted.TryGetInstrumentExchange("QQ", "CME").Code);
+            Assert.Equal("A5", restarted.GetPortfolios().Single().AccountID);
+        }
+
+        [Fact]
         public void Factory_GivesConnectorTheCachedEntities()
         {
             var cache = new Cache(TestDb.Provider, TestDb.Create());

@@ -93,5 +93,29 @@ namespace Tests.Database
             replay.Process(Fill(restarted.GetPortfolio("S2"), "6", OrderDirections.Buy, 98, 1, 36));
             Assert.Equal(new[] { -50m, 50m, 100m }, replay.HistoryMyTrades.Select(t => t.PnL).OrderBy(p => p));
         }
+
+        [Fact]
+        public void DbStatisticsManager_RemoveAfterARestartRebuildsOlderFillsInMoney()
+        {
+            var cs = TestDb.Create();
+            var cache = new Cache(TestDb.Provider, cs);
+            cache.Init(true);
+            var portfolio = new Portfolio { AccountID = "S3" };
+            cache.Save(portfolio, false);
+            cache.Save(Es);
+            var manager = new DbStatisticsManager(cache);
+            manager.LoadStatistics(Day.AddDays(-3), Day, null, null);
+            // Long 1 @100 closed @101 on the days before (+50); today's open buy is removed after a restart.
+            foreach (var fill in new[] { Fill(portfolio, "1", OrderDirections.Buy, 100, 1, -40), Fill(portfolio, "2", OrderDirections.Sell, 101, 1, -20), Fill(portfolio, "3", OrderDirections.Buy, 99, 1, 1) })
+                manager.Process(fill);
+            cache.Wait();
+
+            var restarted = new Cache(TestDb.Provider, cs);
+            restarted.Init(true);
+            var replay = new DbStatisticsManager(restarted);
+            replay.LoadStatistics(Day.AddDays(-3), Day, null, null);
+            replay.Remove(restarted.TryGetMyTrade("S3", "3", false));
+            Assert.Equal(50m, replay.HistoryMyTrades.Single().PnL);
+        }
     }
 }

@@ -33,7 +33,8 @@ namespace OBVENO.DataFeedsCore.Database
             var date = portfolio.ProcessedTradeTime ?? DateTime.UtcNow.Date;
 
             this.LogInfo("Creating cache for {0}, for trades {1:d} and after", portfolio.AccountID, date);
-            if (portfolio.TradingOptionsId != null)
+            // A portfolio that already holds its options (a new one not yet stored has id 0) keeps them.
+            if (portfolio.TradingOptionsId != null && portfolio.TradingOptions == null)
                 portfolio.TradingOptions = TryGetTradingOptions(dataProvider, (long)portfolio.TradingOptionsId);
 
             InitUserPortfolioViewers(portfolio);

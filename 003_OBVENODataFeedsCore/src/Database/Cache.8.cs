@@ -29,12 +29,14 @@ namespace OBVENO.DataFeedsCore.Database
 				AddDefaults(db);
 				InitSettings(db);
 				InitExchanges(db);
+				InitInstrumentExchanges(db);
 				InitSecurities(db);
 				InitSecurityMargins(db);
 				InitUserRoles(db);
 				InitCommissionGroups(db);
 				InitUserGroups(db);
 				InitUsers(db);
+				InitPortfolios(db);
 				InitPortfolioViewers(db);
 				OnInit(db);
 				return 0;

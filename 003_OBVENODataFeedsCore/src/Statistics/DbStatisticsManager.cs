@@ -104,11 +104,13 @@ namespace OBVENO.DataFeedsCore.Statistics
 			
 			// Every stored fill is replayed in time order with its full volume restored, from empty
 			// statistics and queues, rebuilding the round trips as if the removed fill never
-			// arrived; a fill the cache holds is replayed as that instance.
+			// arrived; a fill the cache holds is replayed as that instance, one read back gets its
+			// Security so the round trips are booked in money.
 			Clear(true);
 			foreach (var stored in _cache.GetMyTrades(DateTime.MinValue, DateTime.MaxValue, null, null).OrderBy(t => t.Time))
 			{
 				var myTrade = _cache.TryGetMyTrade(stored.AccountID, stored.Id, false) ?? stored;
+				myTrade.Security ??= _cache.GetSecurity(myTrade.SecurityId);
 				myTrade.OpenVolume = myTrade.Volume;
 				AddToStatistics(myTrade);
 			}
