@@ -294,7 +294,7 @@ namespace OBVENO.Indicators
 			{
 				// Exceptions are logged and swallowed so one bad bar does not break the source's
 				// Changed notification.
-				this.LogError(Resources.ErrorCalculatingValuesException, ex, true);
+				this.LogError(Resources.ErrorCalculatingValuesException, ex);
 			}
 		}
 
@@ -309,7 +309,7 @@ namespace OBVENO.Indicators
 			}
 			catch (Exception ex)
 			{
-				this.LogError(Resources.Error, ex, true);
+				this.LogError(Resources.Error, ex);
 			}
 		}
 

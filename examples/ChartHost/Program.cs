@@ -166,9 +166,10 @@ namespace ChartHost
 						var depth = Arg(1, 2, 3, (MarketDataType)Enum.Parse(typeof(MarketDataType), f[4]), TradeDirection.Between);
 						live.Add(() => feed.Depth(depth));
 						break;
-					case "cumtrade": // time first-price last-price volume Buy|Sell previous-ask previous-bid new-ask new-bid
+					case "cumtrade": // time first-price last-price volume Buy|Sell previous-ask previous-bid new-ask new-bid [their four volumes]
 						var time = T(1);
-						MarketDataArg Quote(int i, MarketDataType side) => new MarketDataArg { Time = time, Price = D(i), DataType = side };
+						MarketDataArg Quote(int i, MarketDataType side) =>
+							new MarketDataArg { Time = time, Price = D(i), Volume = f.Length > 10 ? D(i + 4) : 0, DataType = side };
 						var cumulative = new CumulativeTrade
 						{
 							Time = time, FirstPrice = D(2), Lastprice = D(3), Volume = D(4),

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -32,6 +33,23 @@ namespace Tests.Indicators.Technical
 			Assert.True(Any(run.Series(2)));
 		}
 
+		/// <summary>The same signals when every candle arrives after it is attached to an empty chart.</summary>
+		[Fact]
+		public void TfSignalsOnAChartThatStartsEmpty()
+		{
+			var lines = File.ReadAllLines(ChartHostRun.Data("es_long.txt")).Where(l => l != "live").ToList();
+			lines.Insert(lines.FindIndex(l => l.StartsWith("instrument")) + 1, "live");
+			var file = Path.GetTempFileName();
+			File.WriteAllLines(file, lines);
+
+			var run = ChartHostRun.Run("TFSignals", file);
+			File.Delete(file);
+
+			var history = ChartHostRun.Run("TFSignals", "es_long.txt");
+			Assert.Equal(history.Series(1), run.Series(1));
+			Assert.Equal(history.Series(2), run.Series(2));
+		}
+
 		/// <summary>Signals, their till-touch marks and alerts from the last bars' depth.</summary>
 		[Theory]
 		[InlineData("DOM_Reversal", "ES: Alert Buy:  (sound alert1)")]
@@ -47,8 +65,9 @@ namespace Tests.Indicators.Technical
 		}
 
 		/// <summary>
-		/// Without an External instance on the instrument it only marks the last bar (gray); once an
-		/// External instance has published its volume flag it signals at the live block start.
+		/// Without an External instance on the instrument it gives no signal, only its marks (gray under
+		/// the last bar); once an External instance has published its volume flag it signals at the
+		/// live block start.
 		/// </summary>
 		[Fact]
 		public void MelrobexMultiSignalsOnlyWithTheExternalFlag()
@@ -72,6 +91,25 @@ namespace Tests.Indicators.Technical
 			var lines = run.Section("Lines till touch");
 			Assert.True(lines.Length >= 4);
 			Assert.All(lines, l => Assert.True(int.Parse(l.Split(' ')[0]) >= 26));
+		}
+
+		/// <summary>NQ_lite keeps the 6 of 12 cumulative trades whose new ask holds 50 or more.</summary>
+		[Fact]
+		public void ScalperLevelsInAnInstrumentModeFiltersByQuoteVolume()
+		{
+			var run = ChartHostRun.Run("Scalper_Levels", "es.txt", "InstrumentMode=NQ_lite");
+
+			Assert.Equal(12, run.Section("Lines till touch").Length);
+		}
+
+		/// <summary>I1: a calculation error is logged with its exception (on es.txt it takes no long: 0 / 0).</summary>
+		[Fact]
+		public void CalculationErrorIsLoggedWithItsException()
+		{
+			var run = ChartHostRun.Run("Example2_13RevPivot", "es.txt");
+
+			Assert.Contains("[Error] Error Ошибка: Attempted to divide by zero. (OBVENO.Indicators.Technical.Example2_13RevPivot)",
+				run.Section("Log:"));
 		}
 
 		[Fact]
