@@ -471,6 +471,9 @@ namespace OBVENO.View
 								 Height = !windowMaximized ? Height : RestoreBounds.Height,
 								 WindowState = WindowState,
 								 Topmost = Topmost,
+								 // The placement Load hands to SetWindowPlacement; none while the window has no handle.
+								 WindowPosition = GetWindowPlacement(new WindowInteropHelper(this).Handle, out var placement)
+									 ? new WindowPlacementPosition { Placement = placement } : null,
 							 };
 
 			//Settings

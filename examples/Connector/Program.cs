@@ -3,8 +3,6 @@ using System.Linq;
 using System.Threading;
 using OBVENO.DataFeedsCore;
 using OBVENO.DataFeedsCore.Commissions;
-using Utils.Common;
-using Utils.Common.Serialization;
 
 namespace ConnectorExample
 {
@@ -28,7 +26,7 @@ namespace ConnectorExample
 				commissions = new CommissionRulesGroup(ps.First());
 				var group = new CommissionGroup { Name = "Default" };
 				foreach (ICommissionRule rule in new CommissionRule[] { new PerTradeCommissionRule { Commission = 1 }, new PerContractCommissionRule { Commission = 0.5m } })
-					group.Rules.Add(new CommissionGroupItem { TypeName = rule.GetType().GetTypeName(), Settings = rule.Serialize(rule.GetType()) });
+					group.Rules.Add(new CommissionGroupItem { Rule = rule });
 				commissions.Init(group);
 			};
 			connector.NewOrders += os => { foreach (var o in os) Console.WriteLine($"new order    #{o.ExtId} {o.Direction} {o.QuantityToFill} {o.Type} {o.Price} -> {o.Status()}"); };

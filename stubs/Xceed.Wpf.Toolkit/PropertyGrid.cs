@@ -1,7 +1,7 @@
 // Stand-in for the Extended WPF Toolkit's PropertyGrid (Xceed.Wpf.Toolkit); not the real library.
 // It lists the browsable properties of SelectedObject (ordered by PropertyOrder) and gives each an
 // editor: an EditorTemplateDefinition for the exact property type, else the ITypeEditor named by an
-// EditorAttribute, else a plain box.
+// EditorAttribute, else a nested grid of an [ExpandableObject] value's properties, else a plain box.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -90,7 +90,16 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
 
 			var mode = item.IsReadOnly ? BindingMode.OneWay : BindingMode.TwoWay;
 			FrameworkElement editor;
-			if (descriptor.PropertyType == typeof(bool))
+			// The attribute may sit on the property or on its type; the nested grid uses these editors.
+			if (descriptor.Attributes.OfType<ExpandableObjectAttribute>().Any())
+			{
+				var nested = new PropertyGrid();
+				foreach (var editorDefinition in EditorDefinitions)
+					nested.EditorDefinitions.Add(editorDefinition);
+				nested.SetBinding(SelectedObjectProperty, new Binding("Value") { Source = item });
+				editor = nested;
+			}
+			else if (descriptor.PropertyType == typeof(bool))
 			{
 				editor = new CheckBox { IsEnabled = !item.IsReadOnly };
 				editor.SetBinding(ToggleButtonIsChecked, new Binding("Value") { Source = item, Mode = mode });

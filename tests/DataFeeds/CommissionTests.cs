@@ -2,8 +2,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using OBVENO.DataFeedsCore;
 using OBVENO.DataFeedsCore.Commissions;
-using Utils.Common;
-using Utils.Common.Serialization;
 using Xunit;
 
 namespace Tests.DataFeeds
@@ -36,8 +34,7 @@ namespace Tests.DataFeeds
 
 	public class CommissionTests
 	{
-		private static CommissionGroupItem Item(ICommissionRule rule) =>
-			new CommissionGroupItem { TypeName = rule.GetType().GetTypeName(), Settings = rule.Serialize(rule.GetType()) };
+		private static CommissionGroupItem Item(ICommissionRule rule) => new CommissionGroupItem { Rule = rule };
 
 		private static CommissionGroup Group() => new CommissionGroup
 		{

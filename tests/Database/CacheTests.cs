@@ -95,6 +95,32 @@ namespace Tests.Database
                 Assert.Equal(2, db.PositionStates.Count());
         }
 
+        // D5/V3: rules made in the editor (Rule only) and stored ones charge alike after a save and load.
+        [Fact]
+        public void CommissionRules_MadeInTheEditor_AreStoredAndCharge()
+        {
+            var cs = TestDb.Create();
+            var cache = new Cache(TestDb.Provider, cs);
+            cache.Init(true);
+            var commission = new CommissionGroup { Name = "C" };
+            commission.Rules.Add(new CommissionGroupItem { Rule = new PerTradeCommissionRule { Commission = 1.5m } });
+            cache.Save(commission, true);
+
+            var stored = new Cache(TestDb.Provider, cs);
+            stored.Init(true);
+            var group = stored.TryGetCommissionGroup(commission.Id);
+            Assert.Equal(1.5m, ((PerTradeCommissionRule)group.Rules.Single().Rule).Commission);
+            group.Rules.Add(new CommissionGroupItem { Rule = new PerTradeCommissionRule { Commission = 2 } });
+            group.Rules.Add(new CommissionGroupItem { Rule = new PerContractCommissionRule { Commission = 0.5m } });
+            stored.Save(group, true);
+
+            var reloaded = new Cache(TestDb.Provider, cs);
+            reloaded.Init(true);
+            var rules = new CommissionRulesGroup(new Portfolio { AccountID = "A1" });
+            rules.Init(reloaded.TryGetCommissionGroup(commission.Id));
+            Assert.Equal(8.5m, rules.Process(new MyTrade { Volume = 10 }));
+        }
+
         [Fact]
         public void Factory_GivesConnectorTheCachedEntities()
         {

@@ -4,6 +4,9 @@ namespace OBVENO.DataFeedsCore.Commissions
 
 	using LinqToDB.Mapping;
 
+	using Utils.Common;
+	using Utils.Common.Serialization;
+
 	/// <summary>
 	/// One stored rule: its type name and serialized settings, linked to a group by GroupId.
 	/// </summary>
@@ -28,7 +31,7 @@ namespace OBVENO.DataFeedsCore.Commissions
 		[Column]
 		public string TypeName
 		{
-			get { return _typeName; }
+			get { return _rule == null ? _typeName : _rule.GetType().GetTypeName(); }
 			set
 			{
 				_typeName = value;
@@ -38,7 +41,7 @@ namespace OBVENO.DataFeedsCore.Commissions
 		[Column]
 		public string Settings
 		{
-			get { return _settings; }
+			get { return _rule == null ? _settings : _rule.Serialize(_rule.GetType()); }
 			set
 			{
 				_settings = value;
@@ -46,11 +49,11 @@ namespace OBVENO.DataFeedsCore.Commissions
 		}
 
 		/// <summary>
-		/// Not a column; it is built at run time from TypeName and Settings.
+		/// Not a column; it is built at run time from TypeName and Settings, which then follow it.
 		/// </summary>
 		public ICommissionRule Rule
 		{
-			get { return _rule;}
+			get { return _rule ?? (_rule = _typeName?.ToType() is { } type ? _settings.Deserialize<ICommissionRule>(type) : null); }
 			set { _rule = value;}
 		}
 
