@@ -140,9 +140,6 @@ public class DomManager<TMarketDepth> where TMarketDepth : class, IMarketDepth
 
         private readonly SortedDictionary<decimal, T> _bids = new SortedDictionary<decimal, T>(MarketDepthComparer.Descending);
 
-        // Head levels changed in place during the current batch; the caller already holds them.
-        private readonly HashSet<T> _changed = new HashSet<T>();
-
         public IEnumerable<T> GetAsks()
         {
             return this._asks.Values;
@@ -222,7 +219,6 @@ public class DomManager<TMarketDepth> where TMarketDepth : class, IMarketDepth
                 }
                 sortedDictionary[price] = item;
                 changes.Add(item);
-                this._changed.Add(item);
                 return;
             }
             else
@@ -247,16 +243,15 @@ public class DomManager<TMarketDepth> where TMarketDepth : class, IMarketDepth
         {
             if (this._askCalculated || !(this._depthCount == depthCount))
             {
-                BidAsk<T>.CalculateHead(this._asks, current.GetAsks(), depthCount, changes, this._changed);
+                BidAsk<T>.CalculateHead(this._asks, current.GetAsks(), depthCount, changes);
             }
             if (this._bidCalculated || !(this._depthCount == depthCount))
             {
-                BidAsk<T>.CalculateHead(this._bids, current.GetBids(), depthCount, changes, this._changed);
+                BidAsk<T>.CalculateHead(this._bids, current.GetBids(), depthCount, changes);
             }
             this._depthCount = depthCount;
             this._askCalculated = false;
             this._bidCalculated = false;
-            this._changed.Clear();
         }
 
         private void UpdateChanges(T item)
@@ -275,8 +270,9 @@ public class DomManager<TMarketDepth> where TMarketDepth : class, IMarketDepth
         /// asks 100 and 101, and a new ask at 99.5: the head becomes 99.5, 100, 101, then 101 is
         /// moved out.
         /// </summary>
-        private static void CalculateHead(SortedDictionary<decimal, T> headSide, IEnumerable<T> currentSide, int depth, ICollection<T> changes, ICollection<T> changed)
+        private static void CalculateHead(SortedDictionary<decimal, T> headSide, IEnumerable<T> currentSide, int depth, ICollection<T> changes)
         {
+            var added = new List<T>();
             int num = 0;
             int num2 = (depth > 0) ? depth : 2147483647;
             foreach (T value in currentSide)
@@ -289,13 +285,15 @@ public class DomManager<TMarketDepth> where TMarketDepth : class, IMarketDepth
                 T t;
                 if (!headSide.TryGetValue(price, out t) || t.Volume != value.Volume)
                 {
+                    if (t == null)
+                        added.Add(value);
                     headSide[price] = value;
                     changes.Add(value);
                 }
             }
             if (headSide.Count > num2)
             {
-                BidAsk<T>.MoveOutOfDepth(headSide, num2, changes, changed);
+                BidAsk<T>.MoveOutOfDepth(headSide, num2, changes, added);
             }
         }
 
@@ -305,14 +303,14 @@ public class DomManager<TMarketDepth> where TMarketDepth : class, IMarketDepth
         /// instead, so it is never reported at all; one changed earlier in the batch is reported with
         /// volume 0 like any other.
         /// </summary>
-        private static void MoveOutOfDepth(SortedDictionary<decimal, T> headSide, int depth, ICollection<T> changes, ICollection<T> changed)
+        private static void MoveOutOfDepth(SortedDictionary<decimal, T> headSide, int depth, ICollection<T> changes, ICollection<T> added)
         {
             foreach (T t in Enumerable.ToArray<T>(Enumerable.Skip<T>(headSide.Values, depth)))
             {
                 T value = t.MemberwiseClone<T>();
                 value.Volume = 0M;
                 headSide.Remove(t.Price);
-                if (!changes.Remove(t) || changed.Contains(t))
+                if (!changes.Remove(t) || !added.Contains(t))
                 {
                     changes.Add(value);
                 }
