@@ -62,6 +62,19 @@ namespace Tests.DataFeeds
 			var restored = new CommissionRulesGroup(portfolio);
 			restored.Init(Group());
 			Assert.Equal(2 + 0.5m + 1, restored.Process(new MyTrade { Volume = 1 }));
+
+			// An item whose rule can't be built (missing assembly, broken settings) is logged and skipped.
+			var mixed = new CommissionRulesGroup(new Portfolio { AccountID = "A2" });
+			mixed.Init(new CommissionGroup
+			{
+				Rules =
+				{
+					new CommissionGroupItem { TypeName = "Nowhere.NoSuchRule,NoAssembly" },
+					new CommissionGroupItem { TypeName = typeof(PerTradeCommissionRule).AssemblyQualifiedName, Settings = "{not json" },
+					Item(new PerContractCommissionRule { Commission = 0.5m }),
+				}
+			});
+			Assert.Equal(2, mixed.Process(new MyTrade { Volume = 4 }));
 		}
 
 		// A rule with nothing to keep yet saves an empty state; the next load keeps every rule.

@@ -53,12 +53,10 @@ namespace Tests.Indicators.Technical
 			Assert.Equal(new[] { 10m, 12m, 14m }, Values(ema));
 		}
 
-		/// <summary>It keeps its own source under a provider; the Close series is chosen as its source.</summary>
 		[Fact]
 		public void EmaOnTheCloseSeries()
 		{
 			var ema = new EMA { Period = 3, DataProvider = Closes(10, 12, 14) };
-			ema.SourceDataSeries = ema.DataProvider.CandlesDataSeries.First(s => s.Type == DataSeriesType.Close);
 
 			Assert.Equal(new[] { 10m, 11m, 12.5m }, Values(ema));
 		}

@@ -50,10 +50,15 @@ namespace OBVENO.DataFeedsCore.Commissions
 
 		/// <summary>
 		/// Not a column; it is built at run time from TypeName and Settings, which then follow it.
+		/// An item whose rule can't be built (unknown type, broken settings) has none.
 		/// </summary>
 		public ICommissionRule Rule
 		{
-			get { return _rule ?? (_rule = _typeName?.ToType() is { } type ? _settings.Deserialize<ICommissionRule>(type) : null); }
+			get
+			{
+				try { return _rule ?? (_rule = _typeName?.ToType() is { } type ? _settings.Deserialize<ICommissionRule>(type) : null); }
+				catch { return null; }
+			}
 			set { _rule = value;}
 		}
 

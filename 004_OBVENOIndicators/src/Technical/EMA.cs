@@ -4,9 +4,8 @@ namespace OBVENO.Indicators.Technical
 {
     /// <summary>
     /// Exponential moving average of the source values. It is not candle-based, so values can be
-    /// pushed into it with Calculate(bar, value): it keeps a source series of its own, which a
-    /// chart's provider does not replace. The first bar takes its own value; each later bar moves
-    /// toward the new value by 2 / (Period + 1).
+    /// pushed into it with Calculate(bar, value). The first bar takes its own value; each later
+    /// bar moves toward the new value by 2 / (Period + 1).
     /// </summary>
     [DisplayName("EMA")]
     public class EMA : Indicator
@@ -29,7 +28,6 @@ namespace OBVENO.Indicators.Technical
 
         public EMA() : base(false)
         {
-            SourceDataSeries = new ValueDataSeries(string.Empty);
         }
 
         protected override void OnCalculate(int bar, decimal value)

@@ -20,8 +20,8 @@ namespace OBVENO.Indicators.Technical
             }
         }
 
-        readonly EMA _ema = new EMA () { Period = 15 };
-        readonly EMA _longema = new EMA () { Period = 75 };
+        readonly EMA _ema = new EMA () { Period = 15, SourceDataSeries = new ValueDataSeries (string.Empty) };
+        readonly EMA _longema = new EMA () { Period = 75, SourceDataSeries = new ValueDataSeries (string.Empty) };
         int _lastbar = -1;
 
         public TFSignals ()
