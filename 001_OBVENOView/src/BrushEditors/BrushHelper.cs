@@ -140,6 +140,7 @@ namespace OBVENO.View.BrushEditors
 				RadialGradientBrush linear2 = (RadialGradientBrush)brush2;
 				bool equal = linear1.ColorInterpolationMode == linear2.ColorInterpolationMode
 					&& linear1.GradientOrigin == linear2.GradientOrigin
+					&& linear1.Center == linear2.Center
 					&& linear1.MappingMode == linear2.MappingMode
 					&& Math.Abs(linear1.Opacity - linear2.Opacity) < Double.Epsilon
 					&& Math.Abs(linear1.RadiusX - linear2.RadiusX) < Double.Epsilon
