@@ -34,11 +34,12 @@ namespace OBVENO.View.BrushEditors
 			set
 			{
 				// An equal brush raises no change notification.
-				if (_brush.IsEqual(value))
+				if (Brush.IsEqual(value))
 				{
 					return;
 				}
 				_brush = value;
+				_brushData = null;
 				OnPropertyChanged("Brush");
 			}
 		}
