@@ -26,6 +26,8 @@ namespace Tests.DataFeeds
 			{
 				list.Add(1);
 				list.Add(new[] { 2, 3 });
+				// An item that is not in the list raises no event.
+				list.Remove(9);
 				list.Remove(1);
 			}).Wait();
 			Assert.Equal(new[] { 2, 3 }, list);

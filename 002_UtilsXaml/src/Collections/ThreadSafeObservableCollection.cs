@@ -74,16 +74,23 @@ public partial class ThreadSafeObservableCollection<T> : IList<T>, IList, INotif
 
     public virtual void Add(T item)
     {
-        _source.Add(item);
-        AddAction(new CollectionAction(ActionTypes.Add, item));
+        lock (SyncRoot)
+        {
+            _source.Add(item);
+            AddAction(new CollectionAction(ActionTypes.Add, item));
+        }
     }
 
     public virtual bool Remove(T item)
     {
-        var result = _source.Remove(item);
-        AddAction(new CollectionAction(ActionTypes.Remove, item));
+        lock (SyncRoot)
+        {
+            var result = _source.Remove(item);
+            if (result)
+                AddAction(new CollectionAction(ActionTypes.Remove, item));
 
-        return result;
+            return result;
+        }
     }
 
     int IList.Add(object value)
@@ -99,8 +106,11 @@ public partial class ThreadSafeObservableCollection<T> : IList<T>, IList, INotif
 
     public virtual void Clear()
     {
-        _source.Clear();
-        AddAction(new CollectionAction(ActionTypes.Clear));
+        lock (SyncRoot)
+        {
+            _source.Clear();
+            AddAction(new CollectionAction(ActionTypes.Clear));
+        }
     }
 
     int IList.IndexOf(object value)
@@ -177,24 +187,33 @@ public partial class ThreadSafeObservableCollection<T> : IList<T>, IList, INotif
 
     public void Insert(int index, T item)
     {
-        _source.Insert(index, item);
-        AddAction(new CollectionAction(ActionTypes.Insert, index, item));
+        lock (SyncRoot)
+        {
+            _source.Insert(index, item);
+            AddAction(new CollectionAction(ActionTypes.Insert, index, item));
+        }
     }
 
     public void RemoveAt(int index)
     {
-        _source.RemoveAt(index);
-        // The removed item is not captured here; ProcessAction reads it from _items at replay time
-        // for the Remove event.
-        AddAction(new CollectionAction(ActionTypes.RemoveAt, index, default));
+        lock (SyncRoot)
+        {
+            _source.RemoveAt(index);
+            // The removed item is not captured here; ProcessAction reads it from _items at replay
+            // time for the Remove event.
+            AddAction(new CollectionAction(ActionTypes.RemoveAt, index, default));
+        }
     }
 
     public void RemoveAll(Predicate<T> condition)
     {
-        _source.RemoveAll(condition);
-        // The predicate runs again on _items during replay, later and possibly on another thread,
-        // so it must give the same answer then.
-        AddAction(new CollectionAction(ActionTypes.RemoveAll, condition));
+        lock (SyncRoot)
+        {
+            _source.RemoveAll(condition);
+            // The predicate runs again on _items during replay, later and possibly on another
+            // thread, so it must give the same answer then.
+            AddAction(new CollectionAction(ActionTypes.RemoveAll, condition));
+        }
     }
 
     object IList.this[int index]
@@ -219,8 +238,7 @@ public partial class ThreadSafeObservableCollection<T> : IList<T>, IList, INotif
     #region Private Methods
 
     /// <summary>
-    /// Queues a change for _items and starts the flush timer if none is running and no flush is
-    /// under way.
+    /// Queues a change for _items and starts the flush timer if none is running.
     /// </summary>
     private void AddAction(CollectionAction item)
     {
@@ -231,7 +249,7 @@ public partial class ThreadSafeObservableCollection<T> : IList<T>, IList, INotif
         {
             _actions.Enqueue(item);
 
-            if (_isFlushing || _flushTimer != null)
+            if (_flushTimer != null)
                 return;
 
             // First tick after one period, then every period until a tick finds the queue empty.
@@ -287,7 +305,7 @@ public partial class ThreadSafeObservableCollection<T> : IList<T>, IList, INotif
                 // one.
                 lock (SyncRoot)
                 {
-                    if (_flushTimer == null)
+                    if (_flushTimer == null || _actions.Count > 0)
                         return;
 
                     _flushTimer.Dispose();
