@@ -317,10 +317,15 @@ namespace OBVENO.DataFeedsCore
 			if (message.Callback is null)
 				throw new InvalidOperationException("AsyncConnector message is mailformed");
 
-			message.Callback?.Invoke(message.State);
-			// Sync is only set after a successful callback; if the callback throws, a blocked Send
-			// caller keeps waiting.
-			message.Sync?.Set();
+			try
+			{
+				message.Callback?.Invoke(message.State);
+			}
+			finally
+			{
+				// Sync is set whether or not the callback throws, so a blocked Send caller resumes.
+				message.Sync?.Set();
+			}
 		}
 
 		/// <summary>

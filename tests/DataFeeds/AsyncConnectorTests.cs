@@ -102,6 +102,10 @@ namespace Tests.DataFeeds
 			Assert.Equal("bad price", failed.Single());
 			Assert.All(c.Threads, id => Assert.Equal(c.ConnectorThreadId, id));
 			Assert.Equal(2, c.Threads.Count);
+
+			// A Send whose callback throws on the connector thread still returns.
+			var context = Task.Run(async () => { await c.SwitchToConnectorThreadAsync(); return SynchronizationContext.Current; }).Result;
+			Assert.True(Task.Run(() => context.Send(_ => throw new InvalidOperationException("boom"), null)).Wait(5000));
 			c.Disconnect();
 		}
 	}
