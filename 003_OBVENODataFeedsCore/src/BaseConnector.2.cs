@@ -2262,9 +2262,9 @@ namespace OBVENO.DataFeedsCore
 			}
 			catch (Exception ex)
 			{
-				// A cancel that cannot be sent is reported with isNew = true, so RaiseOrder raises
-				// OrdersRegisterFailed for it rather than OrdersCancelFailed.
-				this.RaiseOrderError(order, ex.Message, true);
+				// A cancel that cannot be sent is reported with isNew = false, so RaiseOrder raises
+				// OrdersCancelFailed for it rather than OrdersRegisterFailed.
+				this.RaiseOrderError(order, ex.Message, false);
 			}
 		}
 
@@ -2407,8 +2407,11 @@ namespace OBVENO.DataFeedsCore
 			// Completes a modification after the old order changes. ModifyOrder stored the
 			// replacement under the old order's ExtId, so a hit here means this change answers the
 			// cancel sent by OnModifyOrder. The replacement is then registered for whatever the
-			// old order left unfilled. Any order change with a pending entry triggers this, not
-			// only a final cancel.
+			// old order left unfilled. While the old order is still active, the entry stays
+			// pending and nothing is registered yet.
+			if (order.State == OrderStates.Active)
+				return;
+
 			var oldExtId = order.ExtId;
 			var originalOrder = this.modifiedOrders.TryGetAndRemove(oldExtId);
 
