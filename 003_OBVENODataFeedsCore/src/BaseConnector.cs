@@ -1556,6 +1556,10 @@ namespace OBVENO.DataFeedsCore
         private void RegisterPendingModifyOrder(Order order)
         {
             var orderId = order.ExtId;
+
+            if (order.State == OrderStates.Active)
+                return;
+
             var modifyOrder = _modifyOrders.TryGetAndRemove(orderId);
 
             if (modifyOrder == null)

@@ -100,6 +100,37 @@ namespace Tests.DataFeeds
 			Assert.True(SpinWait.SpinUntil(() => !c.IsConnected, 5000));
 		}
 
+		private sealed class SlowCancelConnector : TestConnector
+		{
+			protected override void OnCancelOrder(Order order, long extId)
+			{
+				lock (Calls) Calls.Add("cancel " + order.ExtId);
+			}
+		}
+
+		// A modified order that fills in part before its cancel is confirmed: the replacement waits.
+		[Fact]
+		public void ModifyWaitsForTheCancelBeforeSendingTheReplacement()
+		{
+			var c = new SlowCancelConnector();
+			c.Known["ES"] = 0.25m;
+			Assert.True(c.ConnectAndWait());
+			var (pf, es) = Setup(c);
+			var resting = new Order { Portfolio = pf, Security = es, Direction = OrderDirections.Sell, Price = 105, QuantityToFill = 3 };
+			c.RegisterOrder(resting);
+			c.Flush();
+			var replacement = new Order { Portfolio = pf, Security = es, Direction = OrderDirections.Sell, Price = 104 };
+			c.ModifyOrder(resting, replacement);
+			c.Flush();
+			c.ServerOrder("A1", "ES", resting.ExtId, resting.Id, OrderStates.Active, 2);
+			c.Flush();
+			lock (c.Calls) Assert.DoesNotContain(c.Calls, s => s.StartsWith("register " + replacement.ExtId));
+			c.ServerOrder("A1", "ES", resting.ExtId, resting.Id, OrderStates.Done, 2);
+			c.Flush();
+			lock (c.Calls) Assert.Contains("register " + replacement.ExtId + " 2/2", c.Calls);
+			c.Disconnect();
+		}
+
 		// Messages that arrive before their security, portfolio or order are parked and replayed.
 		[Fact]
 		public void ParkedMessagesReplayWhenTheirEntityArrives()
