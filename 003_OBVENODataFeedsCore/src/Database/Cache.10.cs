@@ -204,7 +204,9 @@ namespace OBVENO.DataFeedsCore.Database
 				foreach (var order in orders)
 				{
 					_orders.Remove(order.ExtId);
-					_ordersById.Remove(order.Id);
+
+					if (!order.Id.IsNullOrWhiteSpace())
+						_ordersById.Remove(order.Id);
 				}
 			}
 
