@@ -198,12 +198,16 @@ namespace OBVENO.DataFeedsCore.Database
 
 			return ProcessDb(db =>
 			{
-				// Users are loaded from the database on every call and then added to _users. A
-				// user already cached under the same id is handed to Add again.
-				var users = db.Users.Where(item => item.GroupId == group.Id).ToArray();
+				// Users are loaded from the database on every call; a user already cached under the
+				// same id is returned as is, so callers share one instance per id.
+				var users = db.Users.Where(item => item.GroupId == group.Id).ToArray()
+					.Select(item => _users.TryGetValue(item.Id) ?? item).ToArray();
 
 				foreach(var user in users)
 				{
+					if(_users.ContainsKey(user.Id))
+						continue;
+
 					user.Group = group;
 					user.Role = GetUserRole(user.RoleId);
 
@@ -351,7 +355,7 @@ namespace OBVENO.DataFeedsCore.Database
 					else
 					{
 						var userGroup = GetUserGroup(user.GroupId);
-						item = db.CommissionGroups.FirstOrDefault(item2 => item2.Id == userGroup.Id);
+						item = db.CommissionGroups.FirstOrDefault(item2 => item2.UserGroupId == userGroup.Id);
 					}
 				}
 
