@@ -345,7 +345,7 @@ namespace OBVENO.DataFeedsCore.Database
 
 		/// <summary>
 		/// The timer runs every 200 ms and lives while the queue keeps receiving items. A new timer
-		/// is not created while a flush is running or one already exists.
+		/// is not created while one already exists.
 		/// </summary>
 		private void AddToQueue(long id, Action<DatabaseManager> value)
 		{
@@ -353,7 +353,7 @@ namespace OBVENO.DataFeedsCore.Database
 			{
 				_queue.Add(new Tuple<long, Action<DatabaseManager>>(id, value));
 
-				if (_isFlushing || _flushTimer != null)
+				if (_flushTimer != null)
 				{
 					return;
 				}
@@ -393,14 +393,17 @@ namespace OBVENO.DataFeedsCore.Database
 				else
 				{
 					// An empty tick stops the timer; the next AddToQueue creates a new one.
-					if (_flushTimer == null)
+					lock (_sync)
 					{
-						return;
-					}
+						if (_flushTimer == null || _queue.Count > 0)
+						{
+							return;
+						}
 
-					LoggerHelper.LogDebug(this, "Flush timer disposed.");
-					_flushTimer.Dispose();
-					_flushTimer = null;
+						LoggerHelper.LogDebug(this, "Flush timer disposed.");
+						_flushTimer.Dispose();
+						_flushTimer = null;
+					}
 				}
 			}
 			catch (Exception ex)
