@@ -96,14 +96,14 @@ namespace OBVENO.DataFeedsCore.Database
         }
 
         /// <summary>
-        /// Filters by date only; the portfolio argument plays no part, so changes of every account
+        /// Filters by the portfolio's account and by date, so only changes of that account
         /// in the range come back. Both ends are inclusive.
         /// </summary>
         public PortfolioChange[] LoadPortfolioChanges(bool waiting, Portfolio portfolio, DateTime from, DateTime to)
         {
             return new SyncDB<PortfolioChange[], TConnection>(
                     db => db.PortfolioChanges
-                        .Where(z => z.Date >= from && z.Date <= to)
+                        .Where(z => z.AccountId == portfolio.AccountID && z.Date >= from && z.Date <= to)
                         .ToArray())
                 .Run(waiting);
         }
