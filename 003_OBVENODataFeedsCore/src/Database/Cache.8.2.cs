@@ -152,7 +152,8 @@ namespace OBVENO.DataFeedsCore.Database
 				{
 					var extId = o.ExtId;
 					_orders.Remove(extId);
-					_ordersById.Remove(o.Id);
+					if(!o.Id.IsNullOrWhiteSpace())
+						_ordersById.Remove(o.Id);
 				}
 			}
 
