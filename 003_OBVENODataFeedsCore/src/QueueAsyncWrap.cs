@@ -174,14 +174,19 @@ public class QueueAsyncWrap : IQueueProcessor
 		{
 			throw new InvalidOperationException(StringHelper.Get("7AD712BF1CC2E3B28E71C750D388CD39", 0x9));
 		}
-		asyncWrapQueueMessage.Callback(asyncWrapQueueMessage.State);
-		// Only messages from Send carry an event. Posted ones return without signalling.
-		ManualResetEvent sync = asyncWrapQueueMessage.Sync;
-		if (sync == null)
+		try
 		{
-			return;
+			asyncWrapQueueMessage.Callback(asyncWrapQueueMessage.State);
 		}
-		sync.Set();
+		finally
+		{
+			// Only messages from Send carry an event. Posted ones return without signalling.
+			ManualResetEvent sync = asyncWrapQueueMessage.Sync;
+			if (sync != null)
+			{
+				sync.Set();
+			}
+		}
 	}
 
 	public void ProcessHeartbeat()

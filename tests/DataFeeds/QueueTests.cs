@@ -79,6 +79,10 @@ namespace Tests.DataFeeds
 			Assert.Equal(wrap.QueueThreadId, ids[0]);
 			Assert.Equal(wrap.QueueThreadId, ids[1]);
 			Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, ids[0]);
+
+			// A Send whose callback throws on the queue thread still returns.
+			var context = Task.Run(async () => { await wrap.SwitchToQueueThreadAsync(); return SynchronizationContext.Current; }).Result;
+			Assert.True(Task.Run(() => context.Send(_ => throw new InvalidOperationException("boom"), null)).Wait(5000));
 			queue.UnRegister(wrap);
 		}
 	}
