@@ -108,5 +108,29 @@ namespace Tests.DataFeeds
 			Assert.True(SpinWait.SpinUntil(() => session.State == ServerStates.Stopped, 5000));
 			server.Stop();
 		}
+
+		// A session that fails to start closes its client, and the server goes on accepting.
+		[Fact]
+		public void FailedSessionKeepsTheServerAccepting()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+
+			var accepted = 0;
+			var server = new SessionServer<LineSession, string>("test", (socket, handler) => ++accepted == 1 ? throw new IOException("gone") : new LineSession(socket, handler),
+				(s, line) => s.Send("ok")) { Address = "127.0.0.1", Port = port };
+			server.Start();
+
+			using (var first = new TcpClient("127.0.0.1", port) { ReceiveTimeout = 5000 })
+				Assert.Equal(0, first.GetStream().Read(new byte[1], 0, 1));
+			using (var second = new TcpClient("127.0.0.1", port) { ReceiveTimeout = 5000 })
+			{
+				second.GetStream().Write(Encoding.ASCII.GetBytes("u\n"), 0, 2);
+				Assert.Equal("ok", new StreamReader(second.GetStream()).ReadLine());
+			}
+			server.Stop();
+		}
 	}
 }

@@ -134,13 +134,25 @@ namespace OBVENO.DataFeedsCore.SessionServer
 
         private void OnBeginAccept(IAsyncResult ar)
         {
+            Socket socket = null;
             try
             {
-                // The next accept is posted only after this session starts, so a failing factory
-                // or Start ends accepting; after Stop, EndAccept on the null listener lands in the
-                // catch.
-                var session = _sessionFactory(_listener.EndAccept(ar), _handler);
+                // A failing factory or Start closes the accepted socket and accepting goes on;
+                // after Stop, EndAccept on the null listener lands in the catch.
+                socket = _listener.EndAccept(ar);
+                var session = _sessionFactory(socket, _handler);
                 session.Start();
+            }
+            catch (Exception ex)
+            {
+                this.LogError("Begin accept error", ex);
+                if (socket == null)
+                    return;
+                socket.Close();
+            }
+
+            try
+            {
                 _listener.BeginAccept(OnBeginAccept, ar.AsyncState);
             }
             catch (Exception ex)
@@ -206,13 +218,13 @@ namespace OBVENO.DataFeedsCore.SessionServer
             // Messages queued before Start are dropped.
             while (_messageOutQueue.TryDequeue(out _)) { }
             SetReceiveBuffer(_inEventArgs);
+            State = ServerStates.Started;
 
             // When ReceiveAsync completes synchronously the Completed event is not raised, so the
             // handler is called directly.
             if (!_socket.ReceiveAsync(_inEventArgs))
                 OnReceiveCompleted(this, _inEventArgs);
 
-            State = ServerStates.Started;
             this.LogDebug($"Session started");
         }
 
@@ -223,13 +235,14 @@ namespace OBVENO.DataFeedsCore.SessionServer
                 if (_socket.Connected)
                 {
                     _socket.Shutdown(SocketShutdown.Both);
-                    _socket.Close();
                 }
             }
             catch (Exception ex)
             {
                 this.LogError($"Socket shutdown error", ex);
             }
+
+            _socket.Close();
 
             // Socket shutdown runs on every call, but the state change and logger disposal happen
             // only once.
