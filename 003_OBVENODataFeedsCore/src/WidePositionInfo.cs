@@ -96,6 +96,9 @@ namespace OBVENO.DataFeedsCore
 
                 currVolume += filled.GetVolume() * (filled.IsBuy() ? 1 : -1);
 
+                if (filled.IsBuy() != (_volume > 0))
+                    continue;
+
                 averagePrice += filled.GetPrice() * filled.GetVolume();
                 totalVolume += filled.GetVolume();
             }
