@@ -269,7 +269,7 @@ namespace OBVENO.Indicators.Technical
             {
                 // For example, a 100-tick history range gives 1,100 slots with the reference at
                 // 550, covering 550 ticks on either side of the opening price.
-                _gTicks = (int)((_ghigh - _glow) / TickSize);
+                _gTicks = Math.Max(1, (int)((_ghigh - _glow) / TickSize));
                 _domLen = _gTicks * RANGE_FACTOR;
 
                 _alevs = new int[_domLen];
@@ -479,7 +479,7 @@ namespace OBVENO.Indicators.Technical
 
             // The count only flags the price, so any value above zero marks it for the current
             // bar.
-            if (arg.Volume >= _volMin)
+            if (arg.Volume > 0 && arg.Volume >= _volMin)
             {
                 if (arg.DataType == MarketDataType.Ask)
                     _alevs0[arrayInd]++;
