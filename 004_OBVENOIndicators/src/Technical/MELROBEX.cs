@@ -218,9 +218,9 @@ namespace OBVENO.Indicators.Technical
                 {
                     case VDMode.Volume: info = cBar.MaxVolumePriceInfo; break;
                     case VDMode.Delta_Absolute:
-                        // The sign test reads the boundary candle, not cBar, so the side of the
-                        // delta level is chosen by the current bar's delta.
-                        if (Math.Abs(candle.MinDelta) > Math.Abs(candle.MaxDelta)) info = cBar.MaxNegativeDeltaPriceInfo;
+                        // The sign test reads cBar, so the side of the delta level is chosen by
+                        // the peak bar's delta.
+                        if (Math.Abs(cBar.MinDelta) > Math.Abs(cBar.MaxDelta)) info = cBar.MaxNegativeDeltaPriceInfo;
                         else info = cBar.MaxPositiveDeltaPriceInfo;
                         break;
                     case VDMode.Delta_Negative: info = cBar.MaxNegativeDeltaPriceInfo; break;
