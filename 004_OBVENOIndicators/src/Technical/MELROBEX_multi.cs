@@ -209,6 +209,8 @@ namespace OBVENO.Indicators.Technical
         // dispose function - stop processing, clear graphics, etc
         protected override void OnDispose()
         {
+             if (_main_tf && Instrument != null)
+                 _diTrend.Remove(Instrument);
              base.OnDispose();
         }
 
