@@ -20,8 +20,15 @@ namespace OBVENO.Indicators
 	[Editor(typeof(ValueDataSeriesEditor), typeof(ValueDataSeriesEditor))]
     public sealed class ValueDataSeries : BaseDataSeries<decimal>
     {
-		private readonly List<decimal> _values = new List<decimal>();
+		private List<decimal> _values = new List<decimal>();
 		private List<int> _pointsToStart = new List<int>();
+
+		[OnDeserializing]
+		private void OnDeserializing(StreamingContext context)
+		{
+			_values = new List<decimal>();
+			_pointsToStart = new List<int>();
+		}
 
 		#region Properties
 
