@@ -47,8 +47,8 @@ namespace OBVENO.Indicators.Technical
         private decimal prodano = 0;
 
         /// <summary>
-        /// Running totals and trade counts. They are never reset inside OnCalculate, so each full
-        /// recalculation adds to the values from the previous one.
+        /// Running totals and trade counts. They are reset at the start of each backtest replay,
+        /// so each full recalculation starts from zero.
         /// </summary>
         private decimal result1 = 0;
 
@@ -102,6 +102,7 @@ namespace OBVENO.Indicators.Technical
             set
             {
                 period = value;
+                average.Period = value;
                 RecalculateValues();
             }
         }
@@ -137,8 +138,7 @@ namespace OBVENO.Indicators.Technical
             Add(lowline);
             Add(average);
 
-            // Period is read only here, so later changes to the Period property do not reach the
-            // EMA.
+            // Period is applied here and again whenever the Period property changes.
             average.Period = period;
             ((ValueDataSeries)DataSeries[0]).Name = "Upper Line";
             DataSeries.Add(new ValueDataSeries("Bottom Line"));
@@ -219,6 +219,10 @@ namespace OBVENO.Indicators.Technical
                 // position is reset here but never set during this loop, so the position checks
                 // below never block an entry.
                 position = 0;
+                result1 = 0;
+                result2 = 0;
+                longs = 0;
+                shorts = 0;
                 decimal lastbuy;
                 lastbuy = 0;
                 decimal lastsell;
@@ -256,7 +260,7 @@ namespace OBVENO.Indicators.Technical
 
                         // Scans forward from the next bar until the stop or target is hit, or the
                         // data runs out. The stop is checked first, so a bar that hits both levels
-                        // records a loss and then also a profit.
+                        // records only the loss.
                         int j = i + 1;
                         bool iserror = false;
                         while (iserror == false)
@@ -278,7 +282,7 @@ namespace OBVENO.Indicators.Technical
                                 iserror = true;
                             }
 
-                            if (GetCandle(j).High >= kupleno + takeprofit * InstrumentInfo.TickSize)
+                            else if (GetCandle(j).High >= kupleno + takeprofit * InstrumentInfo.TickSize)
                             {
                                 decimal aa = takeprofit * InstrumentInfo.TickSize;
                                 LoggerHelper.LogInfo(this, $"{GetCandle(j).Time} Профит. {aa}");
@@ -330,7 +334,7 @@ namespace OBVENO.Indicators.Technical
                                 iserror = true;
                             }
 
-                            if (GetCandle(j).Low <= prodano - takeprofit * InstrumentInfo.TickSize)
+                            else if (GetCandle(j).Low <= prodano - takeprofit * InstrumentInfo.TickSize)
                             {
                                 decimal aa = takeprofit * InstrumentInfo.TickSize;
                                 LoggerHelper.LogInfo(this, $"{GetCandle(j).Time} Профит. {aa}");
@@ -343,13 +347,13 @@ namespace OBVENO.Indicators.Technical
                         }
                     }
                 }
-                // If longs, shorts or their sum is zero, the division throws
-                // DivideByZeroException, and the catch rethrows it.
+                // If longs, shorts or their sum is zero, the per-trade value is logged as zero;
+                // any other exception is rethrown by the catch.
                 try
                 {
-                    LoggerHelper.LogInfo(this, $"Итого по лонгу: {result1} / {longs}, на 1 лонг {Math.Round(result1 / longs, 5)}");
-                    LoggerHelper.LogInfo(this, $"Итого по шорту: {result2} / {shorts}, на 1 шорт {Math.Round(result2 / shorts, 5)}");
-                    LoggerHelper.LogInfo(this, $"Итого NET: {result1 + result2} / {(longs + shorts)} на 1 сделку {Math.Round((result1 + result2) / (longs + shorts), 5)}");
+                    LoggerHelper.LogInfo(this, $"Итого по лонгу: {result1} / {longs}, на 1 лонг {(longs == 0 ? 0 : Math.Round(result1 / longs, 5))}");
+                    LoggerHelper.LogInfo(this, $"Итого по шорту: {result2} / {shorts}, на 1 шорт {(shorts == 0 ? 0 : Math.Round(result2 / shorts, 5))}");
+                    LoggerHelper.LogInfo(this, $"Итого NET: {result1 + result2} / {(longs + shorts)} на 1 сделку {(longs + shorts == 0 ? 0 : Math.Round((result1 + result2) / (longs + shorts), 5))}");
                 }
                 catch (Exception)
                 {
