@@ -292,8 +292,8 @@ namespace OBVENO.Indicators.Technical
                         try
                         {
                             // Tab-separated so the grid rows can be pasted into a spreadsheet. A
-                            // pair with no trades divides by zero and the exception is rethrown.
-                            LoggerHelper.LogInfo(this, $"SL\t{stoploss}\tTP\t{takeprofit}\tNET\t{Math.Round(result1 + result2, 3)}\t{longs + shorts}\t{Math.Round((result1 + result2) / (longs + shorts), 5)}");
+                            // pair with no trades logs an average of zero.
+                            LoggerHelper.LogInfo(this, $"SL\t{stoploss}\tTP\t{takeprofit}\tNET\t{Math.Round(result1 + result2, 3)}\t{longs + shorts}\t{(longs + shorts == 0 ? 0m : Math.Round((result1 + result2) / (longs + shorts), 5))}");
                         }
                         catch (Exception) { throw; }
                     }
