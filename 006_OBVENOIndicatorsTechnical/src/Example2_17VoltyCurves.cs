@@ -168,7 +168,7 @@ namespace OBVENO.Indicators.Technical
                             }
 
                             // The loss is checked before the profit. A bar that hits both logs and
-                            // books both, and the Closed series keeps the target price.
+                            // books only the loss.
                             if (GetCandle(j).Low <= kupleno - stoploss * InstrumentInfo.TickSize)
                             {
                                 decimal aa = stoploss * InstrumentInfo.TickSize;
@@ -180,7 +180,7 @@ namespace OBVENO.Indicators.Technical
                                 LoggerHelper.LogInfo(this, $"-{Math.Round(aa, 3)}");
                             }
 
-                            if (GetCandle(j).High >= kupleno + takeprofit * InstrumentInfo.TickSize)
+                            else if (GetCandle(j).High >= kupleno + takeprofit * InstrumentInfo.TickSize)
                             {
                                 decimal aa = takeprofit * InstrumentInfo.TickSize;
                                 DataSeries[4][j] = kupleno + takeprofit * InstrumentInfo.TickSize;
@@ -232,7 +232,7 @@ namespace OBVENO.Indicators.Technical
                                 LoggerHelper.LogInfo(this, $"-{Math.Round(aa, 3)}");
                             }
 
-                            if (GetCandle(j).Low <= prodano - takeprofit * InstrumentInfo.TickSize)
+                            else if (GetCandle(j).Low <= prodano - takeprofit * InstrumentInfo.TickSize)
                             {
                                 decimal aa = takeprofit * InstrumentInfo.TickSize;
                                 DataSeries[4][j] = prodano - takeprofit * InstrumentInfo.TickSize;
@@ -249,9 +249,8 @@ namespace OBVENO.Indicators.Technical
 
                 try
                 {
-                    // With zero trades the per-trade division throws, and the exception is
-                    // rethrown.
-                    LoggerHelper.LogInfo(this, $"SL\t{stoploss}\tTP\t{takeprofit}\tNET\t{Math.Round(result1 + result2, 3)}\t{longs + shorts}\t{Math.Round((result1 + result2) / (longs + shorts), 5)}");
+                    // With zero trades the per-trade value is logged as zero.
+                    LoggerHelper.LogInfo(this, $"SL\t{stoploss}\tTP\t{takeprofit}\tNET\t{Math.Round(result1 + result2, 3)}\t{longs + shorts}\t{(longs + shorts == 0 ? 0 : Math.Round((result1 + result2) / (longs + shorts), 5))}");
                 }
                 catch (Exception) { throw; }
             }
