@@ -60,9 +60,9 @@ namespace OBVENO.Indicators.Technical
                     decimal profit;
                     profit = 0;
 
-                    // At i = 0 the check reads index -1. Any exception, including that one, is
+                    // The loop starts at 1 because the check reads index i - 1. Any exception is
                     // caught below and only "Error" is logged, so the summary may be skipped.
-                    for (int i = 0; i < CurrentBar-1; i++)
+                    for (int i = 1; i < CurrentBar-1; i++)
                     {
                         if ((ind1area1[i] > ind1area2[i]) & (ind1area1[i-1] < ind1area2[i-1]))
                         {
