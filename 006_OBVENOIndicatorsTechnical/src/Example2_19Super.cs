@@ -44,9 +44,9 @@ namespace OBVENO.Indicators.Technical
                     decimal close;
                     close = 0;
 
-                    // At i = 0 the check reads index -1. Failures fall into the catch and are
-                    // logged only as "Error".
-                    for (int i = 0; i < CurrentBar-1; i++)
+                    // The loop starts at 1 so the check can read index i - 1. Failures fall into
+                    // the catch and are logged only as "Error".
+                    for (int i = 1; i < CurrentBar-1; i++)
                     {
                         if ((ind1area1[i] != 0) & (ind1area1[i-1] == 0))
                         {
