@@ -219,11 +219,11 @@ namespace OBVENO.Indicators.Technical
                                 {
 
                                         // Short results go into the same total as longs, with the
-                                        // same exit-minus-entry sign.
-                                        TotalProfitClose += GetCandle(f).Close - GetCandle(i).Close;
+                                        // entry-minus-exit sign.
+                                        TotalProfitClose += GetCandle(i).Close - GetCandle(f).Close;
 
 
-                                        this.LogInfo($"{GetCandle(f).Time} Exit Buy #{sellSignalCount} ExitPrice={GetCandle(f).Close} profit={GetCandle(f).Close - GetCandle(i).Close} Net={TotalProfitClose}");
+                                        this.LogInfo($"{GetCandle(f).Time} Exit Buy #{sellSignalCount} ExitPrice={GetCandle(f).Close} profit={GetCandle(i).Close - GetCandle(f).Close} Net={TotalProfitClose}");
 
                                     break;
 
