@@ -93,7 +93,7 @@ namespace OBVENO.Indicators.Technical
                 try
                 {
                     // The loop starts at 3 so that i-3 is a valid index.
-                    for (var i = 3; i < CurrentBar - 1; i++)
+                    for (var i = 3; i < CurrentBar; i++)
                     {
 
                         // Each bar starts from the previous bar's levels, so a level persists
