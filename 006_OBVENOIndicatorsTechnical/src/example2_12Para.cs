@@ -97,12 +97,11 @@ namespace OBVENO.Indicators.Technical
        }
       try
       {
-       // Throws DivideByZeroException when there were no signals; the catch rethrows it, so the
-       // later lines are skipped.
-       LoggerHelper.LogInfo(this,$"Итого. Процент плохих сигналов {100*bad / (t1+t2)} ");
+       // With no signals the percentage is reported as 0.
+       LoggerHelper.LogInfo(this,$"Итого. Процент плохих сигналов {(t1 + t2 == 0 ? 0 : 100*bad / (t1+t2))} ");
        LoggerHelper.LogInfo(this,$"Итого. Результат по лонгу {result1} / {t1} по шорт {result2} / {t2}");
-       // Decimal division by a zero count of longs or shorts throws as well.
-       LoggerHelper.LogInfo(this,$"Итого. Результат на 1 лонг {Math.Round((result1 / (decimal)t1),3)} на 1 шорт {Math.Round((result2 / (decimal)t2),3)}");
+       // A zero count of longs or shorts is reported as 0 per trade.
+       LoggerHelper.LogInfo(this,$"Итого. Результат на 1 лонг {(t1 == 0 ? 0 : Math.Round((result1 / (decimal)t1),3))} на 1 шорт {(t2 == 0 ? 0 : Math.Round((result2 / (decimal)t2),3))}");
       }
       catch (Exception)
       {
