@@ -160,8 +160,8 @@ namespace OBVENO.Indicators.Technical
        }
        try
        {
-        // A zero count of longs or shorts throws here; the catch rethrows.
-        LoggerHelper.LogInfo(this,$"Итого. Результат на 1 лонг {Math.Round(result1/(decimal)longs,3)} на 1 шорт {Math.Round(result2/(decimal)shorts,3)}");
+        // A zero count of longs or shorts gives a per-trade result of 0.
+        LoggerHelper.LogInfo(this,$"Итого. Результат на 1 лонг {(longs == 0 ? 0m : Math.Round(result1/(decimal)longs,3))} на 1 шорт {(shorts == 0 ? 0m : Math.Round(result2/(decimal)shorts,3))}");
         LoggerHelper.LogInfo(this,$"Итого. Результат по лонгу {result1} / {longs} по шорт {result2} / {shorts}");
         LoggerHelper.LogInfo(this,$"Итого. Результат Net {result1+result2} / {longs+shorts}");
        }

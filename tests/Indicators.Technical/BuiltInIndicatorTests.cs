@@ -102,13 +102,13 @@ namespace Tests.Indicators.Technical
 			Assert.Equal(12, run.Section("Lines till touch").Length);
 		}
 
-		/// <summary>I1: a calculation error is logged with its exception (on es.txt it takes no long: 0 / 0).</summary>
+		/// <summary>I1: a calculation error is logged with its exception (a negative Leftbars reads before the first bar).</summary>
 		[Fact]
 		public void CalculationErrorIsLoggedWithItsException()
 		{
-			var run = ChartHostRun.Run("Example2_13RevPivot", "es.txt");
+			var run = ChartHostRun.Run("Example2_13RevPivot", "es.txt", "Leftbars=-5");
 
-			Assert.Contains("[Error] Error Ошибка: Attempted to divide by zero. (OBVENO.Indicators.Technical.Example2_13RevPivot)",
+			Assert.Contains("[Error] Error Ошибка: Index was out of range. Must be non-negative and less than the size of the collection.",
 				run.Section("Log:"));
 		}
 
