@@ -65,7 +65,8 @@ namespace BRARIVIA.Rendering.Testing
       }
       catch (Exception ex)
       {
-        return new ReturnMessage(ex, call);
+        var tie = ex as TargetInvocationException;
+        return new ReturnMessage(tie != null && tie.InnerException != null ? tie.InnerException : ex, call);
       }
     }
   }
