@@ -190,8 +190,8 @@ internal sealed unsafe class BitmapPixels : IDisposable
         }
         int sourceLeft = sourceBounds.Left;
         int sourceTop = sourceBounds.Top;
-        int destinationLeft = destinationBounds.Left;
-        int destinationTop = destinationBounds.Top;
+        int destinationLeft = destinationRectangle.X + sourceLeft - sourceRectangle.X;
+        int destinationTop = destinationRectangle.Y + sourceTop - sourceRectangle.Y;
         using (BitmapPixels sourcePixels = BitmapExtensions.WrapBitmap(source))
         {
             // Four bytes per pixel; offsets below are in pixels because stride was divided by 4.
