@@ -35,6 +35,10 @@ internal abstract class SegmentedObjectPool<T0> : Utils.Common.Collections.IObje
     // item instead.
     if (System.Threading.Interlocked.CompareExchange(ref this.growing, 1, num) != num)
       return this.SpinPop(100);
+    if (this.segmentCount >= this.maxSegments) {
+      this.growing = 0;
+      return this.SpinPop(100);
+    }
     this.AddSegment();
     this.growing = 0;
     // Another thread may take every new item first, so the result can still be default.
