@@ -33,16 +33,14 @@ namespace Utils.Common.Compression
 
 						using (var bw = File.Create(entryPath))
 						{
-							var bw_data = new byte[entry.Size];
+							var bw_data = new byte[2048];
 
-							int block = 0;
 							while (true)
 							{
-								var size = zinput.Read(bw_data, (int)Math.Min(entry.Size, (block * 2048)), (int)Math.Min(entry.Size - (int)Math.Min(entry.Size, (block * 2048)), 2048));
+								var size = zinput.Read(bw_data, 0, bw_data.Length);
 								if (size <= 0)
 									break;
-								bw.Write(bw_data, (int)Math.Min(entry.Size, (block * 2048)), size);
-								++block;
+								bw.Write(bw_data, 0, size);
 							}
 						}
 					}
