@@ -106,7 +106,7 @@ namespace Utils.Common
 
 			using (var md5 = MD5.Create())
 			{
-				var bytes = value.ToBytes(Encoding.ASCII);
+				var bytes = value.ToBytes(Encoding.UTF8);
 
 				return md5.ComputeHash(bytes).ToHexString();
 			}
