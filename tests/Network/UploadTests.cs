@@ -26,6 +26,7 @@ namespace Tests.Network
 				Assert.Equal("chart.png", service.LastFileName);
 				Assert.Equal("EURUSD H1", Encoding.UTF8.GetString(service.LastFields["desc"]));
 				Assert.Equal(png, service.LastImage.Take(png.Length));
+				Assert.Equal(png, service.LastFields["imagedata"].Take(png.Length));
 				Assert.StartsWith(service.BaseAddress, link);
 				Assert.True(link.Length > service.BaseAddress.Length);
 			}

@@ -14,7 +14,7 @@ public class GyazoExtensions
         // The boundary must not occur inside any part, including the raw image bytes; a fresh GUID
         // makes a collision practically impossible.
         var boundary = $"------------------------{Guid.NewGuid()}";
-        var nl = Environment.NewLine;
+        var nl = "\r\n";
         var request = (HttpWebRequest)WebRequest.Create("https://upload.gyazo.com/api/upload");
         request.ContentType = $"multipart/form-data; boundary={boundary}";
         request.Method = "POST";
@@ -30,10 +30,9 @@ public class GyazoExtensions
         {
             // The field order matters here: the text fields come first, then the file part, and
             // the closing delimiter ends with two trailing dashes after the boundary.
-            WriteString(reqStream, headerBodyTemplate, "imagedata", "@-");
             WriteString(reqStream, headerBodyTemplate, "title", title);
             WriteString(reqStream, headerBodyTemplate, "desc", description);
-            WriteFile(reqStream, headerFileTemplate, "screenshot.png", image);
+            WriteFile(reqStream, headerFileTemplate, "imagedata", image);
             // The file part already ends with a newline, so this writes a blank line before the
             // closing delimiter.
             WriteString(reqStream, $"{nl}--{boundary}--");
@@ -90,7 +89,7 @@ public class GyazoExtensions
         // The byte array is passed to string.Format but the template has no {1}, so only the
         // header text is written here; the bytes are written raw next.
         var data = string.Format(template, filename, value).ToBytes();
-        var newLine = Environment.NewLine.ToBytes();
+        var newLine = "\r\n".ToBytes();
 
         reqStream.Write(data, 0, data.Length);
         reqStream.Write(value, 0, value.Length);
