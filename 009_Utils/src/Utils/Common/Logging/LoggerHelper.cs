@@ -92,7 +92,8 @@ namespace Utils.Common.Logging
 			foreach (ManagementObject mo in searcher.Get())
 			{
 				logger.LogInfo(Strings.RAMInformationXXX);
-				logger.LogInfo(string.Format(Strings._7XX, mo[Strings.Win32_Processor_ProcessorType]));
+				if (mo.Properties.Cast<PropertyData>().Any(p => string.Equals(p.Name, Strings.Win32_Processor_ProcessorType, StringComparison.OrdinalIgnoreCase)))
+					logger.LogInfo(string.Format(Strings._7XX, mo[Strings.Win32_Processor_ProcessorType]));
 				logger.LogInfo(string.Format(Strings._74XX, mo[Strings.Win32_PhysicalMemory_DeviceLocator]));
 				logger.LogInfo(string.Format(Strings._75XX, mo[Strings.Win32_PhysicalMemory_MemoryType]));
 			}
