@@ -186,8 +186,8 @@ namespace Utils.Common.Network.Server
                 }
 
                 // The next BeginAccept is posted only after this session is set up, so accepts are
-                // handled one at a time. Any exception before the re-arm stops accepting for good,
-                // because the catch does not re-arm.
+                // handled one at a time. If anything before the re-arm throws, the catch re-arms
+                // instead while the server is still running.
                 Socket holder = _server.EndAccept(ar);
                 holder.NoDelay = true;
                 holder.Blocking = false;
@@ -244,6 +244,19 @@ namespace Utils.Common.Network.Server
             catch (Exception ex)
             {
                 this.LogError(R.Socket_accept_error, ex);
+
+                Socket server = _server;
+                if (_isRunning && server != null)
+                {
+                    try
+                    {
+                        server.BeginAccept(OnAccept, ar.AsyncState);
+                    }
+                    catch (Exception rearmEx)
+                    {
+                        this.LogError(R.Socket_accept_error, rearmEx);
+                    }
+                }
             }
         }
 
