@@ -107,6 +107,10 @@ namespace Utils.Common.Network.Sessions.Sockets {
         }
 
         private static int WriteLongHeader(byte[] buffer, int offset, int size) {
+            if (size >= TwoByteLimit * OneByteLimit) {
+                throw new ArgumentOutOfRangeException("size", "Message size exceeds the maximum supported by the header.");
+            }
+
             buffer[offset + 3] = (byte)(size % OneByteLimit);
             buffer[offset + 2] = (byte)((byte)(size / OneByteLimit) | ContinuationFlag);
             buffer[offset + 1] = (byte)((byte)(size / TwoByteLimit) | ContinuationFlag);
