@@ -56,12 +56,18 @@ namespace Utils.Common.Queue
 			if (processor == null)
 				throw new ArgumentNullException(nameof(processor));
 
-			this.processors.Add(new RegisterToken(processor));
+			bool isFirst;
+
+			lock (this.processors)
+			{
+				this.processors.Add(new RegisterToken(processor));
+				isFirst = this.processors.Count == 1;
+			}
 
 			this.RecalcHeartbeatTime();
 
 			// The worker starts only on the first registration; later ones share it.
-			if (this.processors.Count == 1)
+			if (isFirst)
 				this.OnStartProcessThread();
 		}
 
