@@ -78,6 +78,14 @@ namespace Tests.Utils
 			Assert.Equal(new[] { 1, 2, 3 }, processor.Done);
 			Assert.DoesNotContain(Thread.CurrentThread.ManagedThreadId, processor.Threads);
 
+			// Clear keeps the marker of a caller waiting in ForceAndWait.
+			var waited = new TimerQueue { ForcedPeriod = TimeSpan.FromMilliseconds(300) };
+			var waiter = new Thread(waited.ForceAndWait) { IsBackground = true };
+			waiter.Start();
+			Thread.Sleep(100);
+			waited.Clear();
+			Assert.True(waiter.Join(5000));
+
 			var inline = new Processor();
 			Post(new NoThreadQueue(), inline, 2);
 			Assert.Equal(new[] { 1, 2 }, inline.Done);

@@ -114,8 +114,8 @@ namespace Utils.Common.Queue
 
 				this.items.Add(new Tuple<IQueueProcessor, IQueueItem>(processor, item));
 
-				// While a batch is running or the timer exists, the item joins the next tick.
-				if (this.isProcessing || this.timer != null)
+				// While the timer exists, the item joins the next tick.
+				if (this.timer != null)
 					return;
 
 				this.CheckTimerPeriod(this.Period);
@@ -129,7 +129,7 @@ namespace Utils.Common.Queue
 		{
 			lock (this.syncRoot)
 			{
-				this.items.Clear();
+				this.items.RemoveAll(t => !(t.Item1 is WaitQueueItem));
 			}
 		}
 
