@@ -24,6 +24,24 @@ namespace Utils.Common
 	{
 		#region Methods
 
+		[ThreadStatic]
+		private static HashSet<object> _printing;
+
+		[ThreadStatic]
+		private static HashSet<Tuple<object, object>> _comparing;
+
+		private sealed class ReferenceComparer : IEqualityComparer<object>
+		{
+			bool IEqualityComparer<object>.Equals(object x, object y) => ReferenceEquals(x, y);
+			int IEqualityComparer<object>.GetHashCode(object obj) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
+		}
+
+		private sealed class PairComparer : IEqualityComparer<Tuple<object, object>>
+		{
+			bool IEqualityComparer<Tuple<object, object>>.Equals(Tuple<object, object> x, Tuple<object, object> y) => ReferenceEquals(x.Item1, y.Item1) && ReferenceEquals(x.Item2, y.Item2);
+			int IEqualityComparer<Tuple<object, object>>.GetHashCode(Tuple<object, object> pair) => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(pair.Item1) ^ System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(pair.Item2);
+		}
+
 		/// <summary>
 		/// Convert object to string.
 		/// </summary>
@@ -44,6 +62,12 @@ namespace Utils.Common
 			if (IsSimpleType(type))
 				return $"{instance}";
 
+			var printing = _printing ?? (_printing = new HashSet<object>(new ReferenceComparer()));
+
+			// An object already being printed higher up the graph prints as an empty string.
+			if (!printing.Add(instance))
+				return string.Empty;
+
 			try
 			{
 				// Null-valued properties are dropped before formatting, so they never appear as
@@ -58,8 +82,7 @@ namespace Utils.Common
 							return $"{p.Name}: {valp}";
 
 						// A property that is neither simple nor enumerable is printed by recursing
-						// into it; a cycle between objects has no guard here and recurses without
-						// end.
+						// into it; an object already on the current path prints as an empty string.
 						var enumerable = valp as System.Collections.IEnumerable;
 
 						if (enumerable == null)
@@ -82,6 +105,10 @@ namespace Utils.Common
 				// whole result and returns an empty string.
 				return string.Empty;
 			}
+			finally
+			{
+				printing.Remove(instance);
+			}
 		}
 
 		/// <summary>
@@ -93,10 +120,14 @@ namespace Utils.Common
 			if (first == null || second == null)
 				return first == second;
 
+			// Simple values, strings included, compare by content.
+			if (first.GetType().IsSimpleType())
+				return first.Equals(second);
+
 			var firstArray = first as System.Collections.IEnumerable;
 			var secondArray = second as System.Collections.IEnumerable;
 
-			// Any two enumerables, strings included, are compared element by element in order, so
+			// Any two other enumerables are compared element by element in order, so
 			// sequences of different runtime types but equal items count as equal.
 			if (firstArray != null && secondArray != null)
 			{
@@ -117,29 +148,43 @@ namespace Utils.Common
 
 			var type = first.GetType();
 
-			// Properties are read from the first object's runtime type; the second object must
-			// expose properties with the same names, otherwise GetValue throws.
-			foreach (var info in type.GetProperties(BindingFlags.Instance | BindingFlags.Public))
+			var comparing = _comparing ?? (_comparing = new HashSet<Tuple<object, object>>(new PairComparer()));
+			var pair = Tuple.Create<object, object>(first, second);
+
+			// A pair already being compared higher up the graph is treated as equal here.
+			if (!comparing.Add(pair))
+				return true;
+
+			try
 			{
-				var propertyType = info.GetMemberType();
-
-				var firstValue = type.GetProperty(info.Name)?.GetValue(first, null);
-				var secondValue = type.GetProperty(info.Name)?.GetValue(second, null);
-
-				if (IsSimpleType(propertyType))
+				// Properties are read from the first object's runtime type; the second object must
+				// expose properties with the same names, otherwise GetValue throws.
+				foreach (var info in type.GetProperties(BindingFlags.Instance | BindingFlags.Public))
 				{
-					// Simple values use Equals so that boxed values compare by content rather than
-					// by reference.
-					if (firstValue != secondValue && (firstValue == null || !firstValue.Equals(secondValue)))
+					var propertyType = info.GetMemberType();
+
+					var firstValue = type.GetProperty(info.Name)?.GetValue(first, null);
+					var secondValue = type.GetProperty(info.Name)?.GetValue(second, null);
+
+					if (IsSimpleType(propertyType))
+					{
+						// Simple values use Equals so that boxed values compare by content rather than
+						// by reference.
+						if (firstValue != secondValue && (firstValue == null || !firstValue.Equals(secondValue)))
+							return false;
+					}
+					else if (!ReflectionEquals(firstValue, secondValue))
+					{
 						return false;
+					}
 				}
-				else if (!ReflectionEquals(firstValue, secondValue))
-				{
-					return false;
-				}
-			}
 
-			return true;
+				return true;
+			}
+			finally
+			{
+				comparing.Remove(pair);
+			}
 		}
 
 		private static Type GetMemberType(this MemberInfo member)
@@ -235,10 +280,12 @@ namespace Utils.Common
 
 			Type type;
 
-			// This read happens outside the lock, so a lookup can run at the same time as an Add
-			// inside the lock.
-			if (_types.TryGetValue(typeName, out type))
-				return type;
+			// This read takes the same lock as the Add below, so a lookup never runs during a write.
+			lock (_types)
+			{
+				if (_types.TryGetValue(typeName, out type))
+					return type;
+			}
 
 			// The second lookup inside the lock stops two threads that both missed from adding the
 			// same key, which would make Add throw.
