@@ -267,17 +267,14 @@ namespace OBVENO.DataFeedsCore.Database
         }
 
         /// <summary>
-        /// Starts a 200 ms repeating timer on the first write. While a flush is running, no timer
-        /// is created, and new entries wait for the next tick.
+        /// Starts a 200 ms repeating timer on the first write. While a timer exists, new entries
+        /// wait for its next tick.
         /// </summary>
         protected void AddToQueue(long id, Action<TConnection> value)
         {
             lock (_sync)
             {
                 _queue.Add(new Tuple<long, Action<TConnection>>(id, value));
-                if (_isFlushing)
-                    return;
-
                 if (_flushTimer != null)
                     return;
 
@@ -316,11 +313,14 @@ namespace OBVENO.DataFeedsCore.Database
                 }
                 else
                 {
-                    if(_flushTimer == null)
-                        return;
-                    this.LogDebug("Dispose timer");
-                    _flushTimer.Dispose();
-                    _flushTimer = null;
+                    lock (_sync)
+                    {
+                        if(_flushTimer == null || _queue.Count > 0)
+                            return;
+                        this.LogDebug("Dispose timer");
+                        _flushTimer.Dispose();
+                        _flushTimer = null;
+                    }
                 }
             }
             catch (Exception e)
