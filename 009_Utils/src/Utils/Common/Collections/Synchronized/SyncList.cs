@@ -20,7 +20,7 @@ namespace Utils.Common.Collections.Synchronized
 		public IEnumerator<T> GetEnumerator()
 		{
 			lock (this.SyncRoot)
-				return _base.GetEnumerator();
+				return new List<T>(_base).GetEnumerator();
 		}
 
 		#endregion
