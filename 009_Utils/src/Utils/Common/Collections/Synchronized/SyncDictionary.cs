@@ -43,7 +43,7 @@ namespace Utils.Common.Collections.Synchronized
 		public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
 		{
 			lock (_sync)
-				return _base.GetEnumerator();
+				return new List<KeyValuePair<TKey, TValue>>(_base).GetEnumerator();
 		}
 
 		#endregion
