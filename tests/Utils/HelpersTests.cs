@@ -24,6 +24,17 @@ namespace Tests.Utils
 		private interface IClock { }
 		private sealed class Clock : IClock { }
 
+		private sealed class ForwardOnlyStream : MemoryStream
+		{
+			public override bool CanSeek => false;
+		}
+
+		public sealed class Node
+		{
+			public string Name { get; set; }
+			public Node Next { get; set; }
+		}
+
 		[Fact]
 		public void HelpersDoTheirJobs()
 		{
@@ -76,6 +87,32 @@ namespace Tests.Utils
 
 			Assert.Equal(5000, new FileInfo(Path.Combine(dir, "docs", "readme.txt")).Length);
 			Assert.True(File.Exists(Path.Combine(dir, "empty.txt")));
+
+			// An archive written to a stream that can't seek keeps no sizes in its local headers.
+			var streamed = new ForwardOnlyStream();
+			using (var output = new ZipOutputStream(streamed) { IsStreamOwner = false })
+			{
+				output.PutNextEntry(new ZipEntry("streamed.txt"));
+				output.Write(new byte[3000], 0, 3000);
+			}
+
+			streamed.ToArray().ExtractZipTo(dir);
+			Assert.Equal(3000, new FileInfo(Path.Combine(dir, "streamed.txt")).Length);
+		}
+
+		[Fact]
+		public void ReflectionComparesByContentAndStopsAtCycles()
+		{
+			Assert.False("abc".ReflectionEquals("abd"));
+			Assert.False(new[] { 1, 2 }.ToList().ReflectionEquals(new[] { 1, 3 }.ToList()));
+			Assert.True(new[] { 1, 2 }.ToList().ReflectionEquals(new[] { 1, 2 }.ToList()));
+
+			var first = new Node { Name = "a" };
+			first.Next = first;
+			var second = new Node { Name = "a", Next = new Node { Name = "b" } };
+			second.Next.Next = second.Next;
+			Assert.Contains("Name: a", first.ReflectionToString());
+			Assert.False(first.ReflectionEquals(second));
 		}
 
 		[Fact]
