@@ -61,6 +61,20 @@ namespace Tests.Plugins
 		}
 
 		/// <summary>
+		/// A backtest with no long reports zero per trade, starts from zero on each pass over the
+		/// history, and counts a short that falls to its exit as a gain.
+		/// </summary>
+		[Fact]
+		public void BacktestsCountEachTradeOnceWithItsSign()
+		{
+			Assert.Contains("[Info] Итого. Результат на 1 лонг 0 на 1 шорт 0 (OBVENO.Indicators.Technical.Example2_13RevPivot)",
+				ChartHostRun.Run("Example2_13RevPivot", "es.txt").Section("Log:"));
+			Assert.Equal("[Info] Итого NET: 35.00 / 8 на 1 сделку 4.375 (OBVENO.Indicators.Technical.Example2_14RevPivotPlus)",
+				ChartHostRun.Run("Example2_14RevPivotPlus", "es_long.txt").Section("Log:").Last(l => l.Contains("Итого NET")));
+			Assert.Contains(ChartHostRun.Run("Example2_8Sqm", "es_long.txt").Section("Log:"), l => l.Contains("ExitPrice=5175.00 profit=25.00 Net=25.00"));
+		}
+
+		/// <summary>
 		/// Export plots its five child indicators and writes every candle with them to
 		/// C:\test\test.txt, whose folder must exist as on Windows. Under Mono with MONO_IOMAP=all
 		/// that is C:/test/test.txt in the working folder; without it, a file of that name there.
