@@ -25,7 +25,7 @@ namespace OBVENO.DataFeedsCore.Database
         /// <summary>
         /// Loads the account's positions, its active orders and the orders (not failed) from the
         /// processed trade date on (today in UTC if unset) with their trades, and the other trades
-        /// from that day on or still open (the filters of Cache.4.2.cs).
+        /// from that day on or still open (the filters of Cache.Queue.Legacy.cs).
         /// </summary>
         private PortfolioCache CreatePortfolioCache([NotNull] IAccountDataProvider dataProvider,
             [NotNull] Portfolio portfolio)
@@ -71,7 +71,7 @@ namespace OBVENO.DataFeedsCore.Database
 
         /// <summary>
         /// When order is null, each trade not linked to a cached order looks up its own order by Id
-        /// (as in Cache.4.2.cs).
+        /// (as in Cache.Queue.Legacy.cs).
         /// </summary>
         private void ProcessTrades([NotNull] IAccountDataProvider dataProvider, [NotNull] Portfolio portfolio,
             Order order, IEnumerable<MyTrade> trades, [NotNull] PortfolioCache cache)

@@ -4,7 +4,8 @@ namespace OBVENO.DataFeedsCore.Database
 
 	/// <summary>
 	/// Кэш данных над <see cref="DatabaseManager"/>. The connection choice is the body of
-	/// CreateDatabaseManager in Cache.5.2.cs, whose version of the cache stays out of the build.
+	/// CreateDatabaseManager in Cache.Factory.Legacy.cs, whose version of the cache stays out of
+	/// the build.
 	/// </summary>
 	public class Cache : Cache<DatabaseManager>
 	{

@@ -80,7 +80,8 @@ namespace OBVENO.DataFeedsCore.Database
                 var exchange = _exchanges.TryGetValue(code);
                 if(exchange != null)
                     return exchange;
-                // As in Cache.2.2.cs: the stored row, else the create callback, else null.
+                // As in Cache.PortfoliosAndSecurities.Legacy.cs: the stored row, else the create
+                // callback, else null.
                 exchange = ProcessDb(db => db.Exchanges.FirstOrDefault(i => i.Code == code) ?? create?.Invoke(code));
                 // GetExchange's create callback already adds the new exchange through Save, so it
                 // is added here only when the cache still lacks the code. Adding it a second time
@@ -101,9 +102,10 @@ namespace OBVENO.DataFeedsCore.Database
                 if(!ReferenceEquals(exchange1, exchange))
                     throw new InvalidOperationException();
             }
-            // Id 0 means nobody waits. When waiting, both writes share one id, so Wait returns
-            // only after the exchange row and its working times have been written (Cache.6.cs
-            // InsertExchange: the working times are replaced wholesale).
+            // Id 0 means nobody waits. When waiting, both writes share one id, so Wait returns only
+            // after the exchange row and its working times have been written
+            // (Cache.ExchangeAndUserInserts.Superseded.cs InsertExchange: the working times are
+            // replaced wholesale).
             var id        = wait ? _idGenerator.GetLong() : 0;
             AddToQueue(id, db => InsertOrUpdate(db, exchange));
             AddToQueue(id, db =>
@@ -132,7 +134,8 @@ namespace OBVENO.DataFeedsCore.Database
 
         public void Remove([NotNull] Exchange exchange)
         {
-            // Drops the exchange from the cache, then deletes its row (Cache.6.cs DeleteExchange).
+            // Drops the exchange from the cache, then deletes its row
+            // (Cache.ExchangeAndUserInserts.Superseded.cs DeleteExchange).
             _exchanges.Remove(exchange.Code);
             AddToQueue(db => db.Delete(exchange), false);
         }
@@ -172,8 +175,9 @@ namespace OBVENO.DataFeedsCore.Database
                 if(role1 != null && !ReferenceEquals(role1, role))
                     throw new InvalidOperationException();
             }
-            // As Cache.6.cs InsertUserRole: the role gets its identity first, since its rights are
-            // keyed by role.Id; a new role joins the cache under its new id.
+            // As Cache.ExchangeAndUserInserts.Superseded.cs InsertUserRole: the role gets its
+            // identity first, since its rights are keyed by role.Id; a new role joins the cache
+            // under its new id.
             var id = wait ? _idGenerator.GetLong() : 0;
             AddToQueue(id, db => InsertWithIdentityOrUpdate(db, role, t => t.Id, (t, newId) =>
             {
@@ -278,8 +282,8 @@ namespace OBVENO.DataFeedsCore.Database
                 if(group1 != null && !ReferenceEquals(group1, group))
                     throw new InvalidOperationException();
             }
-            // As Cache.6.cs InsertUserGroup: options first, so the group row holds their new id;
-            // routes and exchanges are replaced wholesale.
+            // As Cache.ExchangeAndUserInserts.Superseded.cs InsertUserGroup: options first, so the
+            // group row holds their new id; routes and exchanges are replaced wholesale.
             var id = wait ? _idGenerator.GetLong() : 0;
             var @opt = group.TradingOptions;
             if(@opt != null)
@@ -386,7 +390,8 @@ namespace OBVENO.DataFeedsCore.Database
                     throw new InvalidOperationException();
             }
 
-            // As Cache.7.cs SaveUser: a new user gets its identity and joins the cache.
+            // As Cache.UserAndPortfolioSaves.Superseded.cs SaveUser: a new user gets its identity
+            // and joins the cache.
             AddToQueue(db => InsertWithIdentityOrUpdate(db, user, t => t.Id, (t, id) =>
             {
                 t.Id = id;
@@ -413,8 +418,9 @@ namespace OBVENO.DataFeedsCore.Database
         {
             if(portfolio == null)
                 throw new ArgumentNullException(nameof(portfolio));
-            // Reads the database on every call (Cache.7.cs TryGetCommissionGroupByPortfolio): the
-            // portfolio's trading options name the group, which comes from the cache.
+            // Reads the database on every call (Cache.UserAndPortfolioSaves.Superseded.cs
+            // TryGetCommissionGroupByPortfolio): the portfolio's trading options name the group,
+            // which comes from the cache.
             return ProcessDb(db => db.GetCommissionGroupByPortfolio(portfolio.AccountID) is { } id ? TryGetCommissionGroup(id) : null);
         }
 
@@ -427,8 +433,8 @@ namespace OBVENO.DataFeedsCore.Database
                 if(cachedCommissionGroup != null && !ReferenceEquals(cachedCommissionGroup, commissionGroup))
                     throw new InvalidOperationException();
             }
-            // As Cache.7.cs SaveCommissionGroup: the group gets its identity first, then its rules
-            // are replaced wholesale under that id.
+            // As Cache.UserAndPortfolioSaves.Superseded.cs SaveCommissionGroup: the group gets its
+            // identity first, then its rules are replaced wholesale under that id.
             var id = wait ? _idGenerator.GetLong() : 0;
             AddToQueue(id, db => InsertWithIdentityOrUpdate(db, commissionGroup, t => t.Id, (t, newId) =>
             {
@@ -514,9 +520,10 @@ namespace OBVENO.DataFeedsCore.Database
                 if(CheckConsistency)
                     throw new InvalidOperationException();
             }
-            // As Cache.7.cs SavePortfolio: on an extended save the options come first, so a new
-            // one gets its id into TradingOptionsId before the portfolio row; routes and
-            // sub-accounts are replaced wholesale, and clearing the options persists a null id.
+            // As Cache.UserAndPortfolioSaves.Superseded.cs SavePortfolio: on an extended save the
+            // options come first, so a new one gets its id into TradingOptionsId before the
+            // portfolio row; routes and sub-accounts are replaced wholesale, and clearing the
+            // options persists a null id.
             var id = wait ? _idGenerator.GetLong() : 0;
             var @opt = portfolio.TradingOptions;
             if(extended && @opt != null)

@@ -102,8 +102,8 @@ namespace OBVENO.DataFeedsCore.Database
                     db.Insert(new Exchange { Code = s, Name = s, ExchangeCode = s , Country="United states", TimeZone = "America/New_York"});
                 }
 
-                // Roles, right and groups as in Cache.2.2.cs: ids 1 are the first role, group and
-                // trading options inserted here.
+                // Roles, right and groups as in Cache.PortfoliosAndSecurities.Legacy.cs: ids 1 are
+                // the first role, group and trading options inserted here.
                 db.Insert(new UserRole { Name = "Administrator" });
                 db.Insert(new UserRole { Name = "Observer" });
                 db.Insert(new UserRole { Name = "Trader" });
@@ -369,8 +369,9 @@ namespace OBVENO.DataFeedsCore.Database
                 db =>
                 {
                     this.LogDebug("DeletePortfolioData {0}", portfolio.AccountID);
-                    // The body of Cache.5.cs Delete: a server deletes changes and snapshots, a
-                    // client the round trips; both then delete trades, orders and positions.
+                    // The body of Cache.PortfolioHistory.Superseded.cs Delete: a server deletes
+                    // changes and snapshots, a client the round trips; both then delete trades,
+                    // orders and positions.
                     if (_isServer)
                     {
                         db.PortfolioChanges.Where(z => z.AccountId == portfolio.AccountID).Delete();
@@ -418,8 +419,8 @@ namespace OBVENO.DataFeedsCore.Database
                 throw new ArgumentNullException(nameof(portfolioState));
             }
 
-            // The body of Cache.5.cs InsertPortfolioState: the state gets its identity first, since
-            // each position copies it as its PortfolioStateId.
+            // The body of Cache.PortfolioHistory.Superseded.cs InsertPortfolioState: the state gets
+            // its identity first, since each position copies it as its PortfolioStateId.
             AddToQueue(
                 db =>
                     {
