@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Utils.Common.Network.Sessions.Sockets;
 
 /// <summary>
-/// Role of the socket-data pools (SocketDataQueuePool in Utils.Common1.cs).
+/// Role of the socket-data pools (SocketDataQueuePool).
 /// </summary>
 internal interface bw
 {
