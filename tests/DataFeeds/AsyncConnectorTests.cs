@@ -75,7 +75,7 @@ namespace Tests.DataFeeds
 
 	public class AsyncConnectorTests
 	{
-		// D2: search and orders through async handlers that resume on the connector thread.
+		// Search and orders through async handlers that resume on the connector thread.
 		[Fact]
 		public void AsyncHandlersRunOnTheConnectorThread()
 		{

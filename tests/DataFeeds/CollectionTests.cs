@@ -9,7 +9,7 @@ namespace Tests.DataFeeds
 {
 	public class CollectionTests
 	{
-		// V8 (002's ThreadSafeObservableCollection, which 003's statistics fill): changes made on a
+		// 002's ThreadSafeObservableCollection, which 003's statistics fill: changes made on a
 		// worker thread show at once to readers off the UI thread and reach listeners, in order, at the next flush.
 		[Fact]
 		public void WorkerThreadChangesReachListenersInOrder()

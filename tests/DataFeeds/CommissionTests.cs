@@ -46,7 +46,7 @@ namespace Tests.DataFeeds
 			}
 		};
 
-		// D5: per-trade and per-contract rules add up; rule state is saved on the portfolio and restored.
+		// Per-trade and per-contract rules add up; rule state is saved on the portfolio and restored.
 		[Fact]
 		public void RulesChargeFillsAndKeepTheirState()
 		{

@@ -26,7 +26,7 @@ namespace Tests.DataFeeds
 			return (c.Portfolios.Single(), c.Securities.Single());
 		}
 
-		// D1: a caller's connector connects, finds a security, subscribes, trades and disconnects.
+		// A caller's connector connects, finds a security, subscribes, trades and disconnects.
 		[Fact]
 		public void ConnectorRunsOrdersFillsPositionsAndMarketData()
 		{

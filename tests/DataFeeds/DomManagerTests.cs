@@ -8,7 +8,7 @@ namespace Tests.DataFeeds
 	{
 		private static MarketDepth Ask(decimal price, decimal volume) => new MarketDepth { Type = MarketDataType.Ask, Price = price, Volume = volume };
 
-		// D6: the full book is kept; only changes within the visible depth are reported.
+		// The full book is kept; only changes within the visible depth are reported.
 		[Fact]
 		public void ReportsOnlyVisibleChanges()
 		{

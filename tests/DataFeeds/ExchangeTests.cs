@@ -20,7 +20,7 @@ namespace Tests.DataFeeds
 
 		private static DateTime Utc(int day, int hour) => new DateTime(2024, 1, day, hour, 0, 0, DateTimeKind.Utc);
 
-		// D8: working hours, sessions, weeks and months in the exchange's time zone (2024-01-08 is a Monday; New York is UTC-5).
+		// Working hours, sessions, weeks and months in the exchange's time zone (2024-01-08 is a Monday; New York is UTC-5).
 		[Fact]
 		public void SessionsWeeksAndMonthsFollowTheExchangeTime()
 		{

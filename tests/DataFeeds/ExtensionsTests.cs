@@ -7,7 +7,7 @@ namespace Tests.DataFeeds
 {
 	public class ExtensionsTests
 	{
-		// D11: order status and fill, security filter, price limits, money multiplier, expiration codes, ECN names.
+		// Order status and fill, security filter, price limits, money multiplier, expiration codes, ECN names.
 		[Fact]
 		public void OrderAndSecurityHelpers()
 		{

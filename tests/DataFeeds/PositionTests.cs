@@ -26,7 +26,7 @@ namespace Tests.DataFeeds
 			return c;
 		}
 
-		// D4: volume, average price, unrealized and realized PnL from fills and quotes; setting an average price.
+		// Volume, average price, unrealized and realized PnL from fills and quotes; setting an average price.
 		[Fact]
 		public void FillsAndQuotesGivePositionAndPnL()
 		{

@@ -19,7 +19,7 @@ namespace Tests.DataFeeds
 			}
 		}
 
-		// D3: one worker per connector, messages and actions in order, heartbeats while idle.
+		// One worker per connector, messages and actions in order, heartbeats while idle.
 		[Fact]
 		public void SimpleQueueRunsMessagesActionsAndHeartbeats()
 		{

@@ -44,7 +44,7 @@ namespace Tests.DataFeeds
 
 	public class SessionServerTests
 	{
-		// D7: sessions accepted on loopback subscribe to keys; the subscription manager finds them.
+		// Sessions accepted on loopback subscribe to keys; the subscription manager finds them.
 		[Fact]
 		public void SessionsSubscribeOverLoopback()
 		{

@@ -23,7 +23,7 @@ namespace Tests.DataFeeds
 
 	public class SettingsTests
 	{
-		// D10: the plug-in names itself from its attributes, makes a configured connector and persists as JSON.
+		// The plug-in names itself from its attributes, makes a configured connector and persists as JSON.
 		[Fact]
 		public void SettingsCreateConnectorsAndPersist()
 		{

@@ -8,7 +8,7 @@ namespace Tests.DataFeeds
 {
 	public class UserTests
 	{
-		// D9: salted password hash and check, a new password replacing the old; roles carry rights with localized names.
+		// Salted password hash and check, a new password replacing the old; roles carry rights with localized names.
 		[Fact]
 		public void PasswordsAndRights()
 		{

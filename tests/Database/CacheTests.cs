@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tests.Database
 {
-    /// <summary>D12: the entity cache over DatabaseManager on MariaDB.</summary>
+    /// <summary>The entity cache over DatabaseManager on MariaDB.</summary>
     public class CacheTests
     {
         private static Security NewSecurity() => new Security { SecurityId = "ES@CME", Code = "ES", Exchange = "CME", TickSize = 0.25m, TickCost = 12.5m, Expiration = DateTime.Today.AddDays(30) };
@@ -95,7 +95,7 @@ namespace Tests.Database
                 Assert.Equal(2, db.PositionStates.Count());
         }
 
-        // D5/V3: rules made in the editor (Rule only) and stored ones charge alike after a save and load.
+        // Rules made in the editor (Rule only) and stored ones charge alike after a save and load.
         [Fact]
         public void CommissionRules_MadeInTheEditor_AreStoredAndCharge()
         {

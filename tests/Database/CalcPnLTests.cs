@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Database
 {
-    /// <summary>D15: the server PnL history from the MyTrade table.</summary>
+    /// <summary>The server PnL history from the MyTrade table.</summary>
     public class CalcPnLTests
     {
         [Fact]

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests.Database
 {
-    /// <summary>D13 StatisticsManager (its collections are 002's ThreadSafeObservableCollection, V8) and D14 DbStatisticsManager.</summary>
+    /// <summary>StatisticsManager (its collections are 002's ThreadSafeObservableCollection) and DbStatisticsManager.</summary>
     public class StatisticsTests
     {
         private static readonly Security Es = new Security { SecurityId = "ES@CME", Code = "ES", Exchange = "CME", TickSize = 0.25m, TickCost = 12.5m };

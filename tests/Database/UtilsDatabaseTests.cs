@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tests.Database
 {
-    /// <summary>U9: 009's SimpleDatabase, QueuedDatabase, DatabaseExtensions and SettingsItem on MariaDB.</summary>
+    /// <summary>009's SimpleDatabase, QueuedDatabase, DatabaseExtensions and SettingsItem on MariaDB.</summary>
     public class UtilsDatabaseTests
     {
         [Table("Note")]

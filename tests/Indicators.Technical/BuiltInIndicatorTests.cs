@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests.Indicators.Technical
 {
 	/// <summary>
-	/// I3: each built-in indicator of 004 run by name in the ChartHost on a data file with what it
+	/// Each built-in indicator of 004 run by name in the ChartHost on a data file with what it
 	/// reads (es.txt: footprint, depth and cumulative trades; es_long.txt: 240 bars and a live
 	/// sell-off).
 	/// </summary>
@@ -102,7 +102,7 @@ namespace Tests.Indicators.Technical
 			Assert.Equal(12, run.Section("Lines till touch").Length);
 		}
 
-		/// <summary>I1: a calculation error is logged with its exception (a negative Leftbars reads before the first bar).</summary>
+		/// <summary>A calculation error is logged with its exception (a negative Leftbars reads before the first bar).</summary>
 		[Fact]
 		public void CalculationErrorIsLoggedWithItsException()
 		{

@@ -78,7 +78,7 @@ namespace Tests.Indicators
 		}
 
 		/// <summary>
-		/// I1: history is calculated on attach; a live candle, a trade that changes it, depth and
+		/// History is calculated on attach; a live candle, a trade that changes it, depth and
 		/// cumulative trades reach the indicator; trades raise alerts; lines end when touched or
 		/// after their length, and the rest run to the last bar.
 		/// </summary>
@@ -112,7 +112,7 @@ namespace Tests.Indicators
 		}
 
 		/// <summary>
-		/// I2: the manager finds the built-in indicators and those of a plug-in DLL in its folder;
+		/// The manager finds the built-in indicators and those of a plug-in DLL in its folder;
 		/// an indicator saved with changed parameters and series styling loads back with them, on
 		/// its candle source.
 		/// </summary>

@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests.Network
 {
 	/// <summary>
-	/// U7: HttpServer answers through its handler, and starts again after Stop.
+	/// HttpServer answers through its handler, and starts again after Stop.
 	/// </summary>
 	public class HttpServerTests
 	{

@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests.Network
 {
 	/// <summary>
-	/// U8: ReconnectionTimer retries a failing connect with its back-off, only within its window.
+	/// ReconnectionTimer retries a failing connect with its back-off, only within its window.
 	/// </summary>
 	public class ReconnectionTimerTests
 	{

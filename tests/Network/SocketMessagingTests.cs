@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests.Network
 {
 	/// <summary>
-	/// U5: SocketServer and Client on loopback through each data formatter and serializer.
+	/// SocketServer and Client on loopback through each data formatter and serializer.
 	/// </summary>
 	public class SocketMessagingTests
 	{

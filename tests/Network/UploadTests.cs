@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests.Network
 {
 	/// <summary>
-	/// U12: GyazoExtensions.PostImage reaches the stand-in upload service (stubs/UploadService) at
+	/// GyazoExtensions.PostImage reaches the stand-in upload service (stubs/UploadService) at
 	/// the address the code names, redirected by WebRequest.RegisterPrefix.
 	/// </summary>
 	public class UploadTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests.Network
 {
 	/// <summary>
-	/// U6: WebSocketServer and the WebSocketSession client on loopback.
+	/// WebSocketServer and the WebSocketSession client on loopback.
 	/// </summary>
 	public class WebSocketMessagingTests
 	{

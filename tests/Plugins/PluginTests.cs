@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests.Plugins
 {
 	/// <summary>
-	/// I4: the example indicators of 005 and 006, loaded by the ChartHost's IndicatorManager from
+	/// The example indicators of 005 and 006, loaded by the ChartHost's IndicatorManager from
 	/// its Indicators folder, run by name on es_long.txt (240 bars and a live sell-off).
 	/// </summary>
 	[Collection("ChartHost")]

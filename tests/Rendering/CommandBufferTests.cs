@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests.Rendering
 {
 	/// <summary>
-	/// R2: record through CommandBufferRenderContext, replay onto a bitmap, save and load a buffer.
+	/// Record through CommandBufferRenderContext, replay onto a bitmap, save and load a buffer.
 	/// </summary>
 	public class CommandBufferTests
 	{

@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests.Rendering
 {
 	/// <summary>
-	/// R1: drawing on a bitmap through the GDI+ RenderContext.
+	/// Drawing on a bitmap through the GDI+ RenderContext.
 	/// </summary>
 	public class DrawingTests
 	{

@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests.Rendering
 {
 	/// <summary>
-	/// R3: DrawingLayout cached layers, drawn once and blitted while their size holds.
+	/// DrawingLayout cached layers, drawn once and blitted while their size holds.
 	/// </summary>
 	public class LayoutTests
 	{

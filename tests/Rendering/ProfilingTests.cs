@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests.Rendering
 {
 	/// <summary>
-	/// R4: Profiler, ProfileTo proxies and the RenderControlWatcher overlay, as RenderControl joins
+	/// Profiler, ProfileTo proxies and the RenderControlWatcher overlay, as RenderControl joins
 	/// them when RenderContext.UseTestFramework is set.
 	/// </summary>
 	public class ProfilingTests

@@ -11,7 +11,7 @@ using WpfColor = System.Windows.Media.Color;
 namespace Tests.Rendering
 {
 	/// <summary>
-	/// R5: pen, brush and font settings, dash styles and heatmap palettes.
+	/// Pen, brush and font settings, dash styles and heatmap palettes.
 	/// </summary>
 	public class SettingsTests
 	{

@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests.Utils
 {
 	/// <summary>
-	/// U10: typed lines are split into arguments and handed to the processor.
+	/// Typed lines are split into arguments and handed to the processor.
 	/// </summary>
 	public class ConsoleCommandsTests
 	{

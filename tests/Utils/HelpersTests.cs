@@ -14,7 +14,7 @@ using Xunit;
 namespace Tests.Utils
 {
 	/// <summary>
-	/// U11: helpers the other parts rest on.
+	/// Helpers the other parts rest on.
 	/// </summary>
 	public class HelpersTests
 	{

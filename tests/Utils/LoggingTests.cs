@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests.Utils
 {
 	/// <summary>
-	/// U1: per-source loggers named from the source tree, file output, listeners, level changes.
+	/// Per-source loggers named from the source tree, file output, listeners, level changes.
 	/// </summary>
 	public class LoggingTests
 	{
@@ -35,13 +35,13 @@ namespace Tests.Utils
 		[Fact]
 		public void SourceLogsToListenerAndFileAtItsLevel()
 		{
-			var source = new FakeLoggerSource(_logger, "U1.Source");
+			var source = new FakeLoggerSource(_logger, "Logging.Source");
 
 			source.LogInfo("order {0} sent", 42);
 			source.LogDebug("hidden at Info");
 			source.LogError("failed", new InvalidOperationException("boom"));
 
-			var items = ItemsOf("U1.Source");
+			var items = ItemsOf("Logging.Source");
 			Assert.Equal(new[] { "order 42 sent", "failed Ошибка: boom" }, items.Select(i => i.Message));
 			Assert.Equal(new[] { LoggingLevel.Info, LoggingLevel.Error }, items.Select(i => i.LogLevel).ToArray());
 
@@ -54,7 +54,7 @@ namespace Tests.Utils
 		[Fact]
 		public void SystemReportIsBracketedAndAFailedProbeIsLogged()
 		{
-			// U13 is Windows-only (WMI, screens); under Mono the failing probe is logged and the
+			// LogSystemInfo is Windows-only (WMI, screens); under Mono the failing probe is logged and the
 			// report still closes.
 			var before = ItemsOf(_logger.LoggerName).Length;
 			_logger.LogSystemInfo();
@@ -85,8 +85,8 @@ namespace Tests.Utils
 		[Fact]
 		public void LevelChangedThroughSettingsAfterLoggingApplies()
 		{
-			var parent = new FakeLoggerSource(_logger, "U1.Parent");
-			var child = new FakeLoggerSource(parent, "U1.Child");
+			var parent = new FakeLoggerSource(_logger, "Logging.Parent");
+			var child = new FakeLoggerSource(parent, "Logging.Child");
 
 			parent.LogDebug("before");
 			child.LogDebug("before");
@@ -99,13 +99,13 @@ namespace Tests.Utils
 			parent.LogDebug("after");
 			child.LogDebug("after");
 
-			Assert.Equal(new[] { "after" }, ItemsOf("U1.Parent").Select(i => i.Message));
+			Assert.Equal(new[] { "after" }, ItemsOf("Logging.Parent").Select(i => i.Message));
 			// The child inherits its level from the parent.
-			Assert.Equal(new[] { "after" }, ItemsOf("U1.Child").Select(i => i.Message));
+			Assert.Equal(new[] { "after" }, ItemsOf("Logging.Child").Select(i => i.Message));
 
 			child.LoggingLevel = LoggingLevel.Off;
 			child.LogError("muted");
-			Assert.Equal(new[] { "after" }, ItemsOf("U1.Child").Select(i => i.Message));
+			Assert.Equal(new[] { "after" }, ItemsOf("Logging.Child").Select(i => i.Message));
 		}
 	}
 }

@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests.Utils
 {
 	/// <summary>
-	/// U4: work queues hand each item to its processor on the queue's own thread, in order.
+	/// Work queues hand each item to its processor on the queue's own thread, in order.
 	/// </summary>
 	public class QueueTests
 	{

@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests.Utils
 {
 	/// <summary>
-	/// U3: Newtonsoft and DataContract serializers, the string extensions and the converters.
+	/// Newtonsoft and DataContract serializers, the string extensions and the converters.
 	/// </summary>
 	public class SerializationTests
 	{

@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests.Utils
 {
 	/// <summary>
-	/// U2: settings files through SettingsGroup/FileSettingsStorage and AppSettings.
+	/// Settings files through SettingsGroup/FileSettingsStorage and AppSettings.
 	/// </summary>
 	public class SettingsTests
 	{

@@ -5,7 +5,7 @@ using Xunit;
 namespace Tests.View
 {
 	/// <summary>
-	/// V5: the logger settings dialog edits the levels of a logger tree; they reach the sources
+	/// The logger settings dialog edits the levels of a logger tree; they reach the sources
 	/// only when the caller applies them after OK.
 	/// </summary>
 	public class LoggerSettingsTests
