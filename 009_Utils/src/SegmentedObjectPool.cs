@@ -2,26 +2,26 @@
 /// Pool of reusable items that grows one segment of segmentSize items at a time, up to maxSegments
 /// segments.
 /// </summary>
-internal abstract class SegmentedObjectPool<T0> : Utils.Common.Collections.IObjectPool<T0> {
-  private readonly System.Collections.Concurrent.ConcurrentStack<T0> items;
-  private readonly SegmentedObjectPool<T0>.IPoolSegment[] segments;
+internal abstract class SegmentedObjectPool<T> : Utils.Common.Collections.IObjectPool<T> {
+  private readonly System.Collections.Concurrent.ConcurrentStack<T> items;
+  private readonly SegmentedObjectPool<T>.IPoolSegment[] segments;
   private readonly int segmentSize;
   private readonly int maxSegments;
   private int segmentCount;
   private int growing;
 
-  protected abstract SegmentedObjectPool<T0>.IPoolSegment CreateSegment(int size);
+  protected abstract SegmentedObjectPool<T>.IPoolSegment CreateSegment(int size);
 
-  protected SegmentedObjectPool(int c, int d) {
-    segmentSize = c;
-    maxSegments = d;
+  protected SegmentedObjectPool(int segmentSize, int maxSegments) {
+    this.segmentSize = segmentSize;
+    this.maxSegments = maxSegments;
     segmentCount = 0;
-    items = new System.Collections.Concurrent.ConcurrentStack<T0>();
-    segments = new SegmentedObjectPool<T0>.IPoolSegment[d];
+    items = new System.Collections.Concurrent.ConcurrentStack<T>();
+    segments = new SegmentedObjectPool<T>.IPoolSegment[maxSegments];
   }
 
-  public T0 Take() {
-    T0 tmp;
+  public T Take() {
+    T tmp;
     if (this.items.TryPop(out tmp))
       return tmp;
     // At the segment limit the pool cannot grow, so it spins briefly for a returned item and may
@@ -44,39 +44,40 @@ internal abstract class SegmentedObjectPool<T0> : Utils.Common.Collections.IObje
     // Another thread may take every new item first, so the result can still be default.
     if (this.items.TryPop(out tmp))
       return tmp;
-    return default (T0);
+    return default (T);
   }
 
-  public void Return(T0 c) {
+  public void Return(T item) {
     // Nulls are refused so that a null popped from the stack never looks like a pooled item.
-    if ((object) c == null)
+    if ((object) item == null)
       throw new System.ArgumentNullException(r.km(-1190852166));
-    this.items.Push(c);
+    this.items.Push(item);
   }
 
   protected void AddSegment() {
-    SegmentedObjectPool<T0>.IPoolSegment segment = this.CreateSegment(this.segmentSize);
+    SegmentedObjectPool<T>.IPoolSegment segment = this.CreateSegment(this.segmentSize);
     this.segments[this.segmentCount++] = segment;
-    foreach (T0 obj in segment.GetItems())
+    foreach (T obj in segment.GetItems())
       this.items.Push(obj);
   }
 
   /// <summary>
-  /// Spins until SpinWait has counted c iterations, then yields default if nothing was returned.
+  /// Spins until SpinWait has counted maxSpins iterations, then yields default if nothing was
+  /// returned.
   /// </summary>
-  private T0 SpinPop(int c) {
+  private T SpinPop(int maxSpins) {
     System.Threading.SpinWait spinWait = new System.Threading.SpinWait();
     do {
       spinWait.SpinOnce();
-      T0 tmp;
+      T tmp;
       if (this.items.TryPop(out tmp))
         return tmp;
     }
-    while (spinWait.Count < c);
-    return default (T0);
+    while (spinWait.Count < maxSpins);
+    return default (T);
   }
 
   protected interface IPoolSegment {
-    T0[] GetItems();
+    T[] GetItems();
   }
 }

@@ -34,24 +34,24 @@ namespace Utils.Common.Network.Sessions.Sockets
     }
 
     /// <summary>
-    /// Pool of <see cref="SaeaObject" />: segments of c objects, at most d segments; their send
-    /// queues hold e buffers each.
+    /// Pool of <see cref="SaeaObject" />: segments of segmentSize objects, at most maxSegments
+    /// segments; their send queues hold queueCapacity buffers each.
     /// </summary>
     internal sealed class SaeaObjectPool : SegmentedObjectPool<SaeaObject>
     {
         private readonly SocketDataQueuePool queues;
 
-        public SaeaObjectPool(int c, int d, int e)
-            : base(c, d)
+        public SaeaObjectPool(int segmentSize, int maxSegments, int queueCapacity)
+            : base(segmentSize, maxSegments)
         {
-            this.queues = new SocketDataQueuePool(c, d, e);
+            this.queues = new SocketDataQueuePool(segmentSize, maxSegments, queueCapacity);
             this.AddSegment();
         }
 
-        protected override IPoolSegment CreateSegment(int c)
+        protected override IPoolSegment CreateSegment(int size)
         {
-            SaeaObject[] items = new SaeaObject[c];
-            for (int index = 0; index < c; ++index)
+            SaeaObject[] items = new SaeaObject[size];
+            for (int index = 0; index < size; ++index)
                 items[index] = new SaeaObject(this.queues);
 
             return new Segment(items);
@@ -78,24 +78,25 @@ namespace Utils.Common.Network.Sessions.Sockets
     }
 
     /// <summary>
-    /// Receive buffers of e bytes, c per segment (one array of c * e bytes), at most d segments.
+    /// Receive buffers of bufferSize bytes, segmentSize per segment (one array of segmentSize *
+    /// bufferSize bytes), at most maxSegments segments.
     /// </summary>
     internal sealed class RecvBufferPool : SegmentedObjectPool<ArraySegment<byte>>, IRecvBufferPool
     {
         private readonly int bufferSize;
 
-        public RecvBufferPool(int c, int d, int e)
-            : base(c, d)
+        public RecvBufferPool(int segmentSize, int maxSegments, int bufferSize)
+            : base(segmentSize, maxSegments)
         {
-            this.bufferSize = e;
+            this.bufferSize = bufferSize;
             this.AddSegment();
         }
 
-        protected override IPoolSegment CreateSegment(int c)
+        protected override IPoolSegment CreateSegment(int size)
         {
-            byte[] array = new byte[c * this.bufferSize];
-            ArraySegment<byte>[] items = new ArraySegment<byte>[c];
-            for (int index = 0; index < c; ++index)
+            byte[] array = new byte[size * this.bufferSize];
+            ArraySegment<byte>[] items = new ArraySegment<byte>[size];
+            for (int index = 0; index < size; ++index)
                 items[index] = new ArraySegment<byte>(array, index * this.bufferSize, this.bufferSize);
 
             return new Segment(array, items);

@@ -6,7 +6,7 @@ using Utils.Common.Network.Sessions.Sockets;
 /// <summary>
 /// Role of the socket-data pools (SocketDataQueuePool).
 /// </summary>
-internal interface bw
+internal interface ISocketDataQueuePool
 {
 }
 
@@ -14,7 +14,7 @@ internal interface bw
 /// Send queue of a socket session over capacity slots of an array shared by its pool segment
 /// (SocketDataQueuePool); the list itself is handed to SocketAsyncEventArgs.BufferList.
 /// </summary>
-internal sealed class ci : ISocketDataQueue
+internal sealed class SocketDataQueue : ISocketDataQueue
 {
     private readonly object sync = new object();
     private readonly ArraySegment<byte>[] buffers;
@@ -25,7 +25,7 @@ internal sealed class ci : ISocketDataQueue
     private bool locked = true;
     private ushort sequenceId;
 
-    public ci(ArraySegment<byte>[] buffers, int start, int capacity)
+    public SocketDataQueue(ArraySegment<byte>[] buffers, int start, int capacity)
     {
         this.buffers = buffers;
         this.start = start;
