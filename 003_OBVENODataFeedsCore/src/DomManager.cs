@@ -89,42 +89,42 @@ public class DomManager<TMarketDepth> where TMarketDepth : class, IMarketDepth
 		{
 			throw new ArgumentNullException(nameof(depths));
 		}
-		IEnumerable<TMarketDepth> enumerable;
-		int num;
+		List<TMarketDepth> changes;
+		int depth;
 		lock (_syncRoot)
 		{
-			num = Math.Max(DepthLevelsCount, 0);
-			bool flag = num > 0;
-			enumerable = new List<TMarketDepth>();
+			depth = Math.Max(DepthLevelsCount, 0);
+			bool isLimited = depth > 0;
+			changes = new List<TMarketDepth>();
 			// The depth setting changed since the last call, so the head is rebuilt at the new
 			// depth first. Otherwise the updates below would be judged against a head cut at the
 			// old depth.
-			if (_head.DepthCount() != num)
+			if (_head.DepthCount() != depth)
 			{
-				_head.CopyTo(_current, num, (ICollection<TMarketDepth>)enumerable);
+				_head.CopyTo(_current, depth, changes);
 			}
-			foreach (TMarketDepth item2 in depths)
+			foreach (TMarketDepth item in depths)
 			{
-				_current.Update(item2);
+				_current.Update(item);
 				// With no depth limit the head mirrors the full book, so every incoming item is a
 				// visible change.
-				if (!flag)
+				if (!isLimited)
 				{
-					((List<TMarketDepth>)enumerable).Add(item2);
-					_head.Update(item2);
+					changes.Add(item);
+					_head.Update(item);
 				}
 				else
 				{
 					// With a limit, only levels already in the head are applied here. New levels,
 					// and removals that may let a deeper level enter, mark the side for
 					// recalculation in the CopyTo below.
-					_head.Update(item2, (ICollection<TMarketDepth>)enumerable);
+					_head.Update(item, changes);
 				}
 			}
 			// This recomputes any marked side from the full book and trims it to depth. It must
 			// run after every item is applied to _current.
-			_head.CopyTo(_current, num, (ICollection<TMarketDepth>)enumerable);
-			return (IReadOnlyCollection<TMarketDepth>)enumerable;
+			_head.CopyTo(_current, depth, changes);
+			return changes;
 		}
 	}
 
@@ -273,27 +273,27 @@ public class DomManager<TMarketDepth> where TMarketDepth : class, IMarketDepth
         private static void CalculateHead(SortedDictionary<decimal, T> headSide, IEnumerable<T> currentSide, int depth, ICollection<T> changes)
         {
             var added = new List<T>();
-            int num = 0;
-            int num2 = (depth > 0) ? depth : 2147483647;
+            int taken = 0;
+            int limit = (depth > 0) ? depth : int.MaxValue;
             foreach (T value in currentSide)
             {
-                if (num++ >= num2)
+                if (taken++ >= limit)
                 {
                     break;
                 }
                 decimal price = value.Price;
-                T t;
-                if (!headSide.TryGetValue(price, out t) || t.Volume != value.Volume)
+                T existing;
+                if (!headSide.TryGetValue(price, out existing) || existing.Volume != value.Volume)
                 {
-                    if (t == null)
+                    if (existing == null)
                         added.Add(value);
                     headSide[price] = value;
                     changes.Add(value);
                 }
             }
-            if (headSide.Count > num2)
+            if (headSide.Count > limit)
             {
-                BidAsk<T>.MoveOutOfDepth(headSide, num2, changes, added);
+                BidAsk<T>.MoveOutOfDepth(headSide, limit, changes, added);
             }
         }
 

@@ -30,33 +30,35 @@ public sealed class PnLTradesQueue
 		PnLTradesQueue.PnLTradeItem pnLTradeItem = null;
 		if (this._isOnlyOpen)
 		{
-			PnLTradesQueue.PnLTradeItem pnLTradeItem2 = new PnLTradesQueue.PnLTradeItem();
-			pnLTradeItem2.IsBuy = trade.OrderDirection == OrderDirections.Buy;
-			pnLTradeItem2.Price = trade.Price;
-			pnLTradeItem2.Volume = trade.Volume;
-			pnLTradeItem = pnLTradeItem2;
+			pnLTradeItem = new PnLTradesQueue.PnLTradeItem
+			{
+				IsBuy = trade.OrderDirection == OrderDirections.Buy,
+				Price = trade.Price,
+				Volume = trade.Volume
+			};
 		}
 		else
 		{
 			// Example: open 10, sell 15 gives -5. The sign flips, so a sell of 5 at the trade
 			// price is queued, and 0 is returned for this trade.
-			decimal num = this._openVolume + trade.Volume * (decimal)((trade.OrderDirection == OrderDirections.Buy) ? 1 : -1);
-			if (num == 0m || Math.Sign(num) != Math.Sign(this._openVolume))
+			decimal newOpenVolume = this._openVolume + trade.Volume * (decimal)((trade.OrderDirection == OrderDirections.Buy) ? 1 : -1);
+			if (newOpenVolume == 0m || Math.Sign(newOpenVolume) != Math.Sign(this._openVolume))
 			{
 				this._openVolume = 0m;
 				this._isOnlyOpen = true;
-				if (Math.Abs(num) > 0m)
+				if (Math.Abs(newOpenVolume) > 0m)
 				{
-					PnLTradesQueue.PnLTradeItem pnLTradeItem2 = new PnLTradesQueue.PnLTradeItem();
-					pnLTradeItem2.IsBuy = trade.OrderDirection == OrderDirections.Buy;
-					pnLTradeItem2.Price = trade.Price;
-					pnLTradeItem2.Volume = Math.Abs(num);
-					pnLTradeItem = pnLTradeItem2;
+					pnLTradeItem = new PnLTradesQueue.PnLTradeItem
+					{
+						IsBuy = trade.OrderDirection == OrderDirections.Buy,
+						Price = trade.Price,
+						Volume = Math.Abs(newOpenVolume)
+					};
 				}
 			}
 			else
 			{
-				this._openVolume = num;
+				this._openVolume = newOpenVolume;
 			}
 		}
 		if (pnLTradeItem == null)
@@ -81,12 +83,12 @@ public sealed class PnLTradesQueue
 			{
 				while (pnlTrade.Volume > 0m)
 				{
-					decimal num = Math.Min(pnLTradeItem.Volume, pnlTrade.Volume);
+					decimal matched = Math.Min(pnLTradeItem.Volume, pnlTrade.Volume);
 					// Example: queued buy at 100, sell 2 at 105 gives (100 - 105) * 2 * -1 = +10.
 					// For a queued sell the sign is reversed.
-					result += (pnLTradeItem.Price - pnlTrade.Price) * num * (decimal)(pnLTradeItem.IsBuy ? -1 : 1);
-					pnlTrade.Volume = pnlTrade.Volume - num;
-					pnLTradeItem.Volume = pnLTradeItem.Volume - num;
+					result += (pnLTradeItem.Price - pnlTrade.Price) * matched * (decimal)(pnLTradeItem.IsBuy ? -1 : 1);
+					pnlTrade.Volume = pnlTrade.Volume - matched;
+					pnLTradeItem.Volume = pnLTradeItem.Volume - matched;
 					if (pnLTradeItem.Volume == 0m)
 					{
 						this._pnLItems.Dequeue();

@@ -83,7 +83,7 @@ namespace OBVENO.DataFeedsCore
 				this.pendingTrades.Add(newTrade);
 				return false;
 			}
-			decimal num = this.tradesQueue.Process(newTrade);
+			decimal closedResult = this.tradesQueue.Process(newTrade);
 			if (this.calcAvgPrice)
 			{
 				this.AddTradeUnits(newTrade);
@@ -91,7 +91,7 @@ namespace OBVENO.DataFeedsCore
 				this.UpdateAveragePrice(this.Position.Volume);
 				// A zero result from the queue means nothing was closed, so only a change in
 				// average price is reported.
-				if (num == 0m)
+				if (closedResult == 0m)
 				{
 					return averagePrice != this.Position.AveragePrice;
 				}
@@ -99,7 +99,7 @@ namespace OBVENO.DataFeedsCore
 			// A zero TickSize skips realized profit, because GetTickValue would divide by zero.
 			if (this.calcRealizedPnL && this.Position.Security.TickSize != 0m)
 			{
-				this.Position.RealizedPnL += this.GetTickValue() * num;
+				this.Position.RealizedPnL += this.GetTickValue() * closedResult;
 			}
 			this.UpdateUnrealizedPnL();
 			return true;
@@ -122,12 +122,12 @@ namespace OBVENO.DataFeedsCore
 
 		private void UpdateAveragePrice(decimal volume)
 		{
-			decimal num = this.CalculateAveragePrice();
+			decimal averagePrice = this.CalculateAveragePrice();
 			// A zero average is written only when the volume is flat; otherwise an incomplete unit
 			// history keeps the last price.
-			if (num != 0m || volume == 0m)
+			if (averagePrice != 0m || volume == 0m)
 			{
-				this.Position.AveragePrice = num;
+				this.Position.AveragePrice = averagePrice;
 			}
 		}
 
@@ -158,28 +158,28 @@ namespace OBVENO.DataFeedsCore
 			}
 			SecType type = this.Position.Security.Type;
 			// Bitcoin and CryptoFutures volume is not scaled by LotSize or by tick value.
-			bool flag = type != SecType.Bitcoin && type != SecType.CryptoFutures;
-			decimal num = this.Position.Volume * (flag ? this.Position.Security.LotSize : 1m);
-			decimal d = Math.Abs(num);
+			bool scaleByLot = type != SecType.Bitcoin && type != SecType.CryptoFutures;
+			decimal quantity = this.Position.Volume * (scaleByLot ? this.Position.Security.LotSize : 1m);
+			decimal absQuantity = Math.Abs(quantity);
 			// A long is valued at the bid and a short at the ask. Example: long 2 lots of 10,
 			// average 100, bid 101 gives (101-100)*20 = 20.
-			decimal num2 = (num <= 0m) ? this.Position.Security.BestAskPrice : this.Position.Security.BestBidPrice;
-			decimal num3 = (num <= 0m) ? ((this.Position.AveragePrice - num2) * d) : ((num2 - this.Position.AveragePrice) * d);
+			decimal exitPrice = (quantity <= 0m) ? this.Position.Security.BestAskPrice : this.Position.Security.BestBidPrice;
+			decimal unrealizedPnL = (quantity <= 0m) ? ((this.Position.AveragePrice - exitPrice) * absQuantity) : ((exitPrice - this.Position.AveragePrice) * absQuantity);
 			LoggerHelper.LogDebug(this, StringLookup.gl(1746681527), new object[]
 			{
 				this.Position.Security.BestBidPrice,
 				this.Position.Security.BestAskPrice,
-				num2,
-				num,
-				num3,
+				exitPrice,
+				quantity,
+				unrealizedPnL,
 				(this.Position.Security.TickSize == 0m) ? 0m : (this.Position.Security.TickCost / this.Position.Security.TickSize),
 				this.Position.Security.PriceMultiplier
 			});
-			if (flag && this.Position.Security.TickSize != 0m)
+			if (scaleByLot && this.Position.Security.TickSize != 0m)
 			{
-				num3 *= this.GetTickValue();
+				unrealizedPnL *= this.GetTickValue();
 			}
-			this.Position.UnrealizedPnL = num3;
+			this.Position.UnrealizedPnL = unrealizedPnL;
 		}
 
 		private void AddTradeUnits(MyTrade trade)
@@ -197,19 +197,19 @@ namespace OBVENO.DataFeedsCore
 		/// </summary>
 		private decimal CalculateAveragePrice()
 		{
-			int num = 0;
-			bool flag = true;
+			int netUnits = 0;
+			bool searching = true;
 			Tuple<bool, decimal>[] array = this.tradeUnits.TakeWhile((Tuple<bool, decimal> x) =>
 			{
-				if (!flag)
+				if (!searching)
 				{
 					return false;
 				}
-				num += (x.Item1 ? 1 : -1);
-				flag = num != this.Position.Volume;
+				netUnits += (x.Item1 ? 1 : -1);
+				searching = netUnits != this.Position.Volume;
 				return true;
 			}).ToArray<Tuple<bool, decimal>>();
-			if (flag)
+			if (searching)
 			{
 				return 0m;
 			}

@@ -142,14 +142,14 @@ public sealed class PositionTradesQueue
 	/// </summary>
 	public (decimal Volume, decimal Price) GetPosition()
 	{
-		decimal num = 0m;
+		decimal netVolume = 0m;
 		foreach (PositionTradesQueue.TradesItem tradesItem in this._tradesList)
 		{
-			num += tradesItem.Volume * (decimal)(tradesItem.IsBuy ? 1 : -1);
+			netVolume += tradesItem.Volume * (decimal)(tradesItem.IsBuy ? 1 : -1);
 			tradesItem.VolumeInWork = tradesItem.Volume;
 		}
 		decimal averagePrice = PositionTradesQueue.CalculateAveragePrice(this._tradesList, 0);
-		return new ValueTuple<decimal, decimal>(num, averagePrice);
+		return (netVolume, averagePrice);
 	}
 
 	/// <summary>
@@ -165,22 +165,22 @@ public sealed class PositionTradesQueue
 			PositionTradesQueue.TradesItem tradesItem = tradesList[i];
 			if (queue.Count > 0)
 			{
-				PositionTradesQueue.TradesItem tradesItem2 = queue.Peek();
-				if (tradesItem2.IsBuy != tradesItem.IsBuy)
+				PositionTradesQueue.TradesItem oldest = queue.Peek();
+				if (oldest.IsBuy != tradesItem.IsBuy)
 				{
 					while (tradesItem.VolumeInWork > 0m)
 					{
-						decimal num = Math.Min(tradesItem2.VolumeInWork, tradesItem.VolumeInWork);
-						tradesItem.VolumeInWork = tradesItem.VolumeInWork - num;
-						tradesItem2.VolumeInWork = tradesItem2.VolumeInWork - num;
-						if (tradesItem2.VolumeInWork == 0m)
+						decimal matched = Math.Min(oldest.VolumeInWork, tradesItem.VolumeInWork);
+						tradesItem.VolumeInWork = tradesItem.VolumeInWork - matched;
+						oldest.VolumeInWork = oldest.VolumeInWork - matched;
+						if (oldest.VolumeInWork == 0m)
 						{
 							queue.Dequeue();
 							if (queue.Count == 0)
 							{
 								break;
 							}
-							tradesItem2 = queue.Peek();
+							oldest = queue.Peek();
 						}
 					}
 				}
@@ -190,17 +190,17 @@ public sealed class PositionTradesQueue
 				queue.Enqueue(tradesItem);
 			}
 		}
-		decimal num2 = 0m, num3 = 0m;
+		decimal priceVolumeSum = 0m, totalVolume = 0m;
 		foreach (PositionTradesQueue.TradesItem current in queue)
 		{
-			num2 += current.Price * current.VolumeInWork;
-			num3 += current.VolumeInWork;
+			priceVolumeSum += current.Price * current.VolumeInWork;
+			totalVolume += current.VolumeInWork;
 		}
-		if (num3 == 0m)
+		if (totalVolume == 0m)
 		{
 			return 0m;
 		}
-		return num2 / num3;
+		return priceVolumeSum / totalVolume;
 	}
 
 	private sealed class TradesItem
