@@ -142,7 +142,7 @@ namespace BRARIVIA.Rendering.Testing
             ScaleH(ref rowH);
 
             int y = rowH;
-            int name0x = 10;
+            int nameX = 10;
             int nameW = 350;
             ScaleW(ref nameW);
             int colW = 70;
@@ -152,14 +152,14 @@ namespace BRARIVIA.Rendering.Testing
             int fpsOffset = 0;
             ScaleW(ref fpsOffset);
 
-            // Columns are laid out left to right: label, then count (timeW later), then time (colW
+            // Columns are laid out left to right: name, calls, time (timeW later), load (colW
             // later), then x and x1 for the side panel.
-            int label0x = name0x + nameW - colCountW;
-            int count0x = label0x + timeW;
-            int time0x = count0x + colW;
-            int x = time0x + colW;
+            int callsX = nameX + nameW - colCountW;
+            int timeX = callsX + timeW;
+            int loadX = timeX + colW;
+            int x = loadX + colW;
             int x1 = x + colW;
-            int right = time0x + timeW + rowH;
+            int right = loadX + timeW + rowH;
             // Height covers the title row, the header, one row per profiler watcher and one per
             // custom counter, with padding of rowH above and below.
             int bottom = rowH + fSize + fSize * (this._renderProfiler.Watchers.Count + 1) + fSize * this._renderProfiler.CustomCounters.Count + rowH;
@@ -184,21 +184,21 @@ namespace BRARIVIA.Rendering.Testing
                 var textFormat = new RenderStringFormat { Alignment = StringAlignment.Near };
 
                 var textColor = Color.Yellow;
-                context.DrawString($"{_font.FontFamily}: '{(int) _font.Size}'", _font, Color.DodgerBlue, name0x,
+                context.DrawString($"{_font.FontFamily}: '{(int) _font.Size}'", _font, Color.DodgerBlue, nameX,
                     y);
                 context.DrawString(context.Name, _font, Color.WhiteSmoke,
-                    name0x + context.MeasureString($"{_font.FontFamily}: '{(int) _font.Size}'", _font).Width, y);
+                    nameX + context.MeasureString($"{_font.FontFamily}: '{(int) _font.Size}'", _font).Width, y);
 
-                var fpsx = time0x - fpsOffset;
+                var fpsx = loadX - fpsOffset;
                 var fpsText = _averageFps.GetSum().ToString("00");
                 context.DrawString("FPS:", _font, Color.DodgerBlue, fpsx, y);
                 context.DrawString(fpsText, _font, Color.WhiteSmoke, fpsx + context.MeasureString("FPS:", _font).Width, y);
 
                 y += fSize + 5;
-                context.DrawString("Имя", _font, textColor, name0x, y);
-                context.DrawString("Вызовов", _font, textColor, label0x, y, textFormat);
-                context.DrawString("Время (в мсек)", _font, textColor, count0x, y, textFormat);
-                context.DrawString("Загруженность", _font, textColor, time0x, y, textFormat);
+                context.DrawString("Имя", _font, textColor, nameX, y);
+                context.DrawString("Вызовов", _font, textColor, callsX, y, textFormat);
+                context.DrawString("Время (в мсек)", _font, textColor, timeX, y, textFormat);
+                context.DrawString("Загруженность", _font, textColor, loadX, y, textFormat);
 
                 y += fSize;
                 // Each load share is TotalTime divided by this sum. If the sum is zero, the
@@ -208,11 +208,11 @@ namespace BRARIVIA.Rendering.Testing
                 foreach (KeyValuePair<string, UnitWatcher> rateWatcher in this._renderProfiler.Watchers)
                 {
                     UnitWatcher unitWatcher = rateWatcher.Value;
-                    context.DrawString(unitWatcher.Name, _font, textColor, name0x, y);
-                    context.DrawString(unitWatcher.Count.ToString(), _font, textColor, label0x, y, textFormat);
-                    context.DrawString(unitWatcher.TotalTime.ToString("0.0"), _font, textColor, count0x, y,
+                    context.DrawString(unitWatcher.Name, _font, textColor, nameX, y);
+                    context.DrawString(unitWatcher.Count.ToString(), _font, textColor, callsX, y, textFormat);
+                    context.DrawString(unitWatcher.TotalTime.ToString("0.0"), _font, textColor, timeX, y,
                         textFormat);
-                    context.DrawString((unitWatcher.TotalTime / total).ToString("00.0 %"), _font, textColor, time0x,
+                    context.DrawString((unitWatcher.TotalTime / total).ToString("00.0 %"), _font, textColor, loadX,
                         y, textFormat);
                     y += fSize;
                 }
@@ -220,20 +220,20 @@ namespace BRARIVIA.Rendering.Testing
                 foreach (KeyValuePair<string, string> keyValuePair in this._renderProfiler.CustomCounters)
                 {
                     keyValuePair.Deconstruct(out var key, out var value);
-                    context.DrawString(key, _font, textColor, name0x, y);
-                    context.DrawString(value, _font, textColor, count0x, y, textFormat);
+                    context.DrawString(key, _font, textColor, nameX, y);
+                    context.DrawString(value, _font, textColor, timeX, y, textFormat);
                     y += fSize;
                 }
 
                 // Returning here still runs the finally block, so the layout is closed and drawn.
                 if (this._customWatchers.Count < 1)
                     return;
-                // Moves the side-panel columns right by colCountW plus the gap between count0x and
-                // time0x, to make room for the processor and memory columns.
-                x += colCountW + count0x - time0x;
-                x1 += colCountW + count0x - time0x;
-                label0x += colCountW;
-                count0x += colCountW;
+                // Moves the side-panel columns right by colCountW plus the gap between timeX and
+                // loadX, to make room for the processor and memory columns.
+                x += colCountW + timeX - loadX;
+                x1 += colCountW + timeX - loadX;
+                callsX += colCountW;
+                timeX += colCountW;
                 var panelWidth = x1 + 10;
                 var panelHeight = rowH + fSize;
                 foreach (KeyValuePair<string, Dictionary<string, UnitWatcher>> customWatcher in this._customWatchers)
@@ -252,32 +252,32 @@ namespace BRARIVIA.Rendering.Testing
                     panelHeight += fSize + 5;
                     context.FillRectangle(Color.FromArgb(192, Color.Black), new Rectangle(context.Size.Width - panelWidth, 0, panelWidth, panelHeight));
                     y = 10 + fSize + 5;
-                    var num = context.Size.Width - panelWidth;
-                    name0x += num;
-                    label0x += num;
-                    count0x += num;
-                    x += num;
-                    x1 += num;
+                    var panelLeft = context.Size.Width - panelWidth;
+                    nameX += panelLeft;
+                    callsX += panelLeft;
+                    timeX += panelLeft;
+                    x += panelLeft;
+                    x1 += panelLeft;
                 }
 
                 textColor = Color.Yellow;
-                context.DrawString("Имя", _font, textColor, name0x, y);
-                context.DrawString("Вызовов", _font, textColor, label0x, y, textFormat);
-                context.DrawString("Время (в мсек)", _font, textColor, count0x, y, textFormat);
+                context.DrawString("Имя", _font, textColor, nameX, y);
+                context.DrawString("Вызовов", _font, textColor, callsX, y, textFormat);
+                context.DrawString("Время (в мсек)", _font, textColor, timeX, y, textFormat);
                 context.DrawString("Процессор", _font, textColor, x, y, textFormat);
                 context.DrawString("Память", _font, textColor, x1, y, textFormat);
                 y += fSize;
                 foreach (KeyValuePair<string, Dictionary<string, UnitWatcher>> customWatcher in this._customWatchers)
                 {
                     textColor = Color.DodgerBlue;
-                    context.DrawString(customWatcher.Key, _font, textColor, name0x, y);
+                    context.DrawString(customWatcher.Key, _font, textColor, nameX, y);
                     y += fSize;
                     foreach (UnitWatcher unitWatcher in customWatcher.Value.Values)
                     {
                         textColor = Color.WhiteSmoke;
-                        context.DrawString(unitWatcher.Name, _font, textColor, name0x + 10, y);
-                        context.DrawString(unitWatcher.Count.ToString(), _font, textColor, label0x, y, textFormat);
-                        context.DrawString(unitWatcher.TotalTime.ToString("0.0"), _font, textColor, count0x, y, textFormat);
+                        context.DrawString(unitWatcher.Name, _font, textColor, nameX + 10, y);
+                        context.DrawString(unitWatcher.Count.ToString(), _font, textColor, callsX, y, textFormat);
+                        context.DrawString(unitWatcher.TotalTime.ToString("0.0"), _font, textColor, timeX, y, textFormat);
                         y += fSize;
                     }
                 }
