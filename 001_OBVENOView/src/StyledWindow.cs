@@ -250,8 +250,6 @@ namespace OBVENO.View
 			// pressed before this override runs would find it null.
 			_source = (HwndSource)PresentationSource.FromVisual(this);
 			base.OnSourceInitialized(e);
-			const int SW_SHOWNORMAL = 1;
-			const int SW_SHOWMINIMIZED = 2;
 			if (WindowPosition != null)
 			{
 				var windowPlacement = WindowPosition.Placement;
@@ -605,7 +603,7 @@ namespace OBVENO.View
 			}
 		}
 
-		private void OnMouseLeave(object e, MouseEventArgs args)
+		private void OnMouseLeave(object sender, MouseEventArgs e)
 		{
 			if (!CanResize)
 				return;

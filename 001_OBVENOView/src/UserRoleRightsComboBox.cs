@@ -118,11 +118,11 @@ namespace OBVENO.View
         var order = orderAttribute == null ? int.MaxValue : orderAttribute.Order;
         var entityAction = (EntityAction)f.GetValue(enumType);
 
-        var dno = f.GetCustomAttributes(false).OfType<DisplayNameAttribute>().FirstOrDefault();
+        var displayName = f.GetCustomAttributes(false).OfType<DisplayNameAttribute>().FirstOrDefault();
 
 
         // The display name attribute gives the title when present, otherwise the enum member name.
-        yield return dno == null ? new RightItem(entityAction, entityAction.ToString(), order) : new RightItem(entityAction, dno.DisplayName, order);
+        yield return displayName == null ? new RightItem(entityAction, entityAction.ToString(), order) : new RightItem(entityAction, displayName.DisplayName, order);
       }
     }
 

@@ -87,8 +87,8 @@ public sealed class PnLTradesQueue
 					// Example: queued buy at 100, sell 2 at 105 gives (100 - 105) * 2 * -1 = +10.
 					// For a queued sell the sign is reversed.
 					result += (pnLTradeItem.Price - pnlTrade.Price) * matched * (decimal)(pnLTradeItem.IsBuy ? -1 : 1);
-					pnlTrade.Volume = pnlTrade.Volume - matched;
-					pnLTradeItem.Volume = pnLTradeItem.Volume - matched;
+					pnlTrade.Volume -= matched;
+					pnLTradeItem.Volume -= matched;
 					if (pnLTradeItem.Volume == 0m)
 					{
 						this._pnLItems.Dequeue();

@@ -140,7 +140,7 @@ namespace OBVENO.DataFeedsCore
 
 		public void SetInitialPosition(decimal initialPosition)
 		{
-			this.SetInitialPositionValue(new decimal?(initialPosition));
+			this.SetInitialPositionValue(initialPosition);
 			this.tradesQueue = new MyTradesQueue(initialPosition);
 			foreach (MyTrade current in this.pendingTrades)
 			{

@@ -171,8 +171,8 @@ public sealed class PositionTradesQueue
 					while (tradesItem.VolumeInWork > 0m)
 					{
 						decimal matched = Math.Min(oldest.VolumeInWork, tradesItem.VolumeInWork);
-						tradesItem.VolumeInWork = tradesItem.VolumeInWork - matched;
-						oldest.VolumeInWork = oldest.VolumeInWork - matched;
+						tradesItem.VolumeInWork -= matched;
+						oldest.VolumeInWork -= matched;
 						if (oldest.VolumeInWork == 0m)
 						{
 							queue.Dequeue();

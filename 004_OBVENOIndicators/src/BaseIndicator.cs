@@ -217,7 +217,7 @@ namespace OBVENO.Indicators
 				}
 			};
 			_lineSeries = new List<LineSeries>();
-			Panel = "Chart";
+			Panel = IndicatorDataProvider.CandlesPanelKey;
 		}
 
 		/// <summary>

@@ -29,10 +29,10 @@ namespace OBVENO.Indicators
 		/// </summary>
 		private static readonly Dictionary<string, int> _categoryOffset = new Dictionary<string, int>
 		{
-			{ nameof (ProfileIndicators), 1000000 },
-			{ nameof (IndicatorsCategories.RealTimeIndicators), 1010000 },
-			{ nameof (IndicatorsCategories.Footprint), 1020000 },
-			{ nameof (IndicatorsCategories.Profile), 1030000 }
+			{ nameof (ProfileIndicators), _offset },
+			{ nameof (IndicatorsCategories.RealTimeIndicators), _offset + _offsetStep },
+			{ nameof (IndicatorsCategories.Footprint), _offset + 2 * _offsetStep },
+			{ nameof (IndicatorsCategories.Profile), _offset + 3 * _offsetStep }
 		};
 
 		private bool _denyToChangePanel;
@@ -472,8 +472,7 @@ namespace OBVENO.Indicators
 
 		protected IndicatorCandle GetCandle(int bar)
 		{
-			var indCandle = this.GetIndicatorCandle(bar);
-			return indCandle;
+			return this.GetIndicatorCandle(bar);
 		}
 
 		/// <summary>
@@ -664,14 +663,9 @@ namespace OBVENO.Indicators
 		/// </summary>
 		private static PropertyDescriptor[] UpdatePropertiesOrder(List<PropertyDescriptor> props)
 		{
-			DisplayAttribute display = null;
-			PropertyDescriptor parent = null;
-
 			foreach (var prop in props)
 			{
-				parent = prop;
-				var attr = GetDisplayAttribute(parent);
-				display = attr;
+				var display = GetDisplayAttribute(prop);
 
 				if (display == null)
 					continue;
@@ -683,7 +677,7 @@ namespace OBVENO.Indicators
 					// A category missing from _categoryOffset gives an offset of 0, so the
 					// property keeps its own order. That order then sorts ahead of every offset
 					// category, which all start at 1000000 or more.
-					var offset = _categoryOffset.TryGetValue(display.GroupName ?? parent.Category);
+					var offset = _categoryOffset.TryGetValue(display.GroupName ?? prop.Category);
 					// This writes to the shared DisplayAttribute instance, so the change persists
 					// across calls. A value already shifted is above _offsetStep and is not
 					// shifted again.

@@ -312,7 +312,7 @@ namespace OBVENO.Indicators.Technical
 
                 // sell
                 if (_astat[i] == LvStat.Cross1 &&
-                    (int)((lev_price - prev_candle.Low) / TickSize) >= (int)_adist[i] * _backPro)
+                    (int)((lev_price - prev_candle.Low) / TickSize) >= _adist[i] * _backPro)
                 {
                     _astat[i] = LvStat.NotSet;
                     _adist[i] = 0;
@@ -345,12 +345,12 @@ namespace OBVENO.Indicators.Technical
                         // print
                         if (_zwidth > 0)
                         {
-                            var myPen = new Pen(System.Drawing.Color.FromArgb((int)_zcolor.A, _zcolor.R, _zcolor.G, _zcolor.B), _zwidth);
+                            var myPen = new Pen(System.Drawing.Color.FromArgb(_zcolor.A, _zcolor.R, _zcolor.G, _zcolor.B), _zwidth);
                             var lineTillTouch = new LineTillTouch(bar - 1, lev_price, myPen, _zlen);
                             HorizontalLinesTillTouch.Add(lineTillTouch);
                         }
 
-                        if ((int)_astat[i] == (int)LvStat.NotSet)
+                        if (_astat[i] == LvStat.NotSet)
                         {
                             // The count is never reset by a bar without volume, so the BarsCnt
                             // bars need not be consecutive.
@@ -391,7 +391,7 @@ namespace OBVENO.Indicators.Technical
 
                 // buy
                 if (_bstat[i] == LvStat.Cross1 &&
-                    (int)((prev_candle.High - lev_price) / TickSize) >= (int)_bdist[i] * _backPro)
+                    (int)((prev_candle.High - lev_price) / TickSize) >= _bdist[i] * _backPro)
                 {
                     // Buy mirrors sell. After price has dipped below a bid level, the high must
                     // climb back above it by the deepest dip times BackPro.
@@ -419,12 +419,12 @@ namespace OBVENO.Indicators.Technical
                         // print
                         if (_zwidth > 0)
                         {
-                            var myPen = new Pen(System.Drawing.Color.FromArgb((int)_zcolor.A, _zcolor.R, _zcolor.G, _zcolor.B), _zwidth);
+                            var myPen = new Pen(System.Drawing.Color.FromArgb(_zcolor.A, _zcolor.R, _zcolor.G, _zcolor.B), _zwidth);
                             var lineTillTouch = new LineTillTouch(bar - 1, lev_price, myPen, _zlen);
                             HorizontalLinesTillTouch.Add(lineTillTouch);
                         }
 
-                        if ((int)_bstat[i] == (int)LvStat.NotSet)
+                        if (_bstat[i] == LvStat.NotSet)
                         {
                             _blevs1st[i] = bar - 1;
                             _bstat[i] = LvStat.Counting;

@@ -13,7 +13,7 @@ namespace OBVENO.Indicators.Technical
     {
         public OBV() : base(false)
         {
-            Panel = "NewPanel";
+            Panel = IndicatorDataProvider.NewPanel;
         }
 
         protected override void OnCalculate(int bar, decimal value)

@@ -857,25 +857,20 @@ namespace BRARIVIA.Rendering.Control
             var clicks = e.ClickCount;
             // The position comes from this event, in truncated device pixels.
             var position = GetMousePosition(e);
-            RenderControlMouseEventArgs mouseEventArgs = new RenderControlMouseEventArgs(mb, clicks, (int)position.X, (int)position.Y, 0, GetKeyModifiers());
-
-            return mouseEventArgs;
+            return new RenderControlMouseEventArgs(mb, clicks, (int)position.X, (int)position.Y, 0, GetKeyModifiers());
         }
 
         private RenderControlMouseEventArgs GenerateMouseEvent(MouseWheelEventArgs e)
         {
             // No button or click count for the wheel; only the delta is forwarded.
             var position = GetMousePosition(e);
-            var mouseEventArgs = new RenderControlMouseEventArgs(0, 0, (int)position.X, (int)position.Y, e.Delta, GetKeyModifiers());
-
-            return mouseEventArgs;
+            return new RenderControlMouseEventArgs(0, 0, (int)position.X, (int)position.Y, e.Delta, GetKeyModifiers());
         }
 
         private RenderControlMouseEventArgs GenerateMouseEvent(MouseEventArgs e)
         {
             var position = GetMousePosition(e);
-            var mouseEventArgs = new RenderControlMouseEventArgs(0, 0, (int)position.X, (int)position.Y, 0, GetKeyModifiers());
-            return mouseEventArgs;
+            return new RenderControlMouseEventArgs(0, 0, (int)position.X, (int)position.Y, 0, GetKeyModifiers());
         }
 
         // Alt, Control and Shift have the same bit values in WPF ModifierKeys and
@@ -889,9 +884,7 @@ namespace BRARIVIA.Rendering.Control
             var clicks = e.Clicks;
             // WinForms coordinates are already in the hosted window's pixels, so no DPI scaling is
             // applied here.
-            RenderControlMouseEventArgs mouseEventArgs = new RenderControlMouseEventArgs(mb, clicks, e.X, e.Y, e.Delta, GetKeyModifiers());
-
-            return mouseEventArgs;
+            return new RenderControlMouseEventArgs(mb, clicks, e.X, e.Y, e.Delta, GetKeyModifiers());
         }
 
         public bool RenderWithCommandBuffer

@@ -370,7 +370,7 @@ namespace Utils.Common.Logging
 
 			// Plain objects are named by hash code and type and keep log4net's default level,
 			// because no level is set on them.
-			return _loggers.GetOrAdd(source, _ => LogManager.GetLogger(Strings._0_1.Put(_.GetHashCode(), _.GetType())));
+			return _loggers.GetOrAdd(source, obj => LogManager.GetLogger(Strings._0_1.Put(obj.GetHashCode(), obj.GetType())));
 		}
 
 		private static void Set(this ILoggerWrapper wrapper, LoggingLevel value)

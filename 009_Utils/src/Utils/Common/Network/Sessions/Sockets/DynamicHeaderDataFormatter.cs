@@ -138,7 +138,7 @@ namespace Utils.Common.Network.Sessions.Sockets {
 
         private static bool ParseMediumHeader(byte[] buffer, int offset, out int headerSize, out int messageSize) {
             headerSize = 3;
-            messageSize = buffer[offset + 2] + ((buffer[offset + 1] ^ ContinuationFlag) * 128);
+            messageSize = buffer[offset + 2] + ((buffer[offset + 1] ^ ContinuationFlag) * OneByteLimit);
             if (buffer[offset] != buffer.CalculateCrc(offset + 1, 2)) {
                 throw new InvalidOperationException("Invalid checksum.");
             }
