@@ -34,7 +34,7 @@ namespace Utils.Common.Logging
 			{
 				// The same marker line is written again in the finally block, so the report is
 				// always bracketed, even when a probe throws.
-				logger.LogInfo(Strings.ThisIsMeNotXXX);
+				logger.LogInfo(Strings.SystemInformationBanner);
 
 				// GetEntryAssembly can return null when the process was not started from a managed
 				// executable; the NullReferenceException this causes is caught below.
@@ -56,85 +56,85 @@ namespace Utils.Common.Logging
 			}
 			finally
 			{
-				logger.LogInfo(Strings.ThisIsMeNotXXX);
+				logger.LogInfo(Strings.SystemInformationBanner);
 			}
 		}
 
 		private static void LogCPUPerfomance(this Common.Logging.Logger logger)
 		{
-			var searcher = new ManagementObjectSearcher(Strings.Select_Win32_Processor, Strings.StringOfWin32_ProcessorInfo);
+			var searcher = new ManagementObjectSearcher(Strings.WmiScope, Strings.SelectProcessors);
 			foreach (ManagementObject mo in searcher.Get())
 			{
-				logger.LogInfo(Strings.CPUInformationXXX);
+				logger.LogInfo(Strings.CpuInformation);
 
-				logger.LogInfo(string.Format(Strings._1XX, mo[Strings.Win32_Processor_Caption]));
-				logger.LogInfo(string.Format(Strings._2XX, mo[Strings.Win32_Processor_Name]));
-				logger.LogInfo(string.Format(Strings._3XX, mo[Strings.Win32_Processor_Description]));
-				logger.LogInfo(string.Format(Strings._6XX, mo[Strings.Win32_Processor_ProcessorId]));
-				logger.LogInfo(string.Format(Strings._7XX, mo[Strings.Win32_Processor_ProcessorType]));
-				logger.LogInfo(string.Format(Strings._8XX, mo[Strings.Win32_Processor_Status]));
-				logger.LogInfo(string.Format(Strings._9XX, mo[Strings.Win32_Processor_UniqueId]));
-				logger.LogInfo(string.Format(Strings._10XX, mo[Strings.Win32_Processor_MachineType]));
-				logger.LogInfo(string.Format(Strings._12XX, mo[Strings.Win32_Processor_Manufacturer]));
-				logger.LogInfo(string.Format(Strings._13XX, mo[Strings.Win32_Processor_OtherFamily]));
-				logger.LogInfo(string.Format(Strings._4XX, mo[Strings.Win32_Processor_Family]));
-				logger.LogInfo(string.Format(Strings._64XX, mo[Strings.Win32_Processor_LoadPercentage]));
-				logger.LogInfo(string.Format(Strings._65XX, mo[Strings.Win32_Processor_CurrentClockSpeed]));
-				logger.LogInfo(string.Format(Strings._66XX, mo[Strings.Win32_Processor_MaxClockSpeed]));
-				logger.LogInfo(string.Format(Strings._67XX, mo[Strings.Win32_Processor_ExtClock]));
-				logger.LogInfo(string.Format(Strings._68XX, mo[Strings.Win32_Processor_L2CacheSize]));
+				logger.LogInfo(string.Format(Strings.CaptionFormat, mo[Strings.Win32_Processor_Caption]));
+				logger.LogInfo(string.Format(Strings.NameFormat, mo[Strings.Win32_Processor_Name]));
+				logger.LogInfo(string.Format(Strings.DescriptionFormat, mo[Strings.Win32_Processor_Description]));
+				logger.LogInfo(string.Format(Strings.ProcessorIdFormat, mo[Strings.Win32_Processor_ProcessorId]));
+				logger.LogInfo(string.Format(Strings.ProcessorTypeFormat, mo[Strings.Win32_Processor_ProcessorType]));
+				logger.LogInfo(string.Format(Strings.StatusFormat, mo[Strings.Win32_Processor_Status]));
+				logger.LogInfo(string.Format(Strings.UniqueIdFormat, mo[Strings.Win32_Processor_UniqueId]));
+				logger.LogInfo(string.Format(Strings.DeviceIdFormat, mo[Strings.DeviceId]));
+				logger.LogInfo(string.Format(Strings.ManufacturerFormat, mo[Strings.Win32_Processor_Manufacturer]));
+				logger.LogInfo(string.Format(Strings.OtherFamilyDescriptionFormat, mo[Strings.Win32_Processor_OtherFamily]));
+				logger.LogInfo(string.Format(Strings.FamilyFormat, mo[Strings.Win32_Processor_Family]));
+				logger.LogInfo(string.Format(Strings.LoadPercentageFormat, mo[Strings.Win32_Processor_LoadPercentage]));
+				logger.LogInfo(string.Format(Strings.CurrentClockSpeedFormat, mo[Strings.Win32_Processor_CurrentClockSpeed]));
+				logger.LogInfo(string.Format(Strings.MaxClockSpeedFormat, mo[Strings.Win32_Processor_MaxClockSpeed]));
+				logger.LogInfo(string.Format(Strings.ExtClockFormat, mo[Strings.Win32_Processor_ExtClock]));
+				logger.LogInfo(string.Format(Strings.L2CacheSizeFormat, mo[Strings.Win32_Processor_L2CacheSize]));
 			}
 		}
 
 		private static void LogMemoryPerfomance(this Common.Logging.Logger logger)
 		{
-			var searcher = new ManagementObjectSearcher(Strings.Select_Win32_Processor, Strings.StringOfWin32_PhysicalMemoryInfo);
+			var searcher = new ManagementObjectSearcher(Strings.WmiScope, Strings.SelectPhysicalMemory);
 			foreach (ManagementObject mo in searcher.Get())
 			{
-				logger.LogInfo(Strings.RAMInformationXXX);
+				logger.LogInfo(Strings.RamInformation);
 				if (mo.Properties.Cast<PropertyData>().Any(p => string.Equals(p.Name, Strings.Win32_Processor_ProcessorType, StringComparison.OrdinalIgnoreCase)))
-					logger.LogInfo(string.Format(Strings._7XX, mo[Strings.Win32_Processor_ProcessorType]));
-				logger.LogInfo(string.Format(Strings._74XX, mo[Strings.Win32_PhysicalMemory_DeviceLocator]));
-				logger.LogInfo(string.Format(Strings._75XX, mo[Strings.Win32_PhysicalMemory_MemoryType]));
+					logger.LogInfo(string.Format(Strings.ProcessorTypeFormat, mo[Strings.Win32_Processor_ProcessorType]));
+				logger.LogInfo(string.Format(Strings.DeviceLocatorFormat, mo[Strings.Win32_PhysicalMemory_DeviceLocator]));
+				logger.LogInfo(string.Format(Strings.MemoryTypeFormat, mo[Strings.Win32_PhysicalMemory_MemoryType]));
 			}
 		}
 
 		private static void LogDiskInformation(this Common.Logging.Logger logger)
 		{
-			var searcher = new ManagementObjectSearcher(Strings.Select_Win32_Processor, Strings.StringOfWin32_DiskDrive);
-			logger.LogInfo(Strings.DiskInformationXXX);
+			var searcher = new ManagementObjectSearcher(Strings.WmiScope, Strings.SelectDiskDrives);
+			logger.LogInfo(Strings.DiskInformation);
 
 			// The heading is written once before the loop, so it still appears when no drives are
 			// returned.
 			foreach (ManagementObject mo in searcher.Get())
-				logger.LogInfo(Strings._80XX, mo[Strings.DriveLetter], Math.Round(Convert.ToDouble(mo[Strings.DiskSize]) / 1024 / 1024 / 1024, 2), mo[Strings.DiskModel]);
+				logger.LogInfo(Strings.DiskLineFormat, mo[Strings.DriveLetter], Math.Round(Convert.ToDouble(mo[Strings.DiskSize]) / 1024 / 1024 / 1024, 2), mo[Strings.DiskModel]);
 		}
 
 		private static void LogNetworkInformation(this Common.Logging.Logger logger)
 		{
-			var searcher = new ManagementObjectSearcher(Strings.Select_Win32_Processor, Strings.WHERE_PhysicalAdapter_Equal_True);
+			var searcher = new ManagementObjectSearcher(Strings.WmiScope, Strings.SelectPhysicalNetworkAdapters);
 			foreach (ManagementObject mo in searcher.Get())
 			{
-				logger.LogInfo(Strings.HardwareInformationXXX);
-				logger.LogInfo(string.Format(Strings._77XX, mo[Strings.NetConnectionID]));
-				logger.LogInfo(string.Format(Strings._2XX, mo[Strings.Win32_Processor_Name]));
-				logger.LogInfo(string.Format(Strings._78XX, mo[Strings.NetworkAdapter_AdapterType]));
-				logger.LogInfo(string.Format(Strings._79XX, mo[Strings.NetworkAdapter_MACAddress]));
+				logger.LogInfo(Strings.NetworkAdapterInformation);
+				logger.LogInfo(string.Format(Strings.NetConnectionIdFormat, mo[Strings.NetConnectionID]));
+				logger.LogInfo(string.Format(Strings.NameFormat, mo[Strings.Win32_Processor_Name]));
+				logger.LogInfo(string.Format(Strings.AdapterTypeFormat, mo[Strings.NetworkAdapter_AdapterType]));
+				logger.LogInfo(string.Format(Strings.MacAddressFormat, mo[Strings.NetworkAdapter_MACAddress]));
 			}
 		}
 
 		private static void LogGraphicInformation(this Common.Logging.Logger logger)
 		{
-			var searcher = new ManagementObjectSearcher(Strings.Select_Win32_Processor, Strings.StringOfWin32_DisplayConfigurationInfo);
-			logger.LogInfo(Strings.MonitorInformationXXX);
+			var searcher = new ManagementObjectSearcher(Strings.WmiScope, Strings.SelectVideoControllers);
+			logger.LogInfo(Strings.GraphicsInformation);
 			foreach (ManagementObject mo in searcher.Get())
-				logger.LogInfo(Strings.DriverVersion_Manufacturer_BitsPerPixel_DeviceName_Discriminating, mo[Strings.DriverVersion], mo[Strings.ManufacturerDiscriminating], mo[Strings.BitsPerPixel], mo[Strings.DeviceNameHorizontalResolutionVerticalResolution], mo[Strings.Win32_Processor_MachineType], Math.Round(Convert.ToDouble(mo[Strings.MemorySize]) / 1024 / 1024 / 1024, 2));
+				logger.LogInfo(Strings.GraphicsLineFormat, mo[Strings.DriverVersion], mo[Strings.AdapterCompatibility], mo[Strings.BitsPerPixel], mo[Strings.VideoModeDescription], mo[Strings.DeviceId], Math.Round(Convert.ToDouble(mo[Strings.MemorySize]) / 1024 / 1024 / 1024, 2));
 		}
 
 		private static void LogDisplayInfo(this Common.Logging.Logger logger)
 		{
 			var padCount = 24;
-			logger.LogInfo(Strings.DisplayInformationXXX);
+			logger.LogInfo(Strings.DisplayInformation);
 
 			// IntPtr.Zero gives a Graphics object for the whole desktop, so DpiX and DpiY are the
 			// primary display's values.
@@ -149,7 +149,7 @@ namespace Utils.Common.Logging
 			foreach (var screen in Screen.AllScreens)
 			{
 				// Screens are numbered from 1 in the order Screen.AllScreens returns them.
-				logger.LogInfo(string.Format(Strings.ScreenXXX, ++index));
+				logger.LogInfo(string.Format(Strings.ScreenFormat, ++index));
 				logger.LogInfo(Strings.Primary.LabelFormat(padCount), screen.Primary);
 				logger.LogInfo(Strings.DeviceName.LabelFormat(padCount), screen.DeviceName);
 				logger.LogInfo(Strings.WorkingArea.LabelFormat(padCount), screen.WorkingArea);
@@ -295,7 +295,7 @@ namespace Utils.Common.Logging
 		private static ILog Log(this Common.Logging.ILoggerSource source)
 		{
 			if (source == null)
-				throw new ArgumentNullException(Strings.c);
+				throw new ArgumentNullException(Strings.SourceParameterName);
 
 			// On a cache miss the factory creates the logger and also stores it itself; GetOrAdd
 			// may then store or return the value it gets from the factory.
@@ -327,7 +327,7 @@ namespace Utils.Common.Logging
 
 			// The hash code is put into the log4net name so that two sources with the same
 			// LoggerName still get separate log4net loggers with separate levels.
-			var log = (LogImpl)LogManager.GetLogger(string.Format(Strings._0_1, source.GetHashCode(), source.LoggerName));
+			var log = (LogImpl)LogManager.GetLogger(string.Format(Strings.LoggerNameFormat, source.GetHashCode(), source.LoggerName));
 			log.Set(source.GetLoggingLevel());
 
 			if (!noRemove)
@@ -366,11 +366,11 @@ namespace Utils.Common.Logging
 		private static ILog Log(this object source)
 		{
 			if (source == null)
-				throw new ArgumentNullException(Strings.c);
+				throw new ArgumentNullException(Strings.SourceParameterName);
 
 			// Plain objects are named by hash code and type and keep log4net's default level,
 			// because no level is set on them.
-			return _loggers.GetOrAdd(source, obj => LogManager.GetLogger(Strings._0_1.Put(obj.GetHashCode(), obj.GetType())));
+			return _loggers.GetOrAdd(source, obj => LogManager.GetLogger(Strings.LoggerNameFormat.Put(obj.GetHashCode(), obj.GetType())));
 		}
 
 		private static void Set(this ILoggerWrapper wrapper, LoggingLevel value)
