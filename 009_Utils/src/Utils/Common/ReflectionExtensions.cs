@@ -280,15 +280,8 @@ namespace Utils.Common
 
 			Type type;
 
-			// This read takes the same lock as the Add below, so a lookup never runs during a write.
-			lock (_types)
-			{
-				if (_types.TryGetValue(typeName, out type))
-					return type;
-			}
-
-			// The second lookup inside the lock stops two threads that both missed from adding the
-			// same key, which would make Add throw.
+			// The lookup takes the same lock as the Add below, so it never runs during a write, and
+			// two threads that both miss can't add the same key, which would make Add throw.
 			lock (_types)
 			{
 				if (_types.TryGetValue(typeName, out type))
