@@ -161,7 +161,7 @@ namespace OBVENO.View
 		}
 
 		public static readonly DependencyProperty ShowOuterBorderProperty =
-			DependencyProperty.Register("ShowOuterBorder", typeof(bool), typeof(StyledWindow), new UIPropertyMetadata(null));
+			DependencyProperty.Register("ShowOuterBorder", typeof(bool), typeof(StyledWindow), new UIPropertyMetadata(false));
 
 		#endregion
 
@@ -174,7 +174,7 @@ namespace OBVENO.View
 		}
 
 		public static readonly DependencyProperty IsOuterBorderActiveProperty =
-			DependencyProperty.Register("IsOuterBorderActive", typeof(bool), typeof(StyledWindow), new UIPropertyMetadata(null));
+			DependencyProperty.Register("IsOuterBorderActive", typeof(bool), typeof(StyledWindow), new UIPropertyMetadata(false));
 
 		#endregion
 

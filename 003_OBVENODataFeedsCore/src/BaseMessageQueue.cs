@@ -103,11 +103,13 @@ namespace OBVENO.DataFeedsCore
 				return;
 
 			// Only one worker thread exists; it clears itself on exit, so Start can create a new
-			// one after Stop.
+			// one after Stop. It reads its own token source, and on exit clears the fields only
+			// while they still hold its own, not those of a worker started after Stop.
+			var cancellationTokenSource = new CancellationTokenSource();
 			_worker = new Thread(() =>
 			{
 				object item = null;
-				var token = _cancellationTokenSource.Token;
+				var token = cancellationTokenSource.Token;
 
 				while (!token.IsCancellationRequested)
 				{
@@ -159,8 +161,8 @@ namespace OBVENO.DataFeedsCore
 					}
 				}
 
-				_worker = null;
-				_cancellationTokenSource = null;
+				Interlocked.CompareExchange(ref _worker, null, Thread.CurrentThread);
+				Interlocked.CompareExchange(ref _cancellationTokenSource, null, cancellationTokenSource);
 
 				// Items left after the stop are dropped, not processed.
 				while (_messages.TryTake(out item))
@@ -174,8 +176,8 @@ namespace OBVENO.DataFeedsCore
 				Name = "Transaction processor"
 			};
 
-			// The token source must exist before Start, because the thread reads it at once.
-			_cancellationTokenSource = new CancellationTokenSource();
+			// The token source must be set before Start, so Stop can cancel the new worker.
+			_cancellationTokenSource = cancellationTokenSource;
 			_worker.Start();
 
 			this.LogInfo("Transaction processor started.");

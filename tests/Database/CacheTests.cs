@@ -8,6 +8,8 @@ using OBVENO.DataFeedsCore;
 using OBVENO.DataFeedsCore.Commissions;
 using OBVENO.DataFeedsCore.Database;
 
+using Utils.Common;
+
 using Xunit;
 
 namespace Tests.Database
@@ -142,11 +144,19 @@ namespace Tests.Database
             cache.Init(true);
             cache.Save(new InstrumentExchange { Code = "QQ", ExchangeCode = "NYMEX" });
             cache.Save(new Portfolio { AccountID = "A5" }, false, true);
+            cache.Save(NewSecurity());
+            cache.Wait();
 
             var restarted = new Cache(TestDb.Provider, cs);
             restarted.Init(true);
             Assert.Equal("NYMEX", restarted.TryGetInstrumentExchange("QQ", "CME").Code);
             Assert.Equal("A5", restarted.GetPortfolios().Single().AccountID);
+
+            // A terminal caches the securities it loads with the id that GetSecurity gives them.
+            var terminal = new Cache(TestDb.Provider, cs);
+            terminal.Init(false);
+            terminal.LoadAllSecurities();
+            Assert.Equal("ES@CME".GetInt64HashCode(), terminal.GetSecurity("ES@CME").Id);
         }
 
         [Fact]

@@ -33,7 +33,10 @@ namespace Tests.Indicators.Technical
 			Assert.True(Any(run.Series(2)));
 		}
 
-		/// <summary>The same signals when every candle arrives after it is attached to an empty chart.</summary>
+		/// <summary>
+		/// The same signals when every candle arrives after it is attached to an empty chart, also
+		/// when each candle opens at its open price and reaches its close with a later trade.
+		/// </summary>
 		[Fact]
 		public void TfSignalsOnAChartThatStartsEmpty()
 		{
@@ -41,13 +44,21 @@ namespace Tests.Indicators.Technical
 			lines.Insert(lines.FindIndex(l => l.StartsWith("instrument")) + 1, "live");
 			var file = Path.GetTempFileName();
 			File.WriteAllLines(file, lines);
-
 			var run = ChartHostRun.Run("TFSignals", file);
+
+			// candle time open high low close ...: the close becomes the open, then a trade sets it.
+			File.WriteAllLines(file, lines.SelectMany(l => l.StartsWith("candle ")
+				? new[] { string.Join(" ", l.Split(' ').Select((f, i) => i == 5 ? l.Split(' ')[2] : f)),
+					$"trade {l.Split(' ')[1]} {l.Split(' ')[5]} 0 Between" }
+				: new[] { l }));
+			var ticked = ChartHostRun.Run("TFSignals", file);
 			File.Delete(file);
 
 			var history = ChartHostRun.Run("TFSignals", "es_long.txt");
 			Assert.Equal(history.Series(1), run.Series(1));
 			Assert.Equal(history.Series(2), run.Series(2));
+			Assert.Equal(history.Series(1), ticked.Series(1));
+			Assert.Equal(history.Series(2), ticked.Series(2));
 		}
 
 		/// <summary>Signals, their till-touch marks and alerts from the last bars' depth.</summary>

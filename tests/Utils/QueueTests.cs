@@ -138,6 +138,10 @@ namespace Tests.Utils
 
 			Assert.Empty(processor.Done);
 			queue.UnRegister(processor);
+
+			// With no processor registered no worker runs, and neither call waits for one.
+			Assert.True(System.Threading.Tasks.Task.Run(() => { queue.Clear(); queue.ForceAndWait(); })
+				.Wait(TimeSpan.FromSeconds(5)));
 		}
 
 		private sealed class BlockingProcessor : IQueueProcessor

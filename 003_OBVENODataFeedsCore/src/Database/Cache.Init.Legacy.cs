@@ -191,16 +191,17 @@ namespace OBVENO.DataFeedsCore.Database
                 MappingSchema.Default.SetDataType(typeof(TimeSpan), LinqToDB.DataType.VarChar);
 
                 // The load order matters: user groups resolve parents and exchanges through the
-                // cache, users need roles and groups, and user portfolios are looked up in
-                // _caches, so InitPortfolios must run before InitUsers reaches InitUserPortfolios.
+                // cache, so InitExchanges runs before InitUserGroups; users need roles and groups,
+                // and user portfolios are looked up in _caches, so InitPortfolios must run before
+                // InitUsers reaches InitUserPortfolios.
                 ProcessDb(db =>
                 {
                     InitCommissionGroups(db);
                     InitUserRoles(db);
-                    InitUserGroups(db);
-                    InitUsers(db);
-                    InitPortfolios(db);
                     InitExchanges(db);
+                    InitUserGroups(db);
+                    InitPortfolios(db);
+                    InitUsers(db);
                     InitInstrumentExchanges(db);
                     InitSecurityMargins(db);
                     InitSettings(db);

@@ -441,8 +441,13 @@ namespace OBVENO.DataFeedsCore.Database
             foreach (var security in securities)
             {
                 // GetOrAdd keeps any instance already cached, so live references are not replaced
-                // by freshly loaded rows.
-                _securities.GetOrAdd(security.SecurityId, key => security);
+                // by freshly loaded rows. A newly cached security gets its hash-derived Id, as in
+                // GetSecurity.
+                _securities.GetOrAdd(security.SecurityId, key =>
+                {
+                    security.Id = key.GetInt64HashCode();
+                    return security;
+                });
             }
 
             return securities;

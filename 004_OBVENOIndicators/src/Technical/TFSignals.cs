@@ -33,19 +33,19 @@ namespace OBVENO.Indicators.Technical
         }
         protected override void OnCalculate (int bar, decimal value)
         {
-            // OnCalculate can run several times for the same bar, but only the first call per bar
-            // index is processed and later updates to that bar are ignored.
-            if (_lastbar == bar)
-            {
-                return;
-            }
-            _lastbar = bar;
-
             var candle = GetCandle (bar);
             value = candle.Close;
 
             _ema.Calculate (bar, value);
             _longema.Calculate (bar, value);
+
+            // OnCalculate can run several times for the same bar. Every update moves the averages
+            // to the bar's latest close, but the signals are checked on the first call only.
+            if (_lastbar == bar)
+            {
+                return;
+            }
+            _lastbar = bar;
 
             // This guarantees that the bar - 3 lookup below has an index of at least 2.
             if (bar < 5)

@@ -269,14 +269,18 @@ namespace Utils.Common.Database
                 else
                 {
                     // An empty tick means the queue has drained; the timer is disposed and
-                    // AddToQueue makes a new one on the next write.
-                    if (this._checkTimer == null)
+                    // AddToQueue makes a new one on the next write. A write queued since the
+                    // snapshot keeps the timer for the next tick.
+                    lock (this._queueSyncRoot)
                     {
-                        return;
+                        if (this._checkTimer == null || this._messageQueue.Count > 0)
+                        {
+                            return;
+                        }
+                        this.LogDebug("数据库写入完毕，停止自动保存");
+                        this._checkTimer.Dispose();
+                        this._checkTimer = null;
                     }
-                    this.LogDebug("数据库写入完毕，停止自动保存");
-                    this._checkTimer.Dispose();
-                    this._checkTimer = null;
                 }
             }
             catch (Exception ex)

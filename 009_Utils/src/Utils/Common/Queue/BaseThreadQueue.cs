@@ -134,6 +134,11 @@ namespace Utils.Common.Queue
 		/// </summary>
 		public void ForceAndWait()
 		{
+			// Without a registered processor no worker runs to reach the marker, so there is
+			// nothing to wait for.
+			if (this.processors.Count == 0)
+				return;
+
 			var sync = new WaitQueueItem();
 
 			// The marker acts as both processor and item, so it passes the break check and
