@@ -47,10 +47,15 @@ namespace Tests.Indicators.Technical
 			var run = ChartHostRun.Run("TFSignals", file);
 
 			// candle time open high low close ...: the close becomes the open, then a trade sets it.
-			File.WriteAllLines(file, lines.SelectMany(l => l.StartsWith("candle ")
-				? new[] { string.Join(" ", l.Split(' ').Select((f, i) => i == 5 ? l.Split(' ')[2] : f)),
-					$"trade {l.Split(' ')[1]} {l.Split(' ')[5]} 0 Between" }
-				: new[] { l }));
+			File.WriteAllLines(file, lines.SelectMany(l =>
+			{
+				var f = l.Split(' ');
+				if (f[0] != "candle")
+					return new[] { l };
+				var close = f[5];
+				f[5] = f[2];
+				return new[] { string.Join(" ", f), $"trade {f[1]} {close} 0 Between" };
+			}));
 			var ticked = ChartHostRun.Run("TFSignals", file);
 			File.Delete(file);
 
